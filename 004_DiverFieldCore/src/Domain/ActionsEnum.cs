@@ -1,0 +1,11 @@
+namespace DiverField.Core.Domain
+{
+    public enum ActionsEnum
+    {
+        None,
+        RestartDiver,
+        ReprogramExistingDiver,
+        ReplaceExistingDiver,
+        InstallNewDiver
+    }
+}

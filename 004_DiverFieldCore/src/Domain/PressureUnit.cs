@@ -1,0 +1,20 @@
+using SQLite.Net.Attributes;
+
+namespace DiverField.Core.Domain
+{
+    [Table("PressureUnits")]
+    public class PressureUnit : Entity<int>
+    {
+        [Column("unit_id")]
+        public override int Id { get; set; }
+
+        [Column("resource_name")]
+        public string ResourceName { get; set; }
+
+        [Column("export_name")]
+        public string ExportName { get; set; }
+
+        [Column("display_order")]
+        public int DisplayOrder { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DiverField.Core.Domain
+{
+    public enum ProgramDiverType
+    {
+        None,
+        InstallNew,
+        ReplaceExisting
+    }
+}

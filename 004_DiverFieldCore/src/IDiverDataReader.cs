@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace DiverField.Core
+{
+    public interface IDiverDataReader
+    {
+        Task<object> GetDiverData();
+    }
+}

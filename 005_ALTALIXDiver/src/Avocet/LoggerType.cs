@@ -1,0 +1,10 @@
+namespace ALTALIX.Diver.Avocet
+{
+    public enum LoggerType
+    {
+        Baro,
+        Diver,
+        DXT,
+        Unknown
+    };
+}

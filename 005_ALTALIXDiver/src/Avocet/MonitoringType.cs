@@ -1,0 +1,9 @@
+namespace ALTALIX.Diver.Avocet
+{
+    public enum MonitoringType
+    {
+        Baro,
+        Well,
+        Unknown
+    };
+}

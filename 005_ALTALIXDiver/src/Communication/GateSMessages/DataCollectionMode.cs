@@ -1,0 +1,10 @@
+namespace ALTALIX.Diver.Communication.GateSMessages
+{
+    public enum DataCollectionMode : byte
+    {
+        NoData = 0,
+        LastData,
+        AllData
+    }
+
+}

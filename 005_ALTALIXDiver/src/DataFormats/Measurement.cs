@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace ALTALIX.Diver.DataFormats
+{
+    public class Measurement
+    {
+        public DateTime DateTime { get; set; }
+
+        private List<decimal> values = new List<decimal>();
+        public List<decimal> Values
+        {
+            get { return values; }
+        }
+    }
+}

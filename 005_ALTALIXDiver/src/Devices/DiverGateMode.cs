@@ -1,0 +1,9 @@
+namespace ALTALIX.Diver.Devices
+{
+    public enum DiverGateMode
+    {
+        Unkown = 0,
+        Command,
+        Data
+    }
+}

@@ -1,0 +1,11 @@
+namespace ALTALIX.Diver.Utilities
+{
+    /// <summary>
+    /// Endianess enumeration
+    /// </summary>
+    public enum Endianness
+    {
+        BigEndian = 0,
+        LittleEndian = 1
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DiverField.BLEAdapter.Events
+{
+    public class ConnectionStatusChangedEventArgs : EventArgs
+    {
+        public bool IsConnected { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using DiverOffice.BLEAdapter.Schema;
+
+namespace DiverField.BLEAdapter.Events
+{
+    public class DeviceConnectionUpdatedEventArgs
+    {
+    }
+}

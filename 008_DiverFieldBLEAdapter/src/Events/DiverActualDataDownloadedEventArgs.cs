@@ -1,0 +1,7 @@
+namespace DiverField.BLEAdapter.Events
+{
+    public class DiverActualDataDownloadedEventArgs
+    {
+        public string ActualDataResponse { get; set; }
+    }
+}

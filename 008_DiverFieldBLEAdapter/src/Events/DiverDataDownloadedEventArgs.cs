@@ -1,0 +1,8 @@
+namespace DiverField.BLEAdapter.Events
+{
+    public class DiverDataDownloadedEventArgs
+    {
+        public string Command { get; set; }
+        public byte[] DiverData { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DiverField.BLEAdapter.Events
+{
+    public class DiverHeaderDownloadedEventArgs
+    {
+        public string Command { get; set; }
+        public byte[] HeaderData { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DiverField.BLEAdapter.Interfaces
+{
+    public interface ICommand
+    {
+        bool Construct(string strCommandText);
+    }
+}

@@ -1,0 +1,12 @@
+namespace DiverField.BLEAdapter.Schema
+{
+    public class ConnectionResult
+    {
+        public string DeviceId { get; set; }
+        public string Name { get; set; }
+        public bool IsConnected { get; set; }
+        public bool HasError { get; set; }
+        public string ErrorMessage { get; set; }
+        public string DemoText { get; set; }
+    }
+}

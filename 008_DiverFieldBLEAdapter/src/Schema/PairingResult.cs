@@ -1,0 +1,7 @@
+namespace DiverField.BLEAdapter.Schema
+{
+    public class PairingResult
+    {
+        public string Status { get; set; }
+    }
+}

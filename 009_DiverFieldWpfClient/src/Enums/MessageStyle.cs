@@ -1,0 +1,10 @@
+namespace DiverField.WpfClient.Enums
+{
+	public enum MessageStyle
+	{
+		Normal,
+		Error,
+		Success
+	}
+
+}

@@ -1,0 +1,12 @@
+namespace DiverField.WpfClient.Enums
+{
+	public enum MonitoringPointsFilter
+	{
+		All = 0,
+		Todo,
+		Ok,
+		Error,
+		ReplaceExistingDiver,
+		InstallNewDiver,
+	}
+}

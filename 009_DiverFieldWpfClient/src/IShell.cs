@@ -1,0 +1,21 @@
+using System;
+using System.Windows.Controls;
+
+using Caliburn.Micro;
+
+using DiverField.WpfClient.ViewModels;
+
+namespace DiverField.WpfClient
+{
+
+
+	public interface IShell
+	{
+		void ActivateScreen<T>() where T : IScreen;
+		void ActivateScreen<T>(System.Action<T> configure) where T : IScreen;
+		void ShowMessage(Message message);
+		IDisposable Wait(Control control, bool disableControl = true);
+		void HideMessage();
+		void ShowHelp();
+	}
+}

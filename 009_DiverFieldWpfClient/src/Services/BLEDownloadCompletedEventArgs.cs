@@ -1,0 +1,9 @@
+using System;
+
+namespace DiverField.WpfClient.Services
+{
+    public class BLEDownloadCompletedEventArgs : EventArgs
+    {
+        public DownloadResult DownloadResult { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DiverOffice.BL
+{
+    public class UsbReadingUnit
+    {
+        public string VidPid;
+        public string PartNo;
+        public TypeOfReadingUnit Type;
+     }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace DiverOffice.BL
+{
+    public class WakeupParameters
+    {
+        public DateTime StartTime { get; set; }
+        public TimeSpan Interval { get; set; }
+    }
+}
