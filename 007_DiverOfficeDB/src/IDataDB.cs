@@ -183,9 +183,11 @@ namespace DiverOffice.DB
                                      double latitude_value,
                                      int altitude_unit_id,
                                      double altitude_value,
+                                     bool altitudeUseToc,
                                      int densityType,
-                                     int tds_unit_id,
-                                     double tds_value);
+                                     double densityValue,
+                                     bool useDiverHubBaroComp);
+        bool UpdateAltitudeAndGravityBaroCompensation(int locationId, double altitude, int lengthUnitId, double gravity);
 
         //Default Baro Compensation Options
         bool GetDefaultBaroCompensationParameters(int projectID, DataTable dataTable);
@@ -198,9 +200,10 @@ namespace DiverOffice.DB
                                      double latitude_value,
                                      int altitude_unit_id,
                                      double altitude_value,
+                                     bool altitudeUseToc,
                                      int densityType,
-                                     int tds_unit_id,
-                                     double tds_value);
+                                     double densityValue,
+                                     bool useDiverHubBaroComp);
         bool DeleteDefaultBaroCompensationParameters(int nProjectID);
         int GetBarometricCompensationMethod(int dataSeriesId);
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using Utilities;
-using DiverOffice.Globals;
 using System.Data;
 using NLog;
 

@@ -34,7 +34,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -78,7 +78,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -160,7 +160,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-               this. ShowErrors(ex);
+               ShowErrors(ex);
             }
             finally
             {
@@ -202,7 +202,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -318,7 +318,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -354,7 +354,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -417,7 +417,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -491,7 +491,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -538,7 +538,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -594,7 +594,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {
@@ -660,7 +660,7 @@ namespace DiverOffice.DB
             }
             catch (SQLiteException ex)
             {
-                this.ShowErrors(ex);
+                ShowErrors(ex);
             }
             finally
             {

@@ -3,9 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 
-using static DiverOffice.DB.Common.Tools;
-using DiverOffice.DB.Common;
-
 namespace DiverOffice.DB
 {
     public partial class SQLiteDB : IDataDB
@@ -62,13 +59,13 @@ namespace DiverOffice.DB
         #region BarometricCompensation
         public bool GetBaroCompensationParameters(int locationID, DataTable dataTable)
         {
-            var cmdText = "SELECT baroCompensationOption_id, location_id, gravitytype, gravity_unit_id, gravity_value, latitude_value, latitude_unit_id, altitude_value, altitude_unit_id, densitytype, tds_unit_id, tds_value " +
+            var cmdText = "SELECT baroCompensationOption_id, location_id, gravitytype, gravity_unit_id, gravity_value, latitude_value, latitude_unit_id, altitude_value, altitude_unit_id, altitude_use_toc, densitytype, density_value, tds_unit_id, tds_value, use_diver_hub_barocomp " +
                           string.Format("FROM barocompensationoption WHERE location_id = {0}", locationID);
 
             return SelectQueryDataTable(cmdText, dataTable);
         }
 
-        public bool SaveBaroCompensationParameters(int locationId, int gravityType, int gravity_unit_id, double gravity_value, int latitude_unit_id, double latitude_value, int altitude_unit_id, double altitude_value, int densityType, int tds_unit_id, double tds_value)
+        public bool SaveBaroCompensationParameters(int locationId, int gravityType, int gravity_unit_id, double gravity_value, int latitude_unit_id, double latitude_value, int altitude_unit_id, double altitude_value, bool altitudeUseToc, int densityType, double densityValue, bool useDiverHubBaroComp)
         {
             try
             {
@@ -83,8 +80,8 @@ namespace DiverOffice.DB
                 }
                 var sqlCmd = OpenSqliteConnection();
                 sqlCmd.Parameters.Clear();
-                sqlCmd.CommandText = "INSERT OR REPLACE INTO barocompensationoption(baroCompensationOption_id, location_id, gravitytype, gravity_unit_id, gravity_value, latitude_unit_id, latitude_value, altitude_unit_id, altitude_value, densitytype, tds_unit_id, tds_value) " +
-                    "VALUES(@baroCompensationOption_id, @location_id, @gravitytype, @gravity_unit_id, @gravity_value, @latitude_unit_id, @latitude_value, @altitude_unit_id, @altitude_value, @densitytype, @tds_unit_id, @tds_value) ";
+                sqlCmd.CommandText = "INSERT OR REPLACE INTO barocompensationoption(baroCompensationOption_id, location_id, gravitytype, gravity_unit_id, gravity_value, latitude_unit_id, latitude_value, altitude_unit_id, altitude_value, altitude_use_toc, densitytype, density_value, use_diver_hub_barocomp) " +
+                    "VALUES(@baroCompensationOption_id, @location_id, @gravitytype, @gravity_unit_id, @gravity_value, @latitude_unit_id, @latitude_value, @altitude_unit_id, @altitude_value, @altitude_use_toc, @densitytype, @density_value, @use_diver_hub_barocomp) ";
 
                 sqlCmd.Parameters.Add(new SQLiteParameter("@baroCompensationOption_id", DbType.Int32));
                 sqlCmd.Parameters.Add(new SQLiteParameter("@location_id", DbType.Int32));
@@ -101,11 +98,12 @@ namespace DiverOffice.DB
                 sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_value", DbType.Decimal));
                 sqlCmd.Parameters["@altitude_value"].Precision = 18;
                 sqlCmd.Parameters["@altitude_value"].Scale = 4;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_use_toc", DbType.Boolean));
                 sqlCmd.Parameters.Add(new SQLiteParameter("@densitytype", DbType.Int32));
-                sqlCmd.Parameters.Add(new SQLiteParameter("@tds_unit_id", DbType.Int32));
-                sqlCmd.Parameters.Add(new SQLiteParameter("@tds_value", DbType.Decimal));
-                sqlCmd.Parameters["@tds_value"].Precision = 18;
-                sqlCmd.Parameters["@tds_value"].Scale = 1;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@density_value", DbType.Decimal));
+                sqlCmd.Parameters["@density_value"].Precision = 18;
+                sqlCmd.Parameters["@density_value"].Scale = 4;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@use_diver_hub_barocomp", DbType.Boolean));
                 sqlCmd.Prepare();
 
                 sqlCmd.Parameters["@location_id"].Value = locationId;
@@ -117,11 +115,38 @@ namespace DiverOffice.DB
                 sqlCmd.Parameters["@latitude_value"].Value = latitude_value;
                 sqlCmd.Parameters["@altitude_unit_id"].Value = altitude_unit_id;
                 sqlCmd.Parameters["@altitude_value"].Value = altitude_value;
+                sqlCmd.Parameters["@altitude_use_toc"].Value = altitudeUseToc;
                 sqlCmd.Parameters["@densitytype"].Value = densityType;
-                sqlCmd.Parameters["@tds_unit_id"].Value = tds_unit_id;
-                sqlCmd.Parameters["@tds_value"].Value = tds_value;
+                sqlCmd.Parameters["@density_value"].Value = densityValue;
+                sqlCmd.Parameters["@use_diver_hub_barocomp"].Value = useDiverHubBaroComp;
 
                 // Insert record
+                sqlCmd.ExecuteNonQuery();
+                sqlCmd.Parameters.Clear();
+            }
+            catch (SQLiteException e)
+            {
+                ShowErrors(e);
+            }
+            finally
+            {
+                CloseSqliteConnection();
+            }
+            return true;
+        }
+
+        /// <summary> Stores the altitude (top of casing) and the gravity computed from it in the location's compensation options </summary>
+        public bool UpdateAltitudeAndGravityBaroCompensation(int locationId, double altitude, int lengthUnitId, double gravity)
+        {
+            try
+            {
+                var sqlCmd = OpenSqliteConnection();
+                sqlCmd.Parameters.Clear();
+                sqlCmd.CommandText = "UPDATE barocompensationoption SET altitude_value=@altitude_value, altitude_unit_id=@altitude_unit_id, gravity_value=@gravity_value WHERE location_id=@location_id";
+                sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_value", altitude));
+                sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_unit_id", lengthUnitId));
+                sqlCmd.Parameters.Add(new SQLiteParameter("@gravity_value", gravity));
+                sqlCmd.Parameters.Add(new SQLiteParameter("@location_id", locationId));
                 sqlCmd.ExecuteNonQuery();
                 sqlCmd.Parameters.Clear();
             }
@@ -139,12 +164,12 @@ namespace DiverOffice.DB
         public bool GetDefaultBaroCompensationParameters(int projectID, DataTable dataTable)
         {
 
-            string cmdText = "SELECT baroCompensationOption_id, project_id, barolocation_id, gravitytype, gravity_unit_id, gravity_value, latitude_value, latitude_unit_id, altitude_value, altitude_unit_id, densitytype, tds_unit_id, tds_value " +
+            string cmdText = "SELECT baroCompensationOption_id, project_id, barolocation_id, gravitytype, gravity_unit_id, gravity_value, latitude_value, latitude_unit_id, altitude_value, altitude_unit_id, altitude_use_toc, densitytype, density_value, tds_unit_id, tds_value, use_diver_hub_barocomp " +
                              string.Format("FROM Defaultbarocompensationoption WHERE project_id={0}", projectID);
             return SelectQueryDataTable(cmdText, dataTable);
         }
 
-        public bool SaveDefaultBaroCompensationParameters(int projectId, int barolocation_id, int gravityType, int gravity_unit_id, double gravity_value, int latitude_unit_id, double latitude_value, int altitude_unit_id, double altitude_value, int densityType, int tds_unit_id, double tds_value)
+        public bool SaveDefaultBaroCompensationParameters(int projectId, int barolocation_id, int gravityType, int gravity_unit_id, double gravity_value, int latitude_unit_id, double latitude_value, int altitude_unit_id, double altitude_value, bool altitudeUseToc, int densityType, double densityValue, bool useDiverHubBaroComp)
         {
             try
             {
@@ -159,8 +184,8 @@ namespace DiverOffice.DB
 
                 var sqlCmd = OpenSqliteConnection();
                 sqlCmd.Parameters.Clear();
-                sqlCmd.CommandText = "INSERT OR REPLACE INTO DefaultBaroCompensationOption(baroCompensationOption_id, project_id, barolocation_id, gravitytype, gravity_unit_id, gravity_value, latitude_unit_id, latitude_value, altitude_unit_id, altitude_value, densitytype, tds_unit_id, tds_value) " +
-                    "VALUES(@baroCompensationOption_id, @project_id, @barolocation_id, @gravitytype, @gravity_unit_id, @gravity_value, @latitude_unit_id, @latitude_value, @altitude_unit_id, @altitude_value, @densitytype, @tds_unit_id, @tds_value)";
+                sqlCmd.CommandText = "INSERT OR REPLACE INTO DefaultBaroCompensationOption(baroCompensationOption_id, project_id, barolocation_id, gravitytype, gravity_unit_id, gravity_value, latitude_unit_id, latitude_value, altitude_unit_id, altitude_value, altitude_use_toc, densitytype, density_value, use_diver_hub_barocomp) " +
+                    "VALUES(@baroCompensationOption_id, @project_id, @barolocation_id, @gravitytype, @gravity_unit_id, @gravity_value, @latitude_unit_id, @latitude_value, @altitude_unit_id, @altitude_value, @altitude_use_toc, @densitytype, @density_value, @use_diver_hub_barocomp)";
 
                 sqlCmd.Parameters.Add(new SQLiteParameter("@baroCompensationOption_id", DbType.Int32));
                 sqlCmd.Parameters.Add(new SQLiteParameter("@project_id", DbType.Int32));
@@ -178,11 +203,12 @@ namespace DiverOffice.DB
                 sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_value", DbType.Decimal));
                 sqlCmd.Parameters["@altitude_value"].Precision = 18;
                 sqlCmd.Parameters["@altitude_value"].Scale = 4;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@altitude_use_toc", DbType.Boolean));
                 sqlCmd.Parameters.Add(new SQLiteParameter("@densitytype", DbType.Int32));
-                sqlCmd.Parameters.Add(new SQLiteParameter("@tds_unit_id", DbType.Int32));
-                sqlCmd.Parameters.Add(new SQLiteParameter("@tds_value", DbType.Decimal));
-                sqlCmd.Parameters["@tds_value"].Precision = 18;
-                sqlCmd.Parameters["@tds_value"].Scale = 1;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@density_value", DbType.Decimal));
+                sqlCmd.Parameters["@density_value"].Precision = 18;
+                sqlCmd.Parameters["@density_value"].Scale = 4;
+                sqlCmd.Parameters.Add(new SQLiteParameter("@use_diver_hub_barocomp", DbType.Boolean));
 
                 sqlCmd.Prepare();
 
@@ -199,9 +225,10 @@ namespace DiverOffice.DB
                 sqlCmd.Parameters["@latitude_value"].Value = latitude_value;
                 sqlCmd.Parameters["@altitude_unit_id"].Value = altitude_unit_id;
                 sqlCmd.Parameters["@altitude_value"].Value = altitude_value;
+                sqlCmd.Parameters["@altitude_use_toc"].Value = altitudeUseToc;
                 sqlCmd.Parameters["@densitytype"].Value = densityType;
-                sqlCmd.Parameters["@tds_unit_id"].Value = tds_unit_id;
-                sqlCmd.Parameters["@tds_value"].Value = tds_value;
+                sqlCmd.Parameters["@density_value"].Value = densityValue;
+                sqlCmd.Parameters["@use_diver_hub_barocomp"].Value = useDiverHubBaroComp;
 
                 sqlCmd.ExecuteNonQuery();
                 sqlCmd.Parameters.Clear();
