@@ -2,7 +2,8 @@ namespace ZenraTor.Units.UnitMatrix
 {
     public class Conductivity
     {
-        public enum UnitName { NULL, MilliSiemensPerCentimeter, MicroSiemensPerCentimeter, SiemensPerMeter };
+        public enum UnitName { NULL, MilliSiemensPerCentimeter, MicroSiemensPerCentimeter, SiemensPerMeter,
+            mScm = MilliSiemensPerCentimeter, µScm = MicroSiemensPerCentimeter, Sm = SiemensPerMeter };
         public static double GetConvert(double nValue, UnitName eUnitNameFrom, UnitName eUnitNameTo)
         {
             double nFrom = GetMultiplier(eUnitNameFrom);

@@ -16,8 +16,9 @@ namespace ZenraTor.Units.UnitMatrix
             Meter3_Minute,
             Feet3_Minute,
             Gallon_Minute,
-            Gallon_Day
-
+            Gallon_Day,
+            M3 = Meter3, M3d = Meter3_Day, FT3d = Feet3_Day, M3s = Meter3_Second, FT3s = Feet3_Second, LPD = Liter_Day, LPM = Liter_Minute, LPS = Liter_Second,
+            M3min = Meter3_Minute, FT3min = Feet3_Minute, GPM = Gallon_Minute, GPD = Gallon_Day
         };
         public static double GetConvert(double nValue, UnitName eUnitNameFrom, UnitName eUnitNameTo)
         {
@@ -41,13 +42,13 @@ namespace ZenraTor.Units.UnitMatrix
                 1.0,
                 0.04166666667,
                 0.02831684659,
-                2446.575546,
                 86400,
-                1000,
-                0.6944444,
-                0.01157407,
-                0.00069444444,
-                0.02452407,
+                2446.575546,
+                0.001,
+                1.44,
+                86.4,
+                1440,
+                40.77625909,
                 5.450035243,
                 0.003784746697
             };

@@ -2,7 +2,8 @@ namespace ZenraTor.Units.UnitMatrix
 {
     public class Length
     {
-        public enum UnitName { NULL, Meter, Centimeter, Decimeter, Millimeter, Feet, Inch, Mile, Kilometer };
+        public enum UnitName { NULL, Meter, Centimeter, Decimeter, Millimeter, Feet, Inch, Mile, Kilometer,
+            M = Meter, CM = Centimeter, DM = Decimeter, mm = Millimeter, ft = Feet, In = Inch, mi = Mile, km = Kilometer };
         public static double GetConvert(double nValue, UnitName eUnitNameFrom, UnitName eUnitNameTo)
         {
             double nFrom = GetMultiplier(eUnitNameFrom);

@@ -4,7 +4,9 @@ namespace ZenraTor.Units.UnitMatrix
 {
     public class Pressure
     {
-        public enum UnitName { NULL, Meter, Centimeter,Decimeter, Millimeter, Feet, Inch, Bar, MilliBar, Pascal ,KiloPascal , HectoPascal , PoundPerSquareInch , PoundPerSquareFeet , TonPerSquareFeet , Atmosphere , InchHg, MillimeterHg };
+        public enum UnitName { NULL, Meter, Centimeter,Decimeter, Millimeter, Feet, Inch, Bar, MilliBar, Pascal ,KiloPascal , HectoPascal , PoundPerSquareInch , PoundPerSquareFeet , TonPerSquareFeet , Atmosphere , InchHg, MillimeterHg,
+            M = Meter, CM = Centimeter, DM = Decimeter, MM = Millimeter, FT = Feet, In = Inch, bar = Bar, mbar = MilliBar, Pa = Pascal, kPa = KiloPascal, hPa = HectoPascal,
+            psi = PoundPerSquareInch, psf = PoundPerSquareFeet, tsf = TonPerSquareFeet, atm = Atmosphere, inchHg = InchHg, mmHg = MillimeterHg };
         public static double GetConvert(double nValue, UnitName eUnitNameFrom, UnitName eUnitNameTo)
         {
             if (eUnitNameFrom.Equals(eUnitNameTo))
@@ -28,7 +30,7 @@ namespace ZenraTor.Units.UnitMatrix
                 1.0E-3,
                 2.54E-2,
                 0.3048,
-                1.0197162129779282000,
+                10.197162129779282000,
                 1.0197162129779282000E-2,
                 1.0197162129779283000E-4,
                 0.10197162129779283000,

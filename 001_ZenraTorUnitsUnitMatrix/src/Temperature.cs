@@ -2,7 +2,8 @@ namespace ZenraTor.Units.UnitMatrix
 {
     public class Temperature
     {
-        public enum UnitName { NULL, Celcius, Kelvin, Fahrenheit };
+        public enum UnitName { NULL, Celcius, Kelvin, Fahrenheit,
+            C = Celcius, K = Kelvin, F = Fahrenheit };
 
         public static double Celcius2Fahrenheit(double nValue)
         {

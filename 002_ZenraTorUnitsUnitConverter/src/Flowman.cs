@@ -116,7 +116,7 @@ namespace ZenraTor.Units.UnitConverter
 
             if (string.Compare(sUnitName, "ft^3/s", true) == 0)
             {
-                return UnitMatrix.Flowman.UnitName.LPS;
+                return UnitMatrix.Flowman.UnitName.FT3s;
             }
 
             if (string.Compare(sUnitName, "m^3/s", true) == 0)
