@@ -6,6 +6,7 @@ namespace ALTALIX.Diver.Communication
     public enum DxtFrameType : byte
     {
         DiverFrame = 0,
+        Command = DiverFrame,
         AllData = 0x01,
         LastData = 0x02,
         SpecificData = 0x03,

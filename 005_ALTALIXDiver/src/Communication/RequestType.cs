@@ -6,6 +6,7 @@ namespace ALTALIX.Diver.Communication
     public enum RequestType : byte
     {
         Unkown = 0,
+        None = Unkown,
         Set = 1,
         Get = 2,
         System = 3,

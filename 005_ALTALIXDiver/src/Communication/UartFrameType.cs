@@ -6,11 +6,13 @@ namespace ALTALIX.Diver.Communication
     public enum UartFrameType : byte
     {
         Data = 1,
+        DxtFrame = Data,
         HayesCommand = 2,
         HayesResponse = 3,
         DxtIdentification = 4,
         StartWakeUpSession = 5,
         StartCommunication = 6,
-        EndOfAwakeSlot = 7
+        EndOfAwakeSlot = 7,
+        DisconnectDevice = EndOfAwakeSlot
     }
 }

@@ -6,6 +6,7 @@ namespace ALTALIX.Diver.DataFormats
     public enum SampleType
     {
         FixedTime = 'T',
+        NormalSampling = FixedTime,
         EventBased = 'L'
     }
 }

@@ -6,6 +6,7 @@ namespace ALTALIX.Diver.Utilities
     public enum Endianness
     {
         BigEndian = 0,
+        SystemDefault = BigEndian,
         LittleEndian = 1
     }
 }

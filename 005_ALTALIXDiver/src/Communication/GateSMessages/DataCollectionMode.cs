@@ -4,7 +4,9 @@ namespace ALTALIX.Diver.Communication.GateSMessages
     {
         NoData = 0,
         LastData,
-        AllData
+        AllData,
+        NoSamples = NoData,
+        AllSamples = AllData
     }
 
 }
