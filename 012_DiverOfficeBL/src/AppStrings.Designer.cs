@@ -5969,6 +5969,15 @@ namespace DiverOffice.BL {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Attempt to read beyond the end of the payload..
+        /// </summary>
+        public static string msgReadBeyondPayload {
+            get {
+                return ResourceManager.GetString("msgReadBeyondPayload", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to You must select or create a project where the downloaded data will be saved. The application will close after this message..
         /// </summary>
         public static string msgRealTimeDataWasNotSaved {
