@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 
 using DiverField.WpfClient.ViewModels;
+using Message = DiverField.WpfClient.ViewModels.Message;
 
 namespace DiverField.WpfClient
 {

@@ -53,6 +53,23 @@ namespace DiverField.WpfClient.Services
             BluetoothDownloadCompleted?.Invoke(this, e);
         }
 
+        /// <summary>
+        /// Ends a Bluetooth download that gives no data (an empty Diver, or a cancel) with an empty series.
+        /// </summary>
+        private void OnBluetoothDownloadCompletedWithoutData(bool isCancelled)
+        {
+            _downloadContext.DataSeries.Parameters = _downloadContext.DataSeries.Parameters ?? new List<Parameter>();
+            OnBluetoothDownloadCompleted(new BLEDownloadCompletedEventArgs
+            {
+                DownloadResult = new DownloadResult
+                {
+                    DataSeries = _downloadContext.DataSeries,
+                    IsCompleted = !isCancelled,
+                    IsCancelled = isCancelled
+                }
+            });
+        }
+
         public async void DownloadBLE(Logger logger, DownloadContext context, CancellationToken cancellationToken, BLEDeviceMonitor device)
         {
             ReadDataHeaderBLE(device, logger, context, cancellationToken);
@@ -319,6 +336,11 @@ namespace DiverField.WpfClient.Services
             _cancellationToken = cancellationToken;
 
             device.DiverDataDownloaded += DiverDataDownloadHandler;
+            _cancellationToken.Register(() =>
+            {
+                device.DiverDataDownloaded -= DiverDataDownloadHandler;
+                OnBluetoothDownloadCompletedWithoutData(true);
+            });
             device.IsDataDownload = true;
             device.OffSet = _offsetBLE;
             SendCommandForDownload(device, _offsetDataBLE);
@@ -330,7 +352,7 @@ namespace DiverField.WpfClient.Services
             LoggerCommand loggerCommand = new LoggerCommand();
             loggerCommand.Construct("M80", $"{_offsetBLE:X5}");
             int pureDataOffSet = loggerCommand.PureDataOffset;
-            int actualSizeForPureData = Utility.CheckActualSizeForPureData(e.DiverData, loggerCommand.PureDataOffset, loggerCommand.PureDataLength, ref _bDataEnd, ref _bDataOk, _offsetBLE == 0);
+            int actualSizeForPureData = Utility.CheckActualSizeForPureData(e.DiverData, loggerCommand.PureDataOffset, loggerCommand.PureDataLength, out _bDataEnd, out _bDataOk, _offsetBLE == 0);
             byte[] pureBytes = new byte[actualSizeForPureData];
             Array.Copy(e.DiverData, pureDataOffSet, pureBytes, 0, actualSizeForPureData);
             _dataBLE.AddRange(pureBytes);
@@ -603,7 +625,7 @@ namespace DiverField.WpfClient.Services
             LoggerCommand loggerCommand = new LoggerCommand();
             loggerCommand.Construct("M80", $"{_offsetBLE:X5}");
             int pureDataOffSet = loggerCommand.PureDataOffset;
-            int actualSizeForPureData = Utility.CheckActualSizeForPureData(e.HeaderData, loggerCommand.PureDataOffset, loggerCommand.PureDataLength, ref _bDataEnd, ref _bDataOk, _offsetBLE == 0);
+            int actualSizeForPureData = Utility.CheckActualSizeForPureData(e.HeaderData, loggerCommand.PureDataOffset, loggerCommand.PureDataLength, out _bDataEnd, out _bDataOk, _offsetBLE == 0);
             byte[] pureBytes = new byte[actualSizeForPureData];
             Array.Copy(e.HeaderData, pureDataOffSet, pureBytes, 0, actualSizeForPureData);
             if (_offsetBLE == 0)
@@ -612,6 +634,8 @@ namespace DiverField.WpfClient.Services
                 bool empty = loggerDataFile.IsLoggerDataFileEmpty(out _lengthOfDataHeader);
                 if (empty)
                 {
+                    _bLEDeviceMonitor.DiverHeaderDownloaded -= DiverHeaderDownloadHandler;
+                    OnBluetoothDownloadCompletedWithoutData(false);
                     return;
                 }
                 _bufferSizeForRead = (_lengthOfDataHeader + _bleMemoryBlocksize - 1) / _bleMemoryBlocksize * _bleMemoryBlocksize;

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using DiverField.Core.Domain;
 using DiverField.Core.Extensions;
 using DiverField.Core.Services;
-using DiverField.WpfClient.Framework.Extensions;
-using DiverField.WpfClient.Presentation.ViewModels.CurrentProject.MeasurementSeries;
 using DiverOffice.BL;
 
 namespace DiverField.WpfClient.Services
@@ -59,9 +57,17 @@ namespace DiverField.WpfClient.Services
         private Location GetLocation(LocationSaveContext context)
         {
             var location = context.Model.ToLocation();
-            location.CableLength = context.CableLength.GetConvertedUnit(
+            var cableLength = context.CableLength.GetConvertedUnit(
                 _applicationContext.Settings.LengthUnitExportName, context.Model.LocationLengthUnit,
                 ParameterType.L_ReferenceMarkBelowSurface);
+            if (location.UseCalculatedCableLength)
+            {
+                location.CalculatedCableLength = cableLength;
+            }
+            else
+            {
+                location.CableLength = cableLength;
+            }
             return location;
         }
 

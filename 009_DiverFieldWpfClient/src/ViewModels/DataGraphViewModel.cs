@@ -9,7 +9,6 @@ using LiveCharts;
 using LiveCharts.Configurations;
 using LiveCharts.Definitions.Series;
 using LiveCharts.Wpf;
-using DiverField.Core.Classes;
 using DiverField.Core.Domain;
 using DiverField.Core.Extensions;
 using DiverField.WpfClient.Properties;
@@ -157,7 +156,7 @@ namespace DiverField.WpfClient.ViewModels
                 {
                     DateTime = dataPoints[i].ParameterTime ?? DateTime.MinValue,
                     Value = dataPoints[i].ParameterValue.GetConvertedUnit(parameterUnit,
-                        appParameterUnit, parameterType) ?? 0.0m
+                        appParameterUnit, parameterType) ?? 0.0f
                 };
             }
 

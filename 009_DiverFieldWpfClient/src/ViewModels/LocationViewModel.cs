@@ -320,15 +320,15 @@ namespace DiverField.WpfClient.ViewModels
             {
                 switch (ActionDiver)
                 {
-                    case ActionsEnum.Garant:
+                    case ActionsEnum.None:
                         return string.Empty;
-                    case ActionsEnum.Restart:
+                    case ActionsEnum.RestartDiver:
                         return Resources.RestartDiver;
-                    case ActionsEnum.Replace:
+                    case ActionsEnum.ReplaceExistingDiver:
                         return Resources.ReplaceExistingDiver;
-                    case ActionsEnum.Reprogram:
+                    case ActionsEnum.ReprogramExistingDiver:
                         return Resources.ReprogramExistingDiver;
-                    case ActionsEnum.InstallNew:
+                    case ActionsEnum.InstallNewDiver:
                         return Resources.InstallNewDiver;
                     default:
                         return string.Empty;
@@ -558,7 +558,7 @@ namespace DiverField.WpfClient.ViewModels
                 ParameterPressureUnit = pressureUnit,
                 ParameterLengthUnit = (pressureUnit?.ToLower().Replace("h2o", "")),
                 SequenceNumber = GetSequenceNumber(location),
-                ActionDiver = location?.ActionDiver ?? ActionsEnum.Garant,
+                ActionDiver = location?.ActionDiver ?? ActionsEnum.None,
                 ActionDiverCompleted = location?.ActionDiverCompleted ?? false,
                 CompareDiverToBarometricPressure = location?.CompareDiverToBarometricPressure ?? false,
                 FieldActionDiverStatus = location.FieldActionDiverStatus,

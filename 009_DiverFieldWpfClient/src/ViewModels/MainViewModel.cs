@@ -12,6 +12,10 @@ using DiverField.Core.Services;
 using DiverField.WpfClient.Enums;
 using DiverField.WpfClient.Services;
 using NLog;
+using Action = System.Action;
+using Application = System.Windows.Application;
+using Logger = NLog.Logger;
+using LogManager = NLog.LogManager;
 
 namespace DiverField.WpfClient.ViewModels
 {
@@ -102,8 +106,8 @@ namespace DiverField.WpfClient.ViewModels
                 {
                     LoadLocations(SelectedProject.Id).AsResult(); // ASYNC!!!
                     CheckProjectFolderExists(SelectedProject.ProjectFolder);
+                    SetSelectedProject();
                 }
-                SetSelectedProject();
                 NotifyOfPropertyChange(() => IsDiverHubProject);
 
                 _applicationContext.CurrentProject = _selectedProject;
@@ -196,16 +200,16 @@ namespace DiverField.WpfClient.ViewModels
                         FilteredLocations = locations.Where(l => !l.IsProcessed).ToList();
                         break;
                     case MonitoringPointsFilter.Ok:
-                        FilteredLocations = locations.Where(l => l.IsProcessed && string.IsNullOrWhiteSpace(l.ProcessingError) && (!l.ActionDiverCompleted && l.ActionDiver == ActionsEnum.NoAction || l.ActionDiverCompleted)).ToList();
+                        FilteredLocations = locations.Where(l => l.IsProcessed && string.IsNullOrWhiteSpace(l.ProcessingError) && (!l.ActionDiverCompleted && l.ActionDiver == ActionsEnum.None || l.ActionDiverCompleted)).ToList();
                         break;
                     case MonitoringPointsFilter.Error:
-                        FilteredLocations = locations.Where(l => !string.IsNullOrWhiteSpace(l.ProcessingError) || !l.ActionDiverCompleted && l.ActionDiver != ActionsEnum.NoAction && l.FieldActionDiverStatus != null).ToList();
+                        FilteredLocations = locations.Where(l => !string.IsNullOrWhiteSpace(l.ProcessingError) || !l.ActionDiverCompleted && l.ActionDiver != ActionsEnum.None && l.FieldActionDiverStatus != null).ToList();
                         break;
                     case MonitoringPointsFilter.ReplaceExistingDiver:
-                        FilteredLocations = locations.Where(l => l.Location.ActionDiver == ActionsEnum.ReplaceDiver).ToList();
+                        FilteredLocations = locations.Where(l => l.Location.ActionDiver == ActionsEnum.ReplaceExistingDiver).ToList();
                         break;
                     case MonitoringPointsFilter.InstallNewDiver:
-                        FilteredLocations = locations.Where(l => l.Location.ActionDiver == ActionsEnum.AddDiver).ToList();
+                        FilteredLocations = locations.Where(l => l.Location.ActionDiver == ActionsEnum.InstallNewDiver).ToList();
                         break;
                 }
             }
@@ -247,7 +251,7 @@ namespace DiverField.WpfClient.ViewModels
         {
             Log.Info($"Loading locations for project with database ID {projectId}");
 
-            using (_shell.Wait(GetView()))
+            using (_shell.Wait(GetView() as System.Windows.Controls.Control))
             {
                 var locations = await _dbService.GetAllLocationsByProjectId(projectId);
                 Locations = locations.Select(l => LocationViewModel.FromLocation(l, _applicationContext, _projectTimeProvider)).ToList();
@@ -310,7 +314,7 @@ namespace DiverField.WpfClient.ViewModels
         {
             string exportsDir = string.Empty;
 
-            using (_shell.Wait(GetView()))
+            using (_shell.Wait(GetView() as System.Windows.Controls.Control))
             {
                 Log.Info("Exporting the data");
 

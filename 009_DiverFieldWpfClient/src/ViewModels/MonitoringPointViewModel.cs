@@ -28,7 +28,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text;
-using Xceed.Wpf.Toolkit;
 using Timer = System.Threading.Timer;
 using DiverField.Core.Services;
 using DiverField.Core.Extensions;
@@ -617,11 +616,11 @@ namespace DiverField.WpfClient.ViewModels
             {
                 case ActionsEnum.RestartDiver:
                     return "DiverNotRestarted";
-                case ActionsEnum.ReprogramDiver:
+                case ActionsEnum.ReprogramExistingDiver:
                     return "DiverNotReprogrammed";
-                case ActionsEnum.ReplaceDiver:
+                case ActionsEnum.ReplaceExistingDiver:
                     return "DiverNotReplaced";
-                case ActionsEnum.InstallDiver:
+                case ActionsEnum.InstallNewDiver:
                     return "DiverNotInstalled";
             }
 
@@ -639,11 +638,11 @@ namespace DiverField.WpfClient.ViewModels
             {
                 case ActionsEnum.RestartDiver:
                     return "DiverRestarted";
-                case ActionsEnum.ReprogramDiver:
+                case ActionsEnum.ReprogramExistingDiver:
                     return "DiverReprogrammed";
-                case ActionsEnum.ReplaceDiver:
+                case ActionsEnum.ReplaceExistingDiver:
                     return "DiverReplaced";
-                case ActionsEnum.InstallDiver:
+                case ActionsEnum.InstallNewDiver:
                     return "DiverInstalled";
             }
 
@@ -737,7 +736,7 @@ namespace DiverField.WpfClient.ViewModels
         /// with no difference limit and a 5-minute time limit, an 8-minute drift enables it through
         /// the time check alone.
         /// </summary>
-        public bool IsProgramDiver => (_locationViewModel?.ActionDiver == ActionsEnum.NoAction || 
+        public bool IsProgramDiver => (_locationViewModel?.ActionDiver == ActionsEnum.None || 
                                        _locationViewModel?.ActionDiver == ActionsEnum.RestartDiver) &&
                                       !IsDownloading && 
                                       IsDataLoaded && 
@@ -927,11 +926,11 @@ namespace DiverField.WpfClient.ViewModels
         /// </summary>
         public string SaveDataButtonContent =>
             ActionDiverCompleted ? DiverField.WpfClient.Properties.Resources.SaveAndExit : (
-            _locationViewModel?.ActionDiver == ActionsEnum.NoAction ? DiverField.WpfClient.Properties.Resources.SaveAndExit : (
+            _locationViewModel?.ActionDiver == ActionsEnum.None ? DiverField.WpfClient.Properties.Resources.SaveAndExit : (
             _locationViewModel?.ActionDiver == ActionsEnum.RestartDiver ? (IsReadOnly ? DiverField.WpfClient.Properties.Resources.SaveAndExit : DiverField.WpfClient.Properties.Resources.SaveAndRestart) : (
-            _locationViewModel?.ActionDiver == ActionsEnum.ReprogramDiver ? (IsReadOnly ? DiverField.WpfClient.Properties.Resources.SaveAndExit : DiverField.WpfClient.Properties.Resources.SaveAndReprogram) : (
-            _locationViewModel?.ActionDiver == ActionsEnum.ReplaceDiver ? DiverField.WpfClient.Properties.Resources.SaveAndReplace : (
-            _locationViewModel?.ActionDiver == ActionsEnum.InstallDiver ? DiverField.WpfClient.Properties.Resources.SaveAndInstall : DiverField.WpfClient.Properties.Resources.SaveAndExit)))));
+            _locationViewModel?.ActionDiver == ActionsEnum.ReprogramExistingDiver ? (IsReadOnly ? DiverField.WpfClient.Properties.Resources.SaveAndExit : DiverField.WpfClient.Properties.Resources.SaveAndReprogram) : (
+            _locationViewModel?.ActionDiver == ActionsEnum.ReplaceExistingDiver ? DiverField.WpfClient.Properties.Resources.SaveAndReplace : (
+            _locationViewModel?.ActionDiver == ActionsEnum.InstallNewDiver ? DiverField.WpfClient.Properties.Resources.SaveAndInstall : DiverField.WpfClient.Properties.Resources.SaveAndExit)))));
 
         public string SerialNumber
         {
@@ -2122,7 +2121,7 @@ namespace DiverField.WpfClient.ViewModels
                         {
                             switch (_locationViewModel?.ActionDiver)
                             {
-                                case ActionsEnum.NoAction:
+                                case ActionsEnum.None:
                                     _shell.ActivateScreen<MainViewModel>();
                                     break;
                                 case ActionsEnum.RestartDiver:
@@ -2134,13 +2133,13 @@ namespace DiverField.WpfClient.ViewModels
                                     await SyncDiverClock();
                                     _shell.ActivateScreen<MainViewModel>();
                                     break;
-                                case ActionsEnum.ReprogramDiver:
+                                case ActionsEnum.ReprogramExistingDiver:
                                     _shell.ActivateScreen<ProgramDiverViewModel>();
                                     break;
-                                case ActionsEnum.ReplaceDiver:
+                                case ActionsEnum.ReplaceExistingDiver:
                                     _shell.ActivateScreen<ProgramDiverViewModel>();
                                     break;
-                                case ActionsEnum.InstallDiver:
+                                case ActionsEnum.InstallNewDiver:
                                     _shell.ActivateScreen<ProgramDiverViewModel>();
                                     break;
                                 default:

@@ -16,6 +16,7 @@ namespace DiverField.WpfClient.ViewModels
     using Properties;
     using Services;
     using Control = System.Windows.Controls.Control;
+    using Screen = DiverField.WpfClient.Screen;
 
     public class ProgramDiverViewModel : Screen, IDataErrorInfo
     {
@@ -665,7 +666,9 @@ namespace DiverField.WpfClient.ViewModels
         public async Task ProgramDiverFinish()
         {
             await _dbService.UpdateActionDiverCompleted(_locationViewModel.Id, true);
-            await _dbService.UpdateActionDiverStatus(_locationViewModel.Id, "DiverReprogrammed");
+            var actionDiverStatus = _locationViewModel.ActionDiver == ActionsEnum.ReplaceExistingDiver ? "DiverReplaced"
+                : _locationViewModel.ActionDiver == ActionsEnum.InstallNewDiver ? "DiverInstalled" : "DiverReprogrammed";
+            await _dbService.UpdateActionDiverStatus(_locationViewModel.Id, actionDiverStatus);
 
             if (RealTimeTimeId != null)
             {

@@ -9,7 +9,7 @@ using Caliburn.Micro;
 using DiverField.Core.Services;
 using DiverField.WpfClient.Enums;
 using NLog;
-using DiverField.WpfClient.Exceptions;
+using LogManager = NLog.LogManager;
 using DiverField.WpfClient.Properties;
 
 namespace DiverField.WpfClient.ViewModels

@@ -1,15 +1,13 @@
 using Caliburn.Micro;
-using Diver_Office;
 using DiverField.Core;
 using DiverField.Core.Domain;
 using DiverField.WpfClient.Enums;
-using DiverField.WpfClient.Exceptions;
 using NLog;
 using System;
 using DiverField.WpfClient.Extensions;
 using DiverOffice.BL;
 using DiverField.WpfClient.Properties;
-using Diver_Office.Exceptions;
+using LogManager = NLog.LogManager;
 
 namespace DiverField.WpfClient.ViewModels
 {
@@ -34,9 +32,8 @@ namespace DiverField.WpfClient.ViewModels
 
             _applicationContext.CurrentLocation = loc;
 
-            if (!loc.IsProcessed && (loc.ActionDiver == ActionsEnum.Deploy ||
-                                     loc.ActionDiver == ActionsEnum.Recover ||
-                                     loc.ActionDiver == ActionsEnum.Replace))
+            if (!loc.IsProcessed && (loc.ActionDiver == ActionsEnum.InstallNewDiver ||
+                                     loc.ActionDiver == ActionsEnum.ReplaceExistingDiver))
             {
                 _shell.ShowMessage(new Message
                 {

@@ -1,0 +1,10 @@
+namespace DiverField.WpfClient.Views
+{
+    public partial class BluetoothDevicePickerView
+    {
+        public BluetoothDevicePickerView()
+        {
+            InitializeComponent();
+        }
+    }
+}

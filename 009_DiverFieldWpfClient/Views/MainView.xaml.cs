@@ -1,0 +1,10 @@
+namespace DiverField.WpfClient.Views
+{
+    public partial class MainView
+    {
+        public MainView()
+        {
+            InitializeComponent();
+        }
+    }
+}

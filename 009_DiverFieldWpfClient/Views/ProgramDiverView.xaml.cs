@@ -1,0 +1,10 @@
+namespace DiverField.WpfClient.Views
+{
+    public partial class ProgramDiverView
+    {
+        public ProgramDiverView()
+        {
+            InitializeComponent();
+        }
+    }
+}

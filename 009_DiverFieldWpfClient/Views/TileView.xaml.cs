@@ -1,0 +1,10 @@
+namespace DiverField.WpfClient.Views
+{
+    public partial class TileView
+    {
+        public TileView()
+        {
+            InitializeComponent();
+        }
+    }
+}
