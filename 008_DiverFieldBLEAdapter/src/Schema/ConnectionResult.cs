@@ -8,5 +8,8 @@ namespace DiverField.BLEAdapter.Schema
         public bool HasError { get; set; }
         public string ErrorMessage { get; set; }
         public string DemoText { get; set; }
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+        public System.DateTime ConnectedTime { get; set; }
     }
 }

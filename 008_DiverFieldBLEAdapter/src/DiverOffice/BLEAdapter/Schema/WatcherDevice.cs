@@ -11,7 +11,8 @@ namespace DiverOffice.BLEAdapter.Schema
         BluetoothLe,
         BluetoothLePairedOnly,
         BluetoothLeUnpairedOnly,
-        DiverLink
+        DiverLink,
+        All
     }
     public class WatcherDevice
     {
