@@ -253,7 +253,7 @@ namespace DiverOffice.DB
 
                 // Create command for updating location's field action and resetting its status.
                 sqliteCommand.CommandText = "UPDATE Locations SET field_action_diver=@field_action_diver, field_action_diver_status=NULL, " +
-                                            "field_action_diver_completed='0' WHERE location_id=@location_id AND field_action_diver!=@field_action_diver";
+                                            "field_action_diver_completed='0' WHERE location_id=@location_id AND field_action_diver IS NOT @field_action_diver";
 
                 // Prepare parameters for the update command.
                 sqliteCommand.Parameters.Add(new SQLiteParameter("@field_action_diver", DbType.String));

@@ -180,8 +180,8 @@ namespace DiverOffice.DB
         /// </summary>
         public bool DeleteCompensatedDataPontsAndParameter(int dataSeriesID, int compensatedPressureId)
         {
-            bool deleteSuccessful = SqlQuery(String.Format("DELETE FROM DataPoints WHERE parameter_id = {0}", compensatedPressureId));
-            deleteSuccessful = SqlQuery(String.Format("DELETE FROM parameters WHERE parameter_type_id  = {0}", compensatedPressureId)) && deleteSuccessful;
+            bool deleteSuccessful = SqlQuery(String.Format("DELETE FROM DataPoints WHERE data_series_id = {0} AND parameter_id IN (SELECT parameter_id FROM parameters WHERE data_series_id = {0} AND parameter_type_id = {1})", dataSeriesID, compensatedPressureId));
+            deleteSuccessful = SqlQuery(String.Format("DELETE FROM parameters WHERE data_series_id = {0} AND parameter_type_id  = {1}", dataSeriesID, compensatedPressureId)) && deleteSuccessful;
 
             return deleteSuccessful;
         }

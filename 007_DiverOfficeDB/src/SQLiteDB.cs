@@ -13,7 +13,7 @@ namespace DiverOffice.DB
 {
     public partial class SQLiteDB : IDataDB
     {
-        const string srcDBFileName = @"\DRARETOR.db";
+        static readonly string srcDBFileName = Path.DirectorySeparatorChar + "DRARETOR.db";
         readonly string m_fullDBFileName;
 
         static SQLiteDB dataDB;
@@ -56,7 +56,7 @@ namespace DiverOffice.DB
         internal static string DBPath()
         {
             string path = ConfigurationManager.AppSettings["DatabaseFolder"].Trim();
-            string programName = Assembly.GetEntryAssembly().GetName().Name;
+            string programName = Assembly.GetEntryAssembly()?.GetName().Name;
             string databaseFolder;
 
             switch (path)
@@ -491,6 +491,10 @@ namespace DiverOffice.DB
             {
                 return false;
             }
+            catch (PlatformNotSupportedException)
+            {
+                return false;
+            }
         }
         #endregion
 
@@ -509,6 +513,7 @@ namespace DiverOffice.DB
                 {
                     ConnectionString = "Data Source=" + m_fullDBFileName + ";Version=3;foreign keys=true;"
                 };
+                m_sqliteConnection.StateChange += SwitchOnForeignKeys;
                 wasSucessful = true;
             }
             catch (SQLiteException e)
@@ -519,6 +524,20 @@ namespace DiverOffice.DB
             {
                 if (!wasSucessful && m_sqliteConnection != null)
                     m_sqliteConnection.Close();
+            }
+        }
+
+        // System.Data.SQLite 2.0.4 ignores "foreign keys=true" in the connection string: switch the
+        // cascades on each time the connection opens.
+        static void SwitchOnForeignKeys(object sender, StateChangeEventArgs e)
+        {
+            if (e.CurrentState != ConnectionState.Open)
+                return;
+
+            using (SQLiteCommand cmd = ((SQLiteConnection)sender).CreateCommand())
+            {
+                cmd.CommandText = "PRAGMA foreign_keys=ON";
+                cmd.ExecuteNonQuery();
             }
         }
 
@@ -792,7 +811,7 @@ namespace DiverOffice.DB
                 cmd.Parameters.Add(new SQLiteParameter("@cable_length", DbType.Decimal));
                 cmd.Parameters["@cable_length"].Precision = 10;
                 cmd.Parameters["@cable_length"].Scale = 4;
-                cmd.Parameters.Add(new SQLiteParameter("@Diver_manualmeasurement_difference", DbType.Decimal));
+                cmd.Parameters.Add(new SQLiteParameter("@diver_manualmeasurement_difference", DbType.Decimal));
                 cmd.Parameters["@diver_manualmeasurement_difference"].Precision = 10;
                 cmd.Parameters["@diver_manualmeasurement_difference"].Scale = 4;
                 cmd.Parameters.Add(new SQLiteParameter("@is_reference", DbType.Boolean));

@@ -77,7 +77,7 @@ namespace DiverOffice.DB
             string dbpath = ConfigurationManager.AppSettings["DatabaseFolder"].Trim();
             // The folder is named after the entry assembly, e.g. an entry assembly named Foo with
             // "%LOCALAPPDATA%" gives the local application data folder plus "\Foo".
-            string programname = Assembly.GetEntryAssembly().GetName().Name;
+            string programname = Assembly.GetEntryAssembly()?.GetName().Name;
 
             switch (dbpath)
             {
