@@ -40,7 +40,7 @@ namespace DiverField.BLECommunicator
         /// <summary>
         /// Gets the Diver Settings from the Diver Logger via Bluetooth.
         /// </summary>
-        public DiverSettingsResponse DiverSettings { get; private set; }
+        public DiverSettingsResponse DiverSettings { get; private set; } = new DiverSettingsResponse();
 
         /// <summary>
         /// Gets the Diver Settings for making a Baro Link via Bluetooth.
@@ -65,7 +65,7 @@ namespace DiverField.BLECommunicator
         /// <summary>
         /// Gets the Diver connection status from bluetooth.
         /// </summary>
-        public DiverConnectedEventArgs DiverConnectionStatus { get; private set; }
+        public DiverConnectedEventArgs DiverConnectionStatus { get; private set; } = new DiverConnectedEventArgs();
         #endregion
 
         #region Events
@@ -192,6 +192,7 @@ namespace DiverField.BLECommunicator
             {
                 if (_tx_charac != null)
                 {
+                    RemoveValueChangedHandler();
                     await _tx_charac.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
                     _tx_charac.Service?.Dispose();
                     _tx_charac = null;
@@ -361,7 +362,7 @@ namespace DiverField.BLECommunicator
                 {
                     IsConnected = false,
                     DeviceId = _diverLinkDevice.DeviceId,
-                    E1StatusCode = E1StatusCodes.Uninitialized,
+                    E1StatusCode = E1StatusCodes.ErrorResponse,
                 };
                 throw new CommunicationException();
             }
@@ -388,7 +389,7 @@ namespace DiverField.BLECommunicator
         {
             try
             {
-                var result = await characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                var result = await characteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.None);
                 if (result != GattCommunicationStatus.Success)
                 {
                     return new CharacteristicResult()
@@ -477,6 +478,15 @@ namespace DiverField.BLECommunicator
                 _tx_charac.ValueChanged += Charac_ValueChanged;
                 subscribedForNotifications = true;
             }
+        }
+
+        /// <summary>
+        /// Method used to Remove the value changed handler for incoming response.
+        /// </summary>
+        private void RemoveValueChangedHandler()
+        {
+            _tx_charac.ValueChanged -= Charac_ValueChanged;
+            subscribedForNotifications = false;
         }
 
         private void Charac_ValueChanged(GattCharacteristic sender, GattValueChangedEventArgs e)
@@ -820,7 +830,6 @@ namespace DiverField.BLECommunicator
                                 DiverData = dataFromRead,
                                 Command = "M80",
                             };
-                            this._autoResetEvent.Set();
                             this.OnDiverDataDownloaded(diverDataDownloadedEventArgs);
                         }
                         else
@@ -831,7 +840,6 @@ namespace DiverField.BLECommunicator
                                 Command = "M80",
                             };
 
-                            this._autoResetEvent.Set();
                             this.OnHeaderDataDownloaded(diverHeaderDownloadedEventArgs);
                         }
 
@@ -866,7 +874,7 @@ namespace DiverField.BLECommunicator
                         {
                             IsConnected = false,
                             DeviceId = _diverLinkDevice.DeviceId,
-                            E1StatusCode = E1StatusCodes.DiverInDepolyedState,
+                            E1StatusCode = E1StatusCodes.DXTCableNotConnected,
                         };
                     }
                     else if (response == "2")
@@ -876,7 +884,7 @@ namespace DiverField.BLECommunicator
                         {
                             IsConnected = false,
                             DeviceId = _diverLinkDevice.DeviceId,
-                            E1StatusCode = E1StatusCodes.NotResponding,
+                            E1StatusCode = E1StatusCodes.DXTCableConnectedDiverNotConnected,
                         };
                     }
                     else if (response == "3")
@@ -886,7 +894,7 @@ namespace DiverField.BLECommunicator
                         {
                             IsConnected = false,
                             DeviceId = _diverLinkDevice.DeviceId,
-                            E1StatusCode = E1StatusCodes.TagIsBad,
+                            E1StatusCode = E1StatusCodes.DXTCableLeakageCurrent,
                         };
                     }
                     else
@@ -896,7 +904,7 @@ namespace DiverField.BLECommunicator
                         {
                             IsConnected = false,
                             DeviceId = _diverLinkDevice.DeviceId,
-                            E1StatusCode = E1StatusCodes.Uninitialized,
+                            E1StatusCode = E1StatusCodes.ErrorResponse,
                         };
                     }
                 }
@@ -906,7 +914,7 @@ namespace DiverField.BLECommunicator
                     {
                         IsConnected = false,
                         DeviceId = _diverLinkDevice.DeviceId,
-                        E1StatusCode = E1StatusCodes.Uninitialized,
+                        E1StatusCode = E1StatusCodes.ErrorResponse,
                     };
                 }
             }
