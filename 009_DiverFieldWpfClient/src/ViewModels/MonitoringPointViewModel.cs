@@ -1422,7 +1422,7 @@ namespace DiverField.WpfClient.ViewModels
             var e1StatusCode = diverConnectedEventArgs.E1StatusCode;
             Log.Info($"Cannot connect to Diver through Diver-Link: {e1StatusCode}");
 
-            if (e1StatusCode == E1StatusCodes.InvalidCable)
+            if (e1StatusCode == E1StatusCodes.DXTCableNotConnected)
             {
                 _shell.ShowMessage(new Message()
                 {
@@ -1436,7 +1436,7 @@ namespace DiverField.WpfClient.ViewModels
                     }
                 });
             }
-            else if (e1StatusCode == E1StatusCodes.DiverNotConnected)
+            else if (e1StatusCode == E1StatusCodes.DXTCableConnectedDiverNotConnected)
             {
                 _shell.ShowMessage(new Message()
                 {
@@ -1450,7 +1450,7 @@ namespace DiverField.WpfClient.ViewModels
                     }
                 });
             }
-            else if (e1StatusCode == E1StatusCodes.ResponseTimeout)
+            else if (e1StatusCode == E1StatusCodes.DXTCableLeakageCurrent)
             {
                 _shell.ShowMessage(new Message()
                 {
@@ -1464,7 +1464,7 @@ namespace DiverField.WpfClient.ViewModels
                     }
                 });
             }
-            else if (e1StatusCode == E1StatusCodes.ResponseInvalid)
+            else if (e1StatusCode == E1StatusCodes.ErrorResponse)
             {
                 _shell.ShowMessage(new Message()
                 {
