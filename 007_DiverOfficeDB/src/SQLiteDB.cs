@@ -799,7 +799,7 @@ namespace DiverOffice.DB
             {
                 SQLiteCommand cmd = OpenSqliteConnection();
                 cmd.Parameters.Clear();
-                cmd.CommandText = "INSERT INTO Locations(project_id, location, is_baro, baro_location_id, length_unit_id, top_of_casing, cable_length, diver_manualmeasurement_difference, is_reference, water_level_reference_control_limit) VALUES(@project_id, @location, @is_baro, @baro_location_id, @length_unit_id, @top_of_casing, @cable_length, @Diver_manualmeasurement_difference, @is_reference, @water_level_reference_control_limit)";
+                cmd.CommandText = "INSERT INTO Locations(project_id, location, is_baro, baro_location_id, length_unit_id, top_of_casing, cable_length, diver_manualmeasurement_difference, is_reference, water_level_reference_control_limit) VALUES(@project_id, @location, @is_baro, @baro_location_id, @length_unit_id, @top_of_casing, @cable_length, @diver_manualmeasurement_difference, @is_reference, @water_level_reference_control_limit)";
                 cmd.Parameters.Add(new SQLiteParameter("@project_id", DbType.Int32));
                 cmd.Parameters.Add(new SQLiteParameter("@location", DbType.StringFixedLength, 20));
                 cmd.Parameters.Add(new SQLiteParameter("@is_baro", DbType.Boolean));
