@@ -243,7 +243,7 @@ namespace Draretor.CalibrationCertificate
         {
             // Rendering happens only here, so changes to m_document made before this call still
             // appear in the output.
-            m_pdfRenderer = new PdfDocumentRenderer(false);
+            m_pdfRenderer = new PdfDocumentRenderer();
             m_pdfRenderer.Document = m_document;
 
             m_pdfRenderer.RenderDocument();
