@@ -17,7 +17,7 @@ namespace DiverOffice.BL
         /// <summary>
         /// NLog Logger
         /// </summary>
-        private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
         public delegate void DoMigratingDbCeToLite();
         public static event DoMigratingDbCeToLite MigratingDbCeToLite;
 

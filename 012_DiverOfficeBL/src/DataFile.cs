@@ -1,4 +1,3 @@
-using DiverOffice.BL.Helpers;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using ZenraTor.BLL.Calculation.Conversion;
 using ZenraTor.Units.UnitConverter;
 
 namespace DiverOffice.BL

@@ -25,7 +25,9 @@ namespace DiverOffice.BL
     {
         baud9k6 = 9600,
         baud19k2 = 19200,
-        baud115k2 = 115200
+        baud115k2 = 115200,
+        Bd9600 = baud9k6,
+        Bd19200 = baud19k2
     }
 
     public enum ButtonClicked
@@ -76,7 +78,8 @@ namespace DiverOffice.BL
         [StringValue("Conductivity")]
         Normal = 1,
         [StringValue("Spec.cond.")]
-        Special = 2
+        Special = 2,
+        K1 = Normal
     }
 
     public enum DataDownloadMethod
@@ -84,7 +87,8 @@ namespace DiverOffice.BL
         All = 0,
         New = 1,
         Backup = 2,
-        NonCorrupt = 3
+        NonCorrupt = 3,
+        Automatic = 4
     }
 
     public enum DateFormat
@@ -98,6 +102,7 @@ namespace DiverOffice.BL
 
     public enum DensityType
     {
+        NO_COMPENSATION = -1,
         STANDARD = 0,
         CONSTANT = 1,
         TEMPERATURECORRECTED = 2
@@ -121,7 +126,8 @@ namespace DiverOffice.BL
         ALL = 0,
         Approved = 1,
         Unapproved = 2,
-        NULL = 3
+        NULL = 3,
+        None = ALL
     }
 
     public enum ExportFileType
@@ -141,6 +147,7 @@ namespace DiverOffice.BL
 
     public enum GravityType
     {
+        NO_COMPENSATION = -1,
         DEFAULT = 0,
         CALCULATED = 1,
         USERDEFINED = 2
@@ -160,7 +167,11 @@ namespace DiverOffice.BL
         Hour = 0,
         Minute = 1,
         Second = 2,
-        HalfSecond = 3
+        HalfSecond = 3,
+        Hours = Hour,
+        Minutes = Minute,
+        Seconds = Second,
+        Milliseconds = HalfSecond
     }
 
     public enum LoggerStatus
@@ -168,7 +179,47 @@ namespace DiverOffice.BL
         Started = 0,
         Stopped = 1,
         FutureStart = 2,
-        Unknown = 3
+        Unknown = 3,
+        ProgrammedNotCommunicated = 4,
+        InvalidMemory = 5
+    }
+
+    /// <summary>
+    /// Diver type ids (LoggerTypes.logger_type_id, the type number at characters 13-14 of the serial information).
+    /// </summary>
+    public enum LoggerType
+    {
+        M1 = 1,
+        M2 = 2,
+        M3 = 3,
+        M4 = 4,
+        M5 = 5,
+        M6 = 6,
+        M7 = 7,
+        M8 = 8,
+        M9 = 9,
+        M10 = 10,
+        M11 = 11,
+        M12 = 12,
+        M13 = 13,
+        M14 = 14,
+        M15 = 15,
+        M16 = 16,
+        M17 = 17,
+        M18 = 18,
+        M19 = 19,
+        M20 = 20,
+        M21 = 21,
+        M22 = 22,
+        M23 = 23,
+        M24 = 24,
+        eBARO = 52,
+        eMOISTURE = 53,
+        M98 = 98,
+        M99 = 99,
+        DXTT = M18,
+        DXT20 = M20,
+        DXTTL = M22
     }
 
     public enum MergeTimeSeries
@@ -214,7 +265,19 @@ namespace DiverOffice.BL
         AirTemperature = 14,
         EChannel1 = 31,
         EChannel2 = 32,
-        EChannel3 = 33
+        EChannel3 = 33,
+        None = Unknown,
+        Pressure = DiverPressure,
+        AbsolutePressure = DiverPressure,
+        Flow = Flowman,
+        P1P2Level = CompensatedPressure,
+        Level = Length,
+        Depth = Length,
+        DeviceDepth = Length,
+        L_ReferenceMarkBelowSurface = Length,
+        BarometricPressure = BaroPressure,
+        Barometric_Pressure = BaroPressure,
+        AirPressure = BaroPressure
     }
 
     public enum PlotPosition
@@ -280,7 +343,20 @@ namespace DiverOffice.BL
     public enum TypeOfConnectedDevice
     {
         ReadingUnit = 0,
-        DiverGate = 1
+        DiverGate = 1,
+        Diver = ReadingUnit,
+        BLE = 2,
+        WaveNode = 3,
+        DiverHard = 4,
+        UnitSoft = 5
+    }
+
+    /// <summary>
+    /// Diver type ids that select a controller (CalibrationController, CalibrationHistoryController).
+    /// </summary>
+    public enum TypeID
+    {
+        CTD24 = LoggerType.M24
     }
 
     public enum TypeOfReadingUnit

@@ -1,6 +1,4 @@
-using DiverOffice.BL.Export;
 
-using DiverOffice.DB.Objects.DB20;
 
 namespace DiverOffice.BL
 {

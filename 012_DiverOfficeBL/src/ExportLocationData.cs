@@ -61,23 +61,23 @@ namespace DiverOffice.BL
             }
             if (location.UseCalculatedCableLength)
             {
-                double? value = location.CalculatedCableLength;
+                double? value = location.CalculatedCableLength?.Value;
                 nullable = (value.HasValue ? new double?(value.GetValueOrDefault()) : new double?());
             }
             else
             {
-                double? value2 = location.CableLength;
+                double? value2 = location.CableLength?.Value;
                 nullable = (value2.HasValue ? new double?(value2.GetValueOrDefault()) : new double?());
             }
             csv.WriteField(location.Name);
             csv.WriteField<int?>(location?.DiverFieldSequenceNumber);
             csv.WriteField<double?>(UnitConvertWrapper.ConvertLength(nullable, unitByUnitIdParameterType.ExportName, currentLengthUnit.ExportName));
-            double? nullable1 = location.TopOfCasing;
+            double? nullable1 = location.TopOfCasing?.Value;
             csv.WriteField<double?>(UnitConvertWrapper.ConvertLength(nullable1.HasValue ? new double?(nullable1.GetValueOrDefault()) : new double?(), unitByUnitIdParameterType.ExportName, currentLengthUnit.ExportName));
             csv.WriteField(location.DiverFieldActionDiver.ToString());
             csv.WriteField(location.DiverFieldSampleRate?.ToString());
             csv.WriteField(location.DiverFieldInstructions.ToString());
-            double? value3 = location.DiverFieldMaxManualMeasurementAndDiverDifference;
+            double? value3 = location.DiverFieldMaxManualMeasurementAndDiverDifference?.Value;
             csv.WriteField<double?>(UnitConvertWrapper.ConvertLength(value3.HasValue ? new double?(value3.GetValueOrDefault()) : new double?(), currentLengthUnit2.ExportName, currentLengthUnit.ExportName));
             csv.WriteField<double?>(location?.DiverFieldMaxProjectTimeAndDiverTimeDifference);
             csv.NextRecord();

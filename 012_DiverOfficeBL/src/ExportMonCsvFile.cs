@@ -420,7 +420,7 @@ namespace DiverOffice.BL
                     Location baroLocation = LocationController.GetInstance().GetLocation(dataSeries.Settings.BaroLocationID);
                     LoggerSampleRateUnit baroLocationUnit = LoggerSampleRateUnit.Hour;
                     string baroLocationValue = string.Empty;
-                    bool result = SamplingMethod.GetUnitAndValueFromSampleRate(baroLocation.LoggerSettings.SampleRate, ref baroLocationUnit, ref baroLocationValue);
+                    SamplingMethod.GetUnitAndValueFromSampleRate(baroLocation.LoggerSettings.SampleRate, ref baroLocationUnit, ref baroLocationValue);
                     baroLocationInfo = string.Format(" (Barometer: {0} | Serial number: {1} | Sample Interval: {2} {3})",
                         baroLocation.Name,
                         baroLocation.LoggerSettings.SerialNumber,

@@ -1,6 +1,4 @@
 using System;
-using DiverOffice.BL.Import;
-using DiverOffice.DB.Objects.DB20;
 
 namespace DiverOffice.BL
 {

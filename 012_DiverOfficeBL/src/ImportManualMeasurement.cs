@@ -12,7 +12,6 @@ using Microsoft.VisualBasic.FileIO;
 
 using DiverOffice.DB;
 using DiverOffice.BL;
-using DiverOffice.DB.Objects.DB20;
 
 namespace DiverOffice.BL
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ZenraTor.Units;
+using UnitConverter = ZenraTor.Units.UnitConverter;
 using NLog;
 
 namespace DiverOffice.BL
@@ -588,7 +588,7 @@ namespace DiverOffice.BL
 
         private readonly List<DataFile> m_dataFileList;
 
-        private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
         #endregion
     }
 }

@@ -14,7 +14,7 @@ namespace DiverOffice.BL
 {
     public class KNMI
     {
-        private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
         public enum KnmiDownloadResult
         {

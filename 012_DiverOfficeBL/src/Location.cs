@@ -1,19 +1,39 @@
 using System;
 using System.Data;
 using DiverOffice.DB;
-using ADEL.Lib.Utils;
 
 namespace DiverOffice.BL
 {
     public class Location
     {
         private const int INVALIDLOCATIONID = -1;
+
+        #region Column names of the location list (IDataDB.GetLocationList)
+        public const string COL_LOCATION_ID = "location_id";
+        public const string COL_LOCATION = "location";
+        public const string COL_BARO_LOCATION_ID = "baro_location_id";
+        public const string COL_LENGTH_UNIT_ID = "length_unit_id";
+        public const string COL_IS_BARO = "is_baro";
+        public const string COL_TOP_OF_CASING = "top_of_casing";
+        public const string COL_CABLE_LENGTH = "cable_length";
+        public const string COL_CALCULATED_CABLE_LENGTH = "calculated_cable_length";
+        public const string COL_USE_CALCULATED_CABLE_LENGTH = "use_calculated_cable_length";
+        public const string COL_DIVER_FIELD_MANUALMEASUREMENT_DIFFERENCE = "Diver_manualmeasurement_difference";
+        public const string COL_DIVER_FIELD_SEQUENCE_NUMBER = "field_sequence_number";
+        public const string COL_DIVER_FIELD_SAMPLE_RATE = "field_sample_rate";
+        public const string COL_DIVER_FIELD_SAMPLE_MODE = "field_sample_mode";
+        public const string COL_DIVER_FIELD_ACTION_DIVER = "field_action_diver";
+        public const string COL_DIVER_FIELD_UNIT_ID = "field_length_unit_id";
+        public const string COL_DIVER_FIELD_MAXIMUM_OFFSET_TIME = "field_max_project_time_and_diver_time_difference";
+        public const string COL_DIVER_FIELD_INSTRUCTIONS = "field_instructions";
+        public const string COL_DIVER_FIELD_NOTES = "field_notes";
+        #endregion
         private int? m_baroLocationID;
         private string m_name;
         private ValueUnit m_calculated_cableLength = null;                
 
         #region Attributes
-        private ApplicationUnitController applicationUnitController;
+        private ApplicationUnitController applicationUnitController => ApplicationUnitController.GetInstance();
         #endregion
 
         #region init

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using DiverOffice.Common.DataStructures;
 using DiverOffice.DB;
 
 namespace DiverOffice.BL

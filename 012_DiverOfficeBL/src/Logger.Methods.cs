@@ -1,4 +1,3 @@
-using Draretor.DiverOffice.DB;
 using Draretor.DiverOffice.License;
 
 namespace DiverOffice.BL

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using Draretor.DiverOffice.DB;
 using Draretor.DiverOffice.License;
 
 namespace DiverOffice.BL

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Draretor.DiverOffice.DB;
 using Draretor.DiverOffice.License;
 
 namespace DiverOffice.BL

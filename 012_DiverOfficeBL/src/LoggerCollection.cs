@@ -9,6 +9,7 @@ namespace DiverOffice.BL
         private readonly IDataDB m_db;
         public LoggerCollection()
         {
+            m_db = DataDBController.GetInstance().IDataDB;
         }
         public bool AddLogger(LoggerUnchangeableInformation logger, out int nLoggerID)
         {

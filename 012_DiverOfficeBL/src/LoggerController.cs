@@ -7,7 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
-using ZenraTor.Units;
+using UnitConverter = ZenraTor.Units.UnitConverter;
 
 namespace DiverOffice.BL
 {
@@ -377,7 +377,7 @@ namespace DiverOffice.BL
 				dataSeriesSettingInDatFile.Location = GetSpecialLocationName(out var hasSpecialLocationName, dataSeriesSettingInDatFile.Location, downloadDataMethod);
 				if (string.IsNullOrEmpty(paramFileName) || lastSuccesfullBlock == 0)
 				{
-					paramFileName = instance.GetExportFileName(dataSeriesSettingInDatFile.Location, m_logger.SerialNumber, withPath: false);
+					paramFileName = instance.GetExportFileName(dataSeriesSettingInDatFile.Location, m_logger.SerialNumber, CompStatus: false);
 				}
 				dataSeriesSettingInDatFile.CheckTypeIdInSerialInformation(m_logger.TypeID);
 				LoggerUnchangeableInformation loggerUnchangeableInformation = new LoggerUnchangeableInformation(dataSeriesSettingInDatFile.SerialInformation);
@@ -674,7 +674,7 @@ namespace DiverOffice.BL
 		{
 			if (string.IsNullOrEmpty(exportDatFile.Filename))
 			{
-				string exportFileName = projectController.GetExportFileName(dataSeriesSettings.Location, m_logger.SerialNumber, withPath: false);
+				string exportFileName = projectController.GetExportFileName(dataSeriesSettings.Location, m_logger.SerialNumber, CompStatus: false);
 				if (!File.Exists(exportFileName))
 				{
 					exportFileName = exportDatFile.ExportFileBegin(projectController.GetExportFolderName(), exportFileName);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using CsvHelper;
 using System.Linq.Expressions;
-using System.Data.SqlServerCe;
 using System.Data;
 using DiverOffice.DB;
 using NLog;

@@ -861,7 +861,7 @@ namespace DiverOffice.BL
         this.conn.SendAndReceive(this.cmd.ConstructedCommand, this.cmd.ExpectedDataLength, out byteReceivedData);
 				byteReceivedData = byteReceivedData.Substring(this.cmd.PureDataOffset, this.cmd.PureDataLength);
 				typeID = Convert.ToInt32(byteReceivedData.Substring(0, 2), 10);
-				if (this.conn.GetConnectedDevice() == TypeOfConnectedDevice.DiverGate && conn.GetDxtDiverType() == DXTDiverType.Baro)
+				if (this.conn.GetConnectedDevice() == TypeOfConnectedDevice.DiverGate && conn.GetDxtDiverType() == DxtController.DiverType.Baro)
 				{
 					// Read the memory block at 0x80: "-----" marks a DXT20, "DXT-TEMPERATURE" marks a DXT temperature logger.
 					if (typeID == 14)

@@ -1,5 +1,5 @@
 using System;
-using ZenraTor.Units;
+using UnitConverter = ZenraTor.Units.UnitConverter;
 namespace DiverOffice.BL
 {
     public class LoggerImp12 : LoggerImp

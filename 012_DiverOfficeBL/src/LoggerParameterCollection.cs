@@ -1,11 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
 namespace DiverOffice.BL
 {
-    public class LoggerParameterCollection
+    public class LoggerParameterCollection : IEnumerable<LoggerParameter>
     {
         #region Attributes
 
@@ -120,6 +121,11 @@ namespace DiverOffice.BL
             {
                 yield return item;
             }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         public int GetParameterIdByType(ParameterType parameterType)

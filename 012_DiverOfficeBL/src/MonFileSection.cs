@@ -1,6 +1,5 @@
 using System.Collections;
 using System.IO;
-using DiverOffice.BL.Language;
 
 namespace DiverOffice.BL
 {

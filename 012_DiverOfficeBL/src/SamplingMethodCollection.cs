@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using DiverOffice.BL.Language;
 using DiverOffice.DB;
 
 namespace DiverOffice.BL

@@ -28,7 +28,7 @@ namespace DiverOffice.BL
         private const string DPEXEFILENAME = "DiverPocket.exe";
         private const string ExtraFileName = "\\DPInstalledPath.txt";
 
-        private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
         [DllImport("kernel32", EntryPoint = "LoadLibrary", SetLastError = true)]
         private static extern IntPtr LoadLibrary(string lpFileName);
@@ -827,7 +827,7 @@ namespace DiverOffice.BL
         private static TimeSeriesSychController
             m_timeSeriesSychController = null;
 
-        private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
         public string FullFileName { get; set; } = string.Empty;
 

@@ -13,13 +13,10 @@ using System.Security.AccessControl;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using System.Text;
-using DiverOffice.DB.ProjectDB;
-using OpenNETCF.WindowsCE;
 using System.Management;
 using Microsoft.Win32;
 using System.Threading.Tasks;
 using DiverOffice.BL.CtdUserCalibration;
-using UnitConvertWrapper = IDALib.UnitConvertWrapper;
 using System.Runtime.CompilerServices;
 #pragma warning disable CC0091 // Use static method
 #pragma warning disable CC0022 // Should dispose object

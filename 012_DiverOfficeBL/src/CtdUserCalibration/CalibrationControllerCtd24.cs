@@ -94,11 +94,11 @@ namespace DiverOffice.BL.CtdUserCalibration
             for (int i = 0; i < _calibrationElements.Count; i++)
             {
                 CalibrationSolution solution = _calibrationElements[i].Solution;
-                int index = Utility.SearchArray((int)solution, _calMicroSiemens, calIndex);
-                calIndex = index;
+                int arrayIndex = Utility.SearchArray((int)solution, _calMicroSiemens, calIndex);
+                calIndex = arrayIndex;
                 double value = Utility.LinearInterpolation((int)solution,
-                    _calMicroSiemens[index], _calMicroSiemens[index + 1],
-                    _calUser[index], _calUser[index + 1]);
+                    _calMicroSiemens[arrayIndex], _calMicroSiemens[arrayIndex + 1],
+                    _calUser[arrayIndex], _calUser[arrayIndex + 1]);
                 _calibrationElements[i].Selected = false;
                 _calibrationElements[i].Calculated = false;
                 _calibrationElements[i].CalibrationResultValue = (int)Math.Round(value);
