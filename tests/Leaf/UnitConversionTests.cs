@@ -17,19 +17,18 @@ namespace Tests.Leaf
             Assert.Throws<UnitConvertException>(() => Pressure.Convert(1.0, "bar", "furlong"));
         }
 
-        [Theory]
-        [InlineData("L/s", 86.4)]
-        [InlineData("m^3/s", 86400.0)]
-        [InlineData("ft^3/s", 2446.575546)]
-        [InlineData("L/day", 0.001)]
-        [InlineData("L/min", 1.44)]
-        [InlineData("m^3/min", 1440.0)]
-        [InlineData("ft^3/min", 40.776259)]
-        [InlineData("ft^3/d", 0.028316847)]
-        [InlineData("GPM", 5.450035)]
-        public void FlowmanUnitsConvertToCubicMetresPerDay(string unit, double m3PerDay)
+        [Fact]
+        public void FlowmanUnitsConvertToCubicMetresPerDay()
         {
-            Assert.Equal(m3PerDay, Flowman.Convert(1.0, unit, "m^3/d"), 5);
+            Assert.Equal(86.4, Flowman.Convert(1.0, "L/s", "m^3/d"), 6);
+            Assert.Equal(86400.0, Flowman.Convert(1.0, "m^3/s", "m^3/d"), 6);
+            Assert.Equal(2446.575546, Flowman.Convert(1.0, "ft^3/s", "m^3/d"), 6);
+            Assert.Equal(0.001, Flowman.Convert(1.0, "L/day", "m^3/d"), 6);
+            Assert.Equal(1.44, Flowman.Convert(1.0, "L/min", "m^3/d"), 6);
+            Assert.Equal(1440.0, Flowman.Convert(1.0, "m^3/min", "m^3/d"), 6);
+            Assert.Equal(40.776259, Flowman.Convert(1.0, "ft^3/min", "m^3/d"), 6);
+            Assert.Equal(0.028317, Flowman.Convert(1.0, "ft^3/d", "m^3/d"), 6);
+            Assert.Equal(5.450035, Flowman.Convert(1.0, "GPM", "m^3/d"), 6);
         }
 
         [Fact]
