@@ -65,6 +65,12 @@ namespace DiverOffice.BL
         PartiallyCompensated = 3
     }
 
+    public enum CompensationType
+    {
+        Auto,
+        Semi
+    }
+
     public enum ConductivityRange
     {
         Thirty = 0,
@@ -119,6 +125,28 @@ namespace DiverOffice.BL
         field_instructions = 6,
         maxdifferencemanualmeasurementdiver = 7,
         field_max_project_time_and_diver_time_difference = 8
+    }
+
+    // Instrument type ids (LoggerTypes.logger_type_id) named in the MON export
+    public enum DiverType
+    {
+        RainDiver = 6,
+        DdiverAlt = 7,
+        CtdDiverK8 = 9,
+        TdDiverZ8 = 10,
+        TdDiverK8 = 12,
+        FlowManDiver = 13,
+        MiniDiverUS = 14,
+        MicroDiver = 15,
+        CeraDiver = 16,
+        CTDDiver = 17,
+        BaroDiver = 18,
+        TDDiver = 19,
+        Baro = 20,
+        Diver = 21,
+        LinkBaro = 23,
+        ExternalBaro1ch = 98,
+        ExternalBaro2ch = 99
     }
 
     public enum EnumExportApprovedData

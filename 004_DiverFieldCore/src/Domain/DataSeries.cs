@@ -73,7 +73,7 @@ namespace DiverField.Core.Domain
         public bool ShowLegend { get; set; }
 
         [Column("logger_data")]
-        public object LoggerData { get; set; }
+        public byte[] LoggerData { get; set; }
 
         [Column("data_length")]
         public int DataLength { get; set; }

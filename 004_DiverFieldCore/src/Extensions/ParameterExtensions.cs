@@ -3,6 +3,7 @@ using DiverOffice.BL;
 using System.Collections.Generic;
 using System.Linq;
 using ParameterType = DiverOffice.BL.ParameterType;
+using Parameter = DiverField.Core.Domain.Parameter;
 
 namespace DiverField.Core.Extensions
 {

@@ -12,7 +12,7 @@ namespace DiverField.Core.Repositories
                 .FirstAsync();
             var pressureUnit = await ConnectionAsync.GetAsync<PressureUnit>(application.PressureUnitId);
             var temperatureUnit = await ConnectionAsync.GetAsync<TemperatureUnit>(application.TemperatureUnitId);
-            var conductivityUnit = await ConnectionAsync.GetAsync<ConductivityUnit>(application.ConductivityUnitId.GetValueOrDefault());
+            var conductivityUnit = await ConnectionAsync.GetAsync<ConductivityUnit>(application.ConductivityUnitId.GetValueOrDefault(1));
             var lengthUnit = await ConnectionAsync.GetAsync<LengthUnit>(application.LengthUnitId);
             var paramTypes = await ConnectionAsync.Table<ParameterType>().ToListAsync();
             var language = await ConnectionAsync.GetAsync<Language>(application.LanguageId.GetValueOrDefault(1));
@@ -22,7 +22,7 @@ namespace DiverField.Core.Repositories
                 DatabaseVersion = application.DatabaseVersion,
                 PressureUnitId = application.PressureUnitId,
                 TemperatureUnitId = application.TemperatureUnitId,
-                ConductivityUnitId = application.ConductivityUnitId.GetValueOrDefault(),
+                ConductivityUnitId = application.ConductivityUnitId.GetValueOrDefault(1),
                 LengthUnitId = application.LengthUnitId,
                 Language = language.Extension,
                 ChartTitleId1 = application.ChartTitleId1,

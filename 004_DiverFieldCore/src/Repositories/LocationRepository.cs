@@ -10,6 +10,13 @@ using System.Threading.Tasks;
 using SQLite.Net;
 using SQLiteNetExtensions.Extensions;
 using SQLiteNetExtensionsAsync.Extensions;
+using DataSeries = DiverField.Core.Domain.DataSeries;
+using Location = DiverField.Core.Domain.Location;
+using LocationLoggerSettings = DiverField.Core.Domain.LocationLoggerSettings;
+using Logger = DiverField.Core.Domain.Logger;
+using ManualMeasurement = DiverField.Core.Domain.ManualMeasurement;
+using Parameter = DiverField.Core.Domain.Parameter;
+using Project = DiverField.Core.Domain.Project;
 
 namespace DiverField.Core.Repositories
 {
@@ -20,7 +27,7 @@ namespace DiverField.Core.Repositories
             var locationColumns =
                 "location_id,location,use_calculated_cable_length,calculated_cable_length,cable_length,diver_manualmeasurement_difference,field_sample_rate,field_action_diver,field_action_diver_completed,field_max_project_time_and_diver_time_difference,field_compare_diver_to_barometric_pressure,field_instructions,field_notes,field_sequence_number,field_action_diver_status";
             var manualMeasurementColumns = "measurement_id,location_id,date_time";
-            var dataSeriesColumns = "fieldWorkIsDone";
+            var dataSeriesColumns = "location_id,fieldWorkIsDone";
             var realTimeTimeColumns = "manual_measurement_id,processing_error,is_processed,project_time";
 
             var locations = await ConnectionAsync.QueryAsync<Location>(
@@ -162,14 +169,14 @@ namespace DiverField.Core.Repositories
             {
                var dbLogger = new Logger
                 {
-                    LoggerTypeId = location.LocationLoggerSettings.LoggerId,
+                    LoggerTypeId = location.Logger?.LoggerTypeId ?? 0,
                     SerialNumber = location.Logger?.SerialNumber
                 };
                 var loggerId = GetLoggerId(connection, dbLogger);
+                location.LocationLoggerSettings.LoggerId = loggerId;
                 if (location.LocationLoggerSettings.Id.Equals(0))
                 {
                     location.LocationLoggerSettings.LocationId = location.Id;
-                    location.LocationLoggerSettings.LoggerId = loggerId;
                     connection.Insert(location.LocationLoggerSettings);
                 }
                 else
@@ -187,11 +194,11 @@ namespace DiverField.Core.Repositories
 
             var parameters = ds.Parameters;
             ds.LoggerId = GetLoggerId(connection, ds.Logger);
+            location.LocationLoggerSettings.LoggerId = ds.LoggerId;
 
             if (location.LocationLoggerSettings.Id.Equals(0))
             {
                 location.LocationLoggerSettings.LocationId = location.Id;
-                location.LocationLoggerSettings.LoggerId = ds.LoggerId;
                 connection.Insert(location.LocationLoggerSettings);
             }
             else

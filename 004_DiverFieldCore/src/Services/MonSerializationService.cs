@@ -6,6 +6,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using DataSeries = DiverField.Core.Domain.DataSeries;
+using Location = DiverField.Core.Domain.Location;
+using Logger = DiverOffice.BL.Logger;
+using Parameter = DiverField.Core.Domain.Parameter;
+using ParameterType = DiverOffice.BL.ParameterType;
+using Project = DiverField.Core.Domain.Project;
 
 namespace DiverField.Core.Services
 {
@@ -234,9 +240,8 @@ namespace DiverField.Core.Services
                     ParameterType parameterType = Logger.GetParameterType(_logger.TypeID, iChannel);
                     if (_mDataSeries != null)
                     {
-                        int id = _mDataSeries.Parameters.GetParameterIdByType(parameterType);
-                        Parameter parameter = _mDataSeries.Parameters[id];
-                        eachDataPoint = _mDataSeries.Parameters[id].DataPoints[timeDataIndex];
+                        Parameter parameter = _mDataSeries.Parameters.GetParameterByType(parameterType);
+                        eachDataPoint = parameter.DataPoints[timeDataIndex];
                         dataPoints += DataSeparator + ConvertRecordForSelectedExportType(parameter, eachDataPoint.ParameterValue.Value);
                     }
 
@@ -451,6 +456,11 @@ namespace DiverField.Core.Services
                 case (int)DiverType.Diver:
                     {
                         sLoggerType = "TD-Diver=21";
+                        break;
+                    }
+                case (int)DiverType.LinkBaro:
+                    {
+                        sLoggerType = "Link-Baro=23";
                         break;
                     }
                 case (int)DiverType.ExternalBaro1ch:

@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using ParameterType = DiverOffice.BL.ParameterType;
+using Project = DiverField.Core.Domain.Project;
 
 namespace DiverField.Core.Services
 {
