@@ -36,7 +36,7 @@ namespace DiverOffice.DB
         /// <summary>
         /// Database file name, relative to the database folder
         /// </summary>
-        private const String srcDBFileName = @"\WHI.sdf";
+        private static readonly String srcDBFileName = Path.DirectorySeparatorChar + "WHI.sdf";
 
         /// <summary>
         /// SSCE database path
