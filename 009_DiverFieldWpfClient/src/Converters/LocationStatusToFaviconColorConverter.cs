@@ -3,6 +3,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using Application = System.Windows.Application;
 
 namespace DiverField.WpfClient.Converters
 {

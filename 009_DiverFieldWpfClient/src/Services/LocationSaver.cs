@@ -4,6 +4,9 @@ using DiverField.Core.Domain;
 using DiverField.Core.Extensions;
 using DiverField.Core.Services;
 using DiverOffice.BL;
+using DataFile = DiverField.Core.Domain.DataFile;
+using Location = DiverField.Core.Domain.Location;
+using ParameterType = DiverOffice.BL.ParameterType;
 
 namespace DiverField.WpfClient.Services
 {

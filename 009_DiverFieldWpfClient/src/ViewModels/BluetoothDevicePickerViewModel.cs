@@ -240,6 +240,7 @@ namespace DiverField.WpfClient.ViewModels
             SelectedDiverLinkId = String.Empty;
             SelectedDiverLinkName = String.Empty;
             _shell.ActivateScreen<MainViewModel>();
+            TryClose();
             if (_bleDeviceMonitor.IsConnected)
             {
                 await _bleDeviceMonitor.DisconnectAsync();

@@ -12,6 +12,8 @@ using LiveCharts.Wpf;
 using DiverField.Core.Domain;
 using DiverField.Core.Extensions;
 using DiverField.WpfClient.Properties;
+using Application = System.Windows.Application;
+using ParameterType = DiverOffice.BL.ParameterType;
 
 namespace DiverField.WpfClient.ViewModels
 {

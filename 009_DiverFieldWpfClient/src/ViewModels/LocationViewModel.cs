@@ -7,6 +7,8 @@ using DiverField.Core.Extensions;
 using DiverField.WpfClient.Properties;
 using DiverField.WpfClient.Services;
 using DiverOffice.BL;
+using Location = DiverField.Core.Domain.Location;
+using ParameterType = DiverOffice.BL.ParameterType;
 
 namespace DiverField.WpfClient.ViewModels
 {

@@ -36,6 +36,11 @@ using System.Text.RegularExpressions;
 using DateTime = System.DateTime;
 using Logger = DiverOffice.BL.Logger;
 using Parameter = DiverField.Core.Domain.Parameter;
+using Application = System.Windows.Application;
+using DataSeries = DiverField.Core.Domain.DataSeries;
+using LocationLoggerSettings = DiverField.Core.Domain.LocationLoggerSettings;
+using ManualMeasurement = DiverField.Core.Domain.ManualMeasurement;
+using ParameterType = DiverOffice.BL.ParameterType;
 
 namespace DiverField.WpfClient.ViewModels
 {

@@ -17,6 +17,9 @@ namespace DiverField.WpfClient.ViewModels
     using Services;
     using Control = System.Windows.Controls.Control;
     using Screen = DiverField.WpfClient.Screen;
+    using Location = DiverField.Core.Domain.Location;
+    using LocationLoggerSettings = DiverField.Core.Domain.LocationLoggerSettings;
+    using Logger = DiverOffice.BL.Logger;
 
     public class ProgramDiverViewModel : Screen, IDataErrorInfo
     {
