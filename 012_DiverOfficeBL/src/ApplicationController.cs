@@ -30,7 +30,7 @@ namespace DiverOffice.BL
         private ApplicationController()
         {
             
-            var a = Assembly.GetEntryAssembly();
+            var a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             VersionNumber = a.GetName().Version.ToString();
 
             var at = a.GetCustomAttribute<AssemblyProductAttribute>();
@@ -151,7 +151,7 @@ namespace DiverOffice.BL
 
         public static string GetApplicationDataPath()
         {
-            string erroll = Assembly.GetEntryAssembly().GetName().Name;
+            string erroll = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name;
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), erroll);
         }
 

@@ -898,29 +898,36 @@ namespace DiverOffice.BL
 
         public static void CreateFolder(string ApplicationFolderPath)
         {
-            //Allow everyone to modify
-            var securityIdentifier = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
-
             //Create project folder
 
             var directoryInfo = Directory.CreateDirectory(ApplicationFolderPath);
 
-            // Retrieving the security settings for the directory.
-            var directorySecurity = directoryInfo.GetAccessControl();
-            //Creating access rule for Modify
-            AccessRule rule = new FileSystemAccessRule(securityIdentifier, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
-            // Adding the current account to the access rule for the current directory.
-            directorySecurity.ModifyAccessRule(AccessControlModification.Add, rule, out var objRes);
+            try
+            {
+                //Allow everyone to modify
+                var securityIdentifier = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
 
-            // Setting the newly created security settings.
-            directoryInfo.SetAccessControl(directorySecurity);
+                // Retrieving the security settings for the directory.
+                var directorySecurity = directoryInfo.GetAccessControl();
+                //Creating access rule for Modify
+                AccessRule rule = new FileSystemAccessRule(securityIdentifier, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+                // Adding the current account to the access rule for the current directory.
+                directorySecurity.ModifyAccessRule(AccessControlModification.Add, rule, out var objRes);
+
+                // Setting the newly created security settings.
+                directoryInfo.SetAccessControl(directorySecurity);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No access control lists on this platform (Mono): the folder keeps the permissions it was created with.
+            }
         }
 
         public static string GetFolderFromConfigFile(string typeOfFolder)
         {
             string folderPath = ConfigurationManager.AppSettings[typeOfFolder];
 
-            var name = Assembly.GetEntryAssembly().GetName().Name;
+            var name = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Name;
 
             if (folderPath != null)
             {

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using DiverOffice.BL;
+using Xunit;
+
+namespace Tests.BL
+{
+    public class BusinessLogicTests
+    {
+        // Unit ids of the seeded unit tables: length 4 = ft, pressure 3 = m(H2O), temperature 2 = °F,
+        // conductivity 2 = µS/cm, altitude 1 = m.
+        [Fact]
+        public void UnitConvertWrapperConvertsBetweenTheApplicationUnits()
+        {
+            ApplicationUnitController units = ApplicationUnitController.GetInstance();
+            ApplicationUnitSelections current = units.CurrentApplicationUnits;
+            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
+                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
+            try
+            {
+                units.SaveApplicationUnits(4, 3, 2, 2, 1);
+
+                ValueUnit pressure = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(250, "cmH2O", ParameterType.DiverPressure);
+                Assert.Equal("m", pressure.ExportUnit);
+                Assert.Equal(2.5, pressure.Value, 6);
+                Assert.Equal(250, UnitConvertWrapper.ConvertValueUnitFromApplicationUnit(2.5, "cmH2O", ParameterType.CompensatedPressure), 6);
+
+                ValueUnit length = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(new ValueUnit(3.048, "m"), ParameterType.Length);
+                Assert.Equal("ft", length.ExportUnit);
+                Assert.Equal(10.0, length.Value, 4);
+
+                ValueUnit temperature = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(100, "°C", ParameterType.Temperature);
+                Assert.Equal("°F", temperature.ExportUnit);
+                Assert.Equal(212.0, temperature.Value, 6);
+                ValueUnit inCelsius = UnitConvertWrapper.ConvertValueUnitFromApplicationUnit(temperature, "°C", ParameterType.Temperature);
+                Assert.Equal(100.0, inCelsius.Value, 6);
+
+                ValueUnit conductivity = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(1.5, "mS/cm", ParameterType.Conductivity);
+                Assert.Equal("µS/cm", conductivity.ExportUnit);
+                Assert.Equal(1500.0, conductivity.Value, 6);
+            }
+            finally
+            {
+                units.SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
+            }
+        }
+
+        [Fact]
+        public void DataControllerStoresAndReadsBackADataSeries()
+        {
+            int projectId = Tests.DB.TestDatabase.NewProject("BL series");
+            Assert.True(ProjectController.Instance.LoadProject(projectId));
+
+            DateTime start = new DateTime(2024, 3, 1, 12, 0, 0);
+            LoggerParameter pressure = new LoggerParameter("PRESSURE", ParameterType.DiverPressure, 0.0, 1000.0, "cmH2O") { ParameterID = -100 };
+            LoggerParameter temperature = new LoggerParameter("TEMPERATURE", ParameterType.Temperature, -20.0, 100.0, "°C") { ParameterID = -99 };
+            for (int i = 0; i < 3; i++)
+            {
+                pressure.Records.Add(new LoggerRecord(start.AddHours(i), 1000.5 + i, "AB123", false));
+                temperature.Records.Add(new LoggerRecord(start.AddHours(i), 8.25 + i, "AB123", false));
+            }
+
+            DataSeries dataSeries = new DataSeries
+            {
+                LocationInformation = new Location("BL well", false),
+                LoggerBasic = new LoggerUnchangeableInformation("0020 AB123 0219 "),
+                ParameterList = new LoggerParameterCollection(new[] { pressure, temperature }),
+                Settings = new DataSeriesSettings { SampleMode = "T", SampleRate = "00 01:00:00 0", SerialInformation = "0020 AB123 0219 ", InstrumentNumber = "" }
+            };
+
+            DataController dataController = DataController.GetInstance();
+            Assert.True(dataController.SaveNewDataSeriesToDB(ref dataSeries, new LocationLoggerSettings { Status = LoggerStatus.Unknown, FirmwareVersion = "" }));
+            Assert.True(dataSeries.DataSeriesID > 0);
+            Assert.True(dataSeries.ParameterList.All(p => p.HasValidParameterID));
+
+            DataSeries readBack = dataController.GetDataSeries(dataSeries.DataSeriesID);
+
+            Assert.Equal("BL well", readBack.LocationInformation.Name);
+            Assert.Equal("AB123", readBack.LoggerBasic.SerialNumber);
+            Assert.Equal(start, readBack.Settings.StartTime);
+            Assert.Equal(start.AddHours(2), readBack.Settings.EndTime);
+            Assert.Equal(CompensationStatus.Uncompensated, readBack.Settings.CompensationStatusID);
+            Assert.Equal(2, readBack.ParameterList.Count);
+
+            LoggerParameter readPressure = readBack.ParameterList.GetParameterByType(ParameterType.DiverPressure);
+            Assert.Equal("cmH2O", readPressure.OriginalReference.ExportUnit);
+            Assert.Equal(1000.0, readPressure.OriginalRange.Value, 4);
+            Assert.Equal(new[] { 1000.5, 1001.5, 1002.5 }, readPressure.Records.Keys.Select(t => readPressure.Records[t].CurrentValue));
+            Assert.Equal(new[] { start, start.AddHours(1), start.AddHours(2) }, readPressure.Records.Keys);
+            LoggerParameter readTemperature = readBack.ParameterList.GetParameterByType(ParameterType.Temperature);
+            Assert.Equal(10.25, readTemperature.Records[start.AddHours(2)].CurrentValue, 6);
+
+            Assert.Equal(new[] { dataSeries.DataSeriesID }, dataController.GetDataSeriesIdsOnLocation(readBack.LocationInformation.ID));
+        }
+    }
+}
