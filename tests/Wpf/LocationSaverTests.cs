@@ -57,5 +57,31 @@ namespace Tests.Wpf
             Assert.Equal(1050.5, shown.DiverPressure);
             Assert.Equal(1013.25, shown.BarometricPressure);
         }
+
+        [Fact]
+        public async Task SaveStoresAnEditedCalculatedCableLengthInThePointsOwnUnit()
+        {
+            var dbService = Client.NewDbService();
+            int projectId = Client.NewProject("Save cable length");
+            int locationId = Client.NewLocation(projectId, "MP-Cable");
+            // The point keeps its lengths in metres and uses its calculated cable length; the program shows centimetres.
+            Client.Db.UpdateLocationProperty(locationId, false, null, 1, null, 30m, 12m, true, null);
+            var context = await Client.NewContext(dbService, projectId);
+            context.Settings.LengthUnitExportName = "cm";
+            var point = LocationViewModel.FromLocation(await dbService.GetLocationDetails(locationId), context, null);
+            Assert.Equal(1200, point.CableLength.Value, 6);
+
+            point.CableLength = 1250;
+            await new LocationSaver(context, dbService).Save(new LocationSaveContext(point)
+            {
+                CableLength = point.CableLength,
+                LengthUnit = "cm",
+                ProjectTime = DateTime.Now
+            }, true);
+
+            var stored = await dbService.GetLocationDetails(locationId);
+            Assert.Equal(12.5, stored.CalculatedCableLength.Value, 6);
+            Assert.Equal(30, stored.CableLength.Value, 6);
+        }
     }
 }
