@@ -517,7 +517,7 @@ namespace DiverOffice.BL
 
             if (baroCompensationParameters.DensityType == DensityType.CONSTANT)
             {
-                originalDensity = baroCompensationParameters.GravityValue;
+                originalDensity = baroCompensationParameters.DensityValue;
             }
             else if (baroCompensationParameters.DensityType == DensityType.TEMPERATURECORRECTED)
             {

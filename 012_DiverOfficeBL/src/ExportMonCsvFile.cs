@@ -307,7 +307,7 @@ namespace DiverOffice.BL
                     if (currPercent != e.Percent)
                     {
                         e.Percent = currPercent;
-                        Downloading(this, e);
+                        Downloading?.Invoke(this, e);
                     }
                 }
             }
