@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using DiverOffice.BL;
 using Xunit;
@@ -91,6 +94,74 @@ namespace Tests.BL
             Assert.Equal(10.25, readTemperature.Records[start.AddHours(2)].CurrentValue, 6);
 
             Assert.Equal(new[] { dataSeries.DataSeriesID }, dataController.GetDataSeriesIdsOnLocation(readBack.LocationInformation.ID));
+        }
+        [Fact]
+        public void ImportedDatFileIsStoredAsADataSeriesWithItsFile()
+        {
+            int projectId = Tests.DB.TestDatabase.NewProject("BL import");
+            Assert.True(ProjectController.Instance.LoadProject(projectId));
+
+            DateTime start = new DateTime(2024, 5, 2, 6, 0, 0);
+            string path = Path.Combine(Path.GetTempPath(), "WELL-7_import.DAT");
+            File.WriteAllBytes(path, DatFile("WELL-7", "CD456", start, new[] { 1030.5, 1031.0, 1029.8 }, new[] { 8.5, 8.6, 8.7 }));
+
+            ImportingController importer = ImportingController.Instance;
+            importer.ValidateDataFiles(new[] { path });
+            importer.SaveDatAndMonFiles();
+
+            int dataSeriesId = importer.LastDataSerieSaved;
+            Assert.True(dataSeriesId > 0);
+            DataSeries dataSeries = DataController.GetInstance().GetDataSeries(dataSeriesId);
+            Assert.Equal("WELL-7", dataSeries.LocationInformation.Name);
+            Assert.Equal("CD456", dataSeries.LoggerBasic.SerialNumber);
+            Assert.Equal(19, dataSeries.LoggerBasic.TypeID);
+            LoggerParameter pressure = dataSeries.ParameterList.GetParameterByType(ParameterType.DiverPressure);
+            Assert.Equal(new[] { start, start.AddHours(1), start.AddHours(2) }, pressure.Records.Keys);
+            Assert.Equal(new[] { 1030.5, 1031.0, 1029.8 }, pressure.Records.Keys.Select(t => Math.Round(pressure.Records[t].CurrentValue, 3)));
+            LoggerParameter temperature = dataSeries.ParameterList.GetParameterByType(ParameterType.Temperature);
+            Assert.Equal(8.6, temperature.Records[start.AddHours(1)].CurrentValue, 3);
+            Assert.Equal(1L, Tests.DB.TestDatabase.Scalar("SELECT COUNT(*) FROM DataFiles WHERE data_series_id=" + dataSeriesId));
+            File.Delete(path);
+        }
+
+        /// <summary>
+        /// A DAT file of a TD-Diver (type 19; pressure and temperature) sampling every hour: header, 2 bytes per value, end byte 0xFD.
+        /// </summary>
+        private static byte[] DatFile(string location, string serial, DateTime start, double[] pressures, double[] temperatures)
+        {
+            var channels = new[] { ("PRESSURE", 1000.0, "cmH2O", 1000.0), ("TEMPERATURE", -20.0, "°C", 100.0) };
+            var bytes = new List<byte> { 0xFF, 0xFF, 0xFF };
+            bytes.AddRange(Field(location, 20));
+            bytes.AddRange(Field("00" + "10" + " " + serial + " " + "02" + "19" + " ", 16));
+            bytes.AddRange(Field("", 20));
+            foreach (var (name, reference, unit, range) in channels)
+            {
+                bytes.AddRange(Field(name, 20));
+                bytes.AddRange(Field(reference.ToString("0.0##", CultureInfo.InvariantCulture), 10));
+                bytes.AddRange(Field(unit, 6));
+                bytes.AddRange(Field(range.ToString("0.0##", CultureInfo.InvariantCulture), 10));
+                bytes.AddRange(Field("", 38));
+            }
+            bytes.AddRange(Field("00 01 00 00 0", 13));
+            bytes.AddRange(Field("T", 4));
+            bytes.AddRange(Field(start.ToString("ss:mm:HH dd/MM/yy", CultureInfo.InvariantCulture), 19));
+            bytes.AddRange(Field(start.AddHours(pressures.Length - 1).ToString("ss:mm:HH dd/MM/yy", CultureInfo.InvariantCulture), 17));
+            for (int i = 0; i < pressures.Length; i++)
+            {
+                foreach (var (value, channel) in new[] { (pressures[i], channels[0]), (temperatures[i], channels[1]) })
+                {
+                    int step = (int)Math.Round((value - channel.Item2) * 30000 / channel.Item4);
+                    bytes.Add((byte)(step % 250));
+                    bytes.Add((byte)(step / 250));
+                }
+            }
+            bytes.Add(0xFD);
+            return bytes.ToArray();
+        }
+
+        private static IEnumerable<byte> Field(string text, int length)
+        {
+            return text.PadRight(length).Substring(0, length).Select(c => (byte)c);
         }
     }
 }
