@@ -292,7 +292,7 @@ namespace ALTALIX.Diver.Devices
 
                 response = Read();
 
-                if (response != null)
+                if (response != null && response.Length >= 5)
                 {
                     if (response[0] == StartOfBootGuard &&
                         response[4] == EndOfBootGuard &&
