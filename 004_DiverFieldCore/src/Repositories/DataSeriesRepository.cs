@@ -32,7 +32,7 @@ namespace DiverField.Core.Repositories
                     var countOfDataPoints = await ConnectionAsync.Table<DataPoint>()
                         .Where(dp => dp.DataSeriesId.Equals(lastDataSeries.Id)).CountAsync();
                 }
-                var timeFirstSampleLastDownload = lastDataSeries.TimeFirstSampleLastDownload.ToUniversalTime();
+                var timeFirstSampleLastDownload = lastDataSeries.TimeFirstSampleLastDownload;
                 var microTimeStr = timeFirstSampleLastDownload.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 var lastDsPoints = await ConnectionAsync.QueryAsync<DataPoint>(
                     $"SELECT {dpColumns} FROM DataPoints dp " +
