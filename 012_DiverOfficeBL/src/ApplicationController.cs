@@ -214,7 +214,7 @@ namespace DiverOffice.BL
             {
                 nLogger.Error(ex);
             }
-            return new System.Uri("");
+            return null;
         }
 
         public int GetLastProjectID()

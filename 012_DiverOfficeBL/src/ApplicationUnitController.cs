@@ -290,7 +290,7 @@ namespace DiverOffice.BL
                     unit = FlowmanUnits.GetApplicationUnit(unitId);
                     break;
                 case ParameterType.Rain:
-                    unit = Velocity.GetApplicationUnit(unitId);
+                    unit = Velocity?.GetApplicationUnit(unitId);
                     break;
             }
             return unit;

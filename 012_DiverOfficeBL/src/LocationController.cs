@@ -1095,7 +1095,7 @@ namespace DiverOffice.BL
 				{
 					int locationId = location.ID;
 					if( !m_db.UpdateBaroLocationForRegularLocation( locationId, null ) 
-						|| !m_db.RemoveBaroLocationIdFromDefaultBaroCompOption( locationId ) )
+						|| !m_db.UpdateLocationBaroLocationIDToNull( locationId ) )
 					{
 						return false;
 					}

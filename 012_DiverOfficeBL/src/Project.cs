@@ -166,7 +166,7 @@ namespace DiverOffice.BL
 
             this.ExportNITG = project.ExportNITG;
             this.ExportXLSX = project.ExportXLSX;
-            this.ExportColumnsXLSX = project.ExportColumnsXLSX;
+            this.ExportColumnsXLSX = new List<XlsxExportColumn>(project.ExportColumnsXLSX);
 
             this.FileNameFormatID1 = project.FileNameFormatID1;
             this.FileNameFormatID2 = project.FileNameFormatID2;

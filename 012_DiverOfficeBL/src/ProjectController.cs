@@ -279,9 +279,9 @@ namespace DiverOffice.BL
             CheckAndCreateFolderByFolderName(CurrentProject.ProjectFolder);
 
             string exportFolder = CurrentProject.ProjectFolder;
-            if (exportFolder.Substring(exportFolder.Length - 1, 1) != @"\")
+            if (exportFolder.Substring(exportFolder.Length - 1, 1) != Path.DirectorySeparatorChar.ToString())
             {
-                exportFolder = exportFolder + @"\";
+                exportFolder = exportFolder + Path.DirectorySeparatorChar;
             }
 
             return exportFolder;
