@@ -203,6 +203,11 @@ namespace DiverOffice.BL
                     return LoggerStatus.Stopped;
                 }
 
+                if (m_status == "UNKNOWN")
+                {
+                    return LoggerStatus.Unknown;
+                }
+
                 return LoggerStatus.FutureStart;
             }
             set
@@ -1026,7 +1031,7 @@ namespace DiverOffice.BL
         {
             m_loggerImp.ReadPartialDownloadSettings(out startTimeNewData);
 
-            return BitConverter.ToInt32(startTimeNewData, 0) != -1;
+            return startTimeNewData.Length >= 4 && BitConverter.ToInt32(startTimeNewData, 0) != -1;
         }
 
         public void ReadPressureRange()
@@ -1105,7 +1110,7 @@ namespace DiverOffice.BL
 
             MemoryLeft = Convert.ToInt32(remainingCapacity.Trim());
 
-            if (remainingCapacity == "00000" && (Is18DxtBaro()
+            if (MemoryLeft == 0 && (Is18DxtBaro()
                                              || Is22DxtBaro()))
             {
                 GetLoggerData(64, out var data, 256, out var readDataSize, out _);

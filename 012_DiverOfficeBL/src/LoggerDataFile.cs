@@ -286,7 +286,7 @@ namespace DiverOffice.BL
             try
             {
                 var eAddress = 112 + numberOfRecords * 84;
-                var i = FileSize;
+                var i = FileSize - 1;
                 while ((Buffer[i] != 253) && (i >= 0)) i--;
                 if (runMode.ToString().StartsWith("T"))
                 {

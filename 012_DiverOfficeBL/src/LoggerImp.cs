@@ -501,7 +501,8 @@ namespace DiverOffice.BL
 
     public virtual string WritePressureRange(string pressureRange)
 		{
-			return "";
+			// Only the Flowman (13) takes a new range; every other Diver keeps and reports its own.
+			return ReadPressureRange();
 		}
 
     public virtual string WriteAltitude(string strAltitude)

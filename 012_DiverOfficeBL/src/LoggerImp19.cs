@@ -355,7 +355,7 @@ namespace DiverOffice.BL
         public override Baudrate SetBaudRate(Baudrate baudRate, string firmwareVersion)
         {
             //if connected logger is v123 or versions lower than v123 , and the serail baudrate has to be 9600 
-            Double.TryParse(firmwareVersion.Substring(1), out double firmwareVersonNumber);
+            Double.TryParse(firmwareVersion.Substring(1), NumberStyles.Float, CultureInfo.InvariantCulture, out double firmwareVersonNumber);
             if (firmwareVersonNumber < 1.23)
                 return Baudrate.baud9k6;
 
