@@ -40,9 +40,9 @@ namespace DiverOffice.BL
                 if (m_dataSeries.ParameterList.HasCompensatedPressureParameter())
                 {
                     temp += this.DataSeparator;
+                    temp += m_dataSeries.ParameterList[ParameterType.CompensatedPressure].ParameterGUIName;
+                    temp = temp + "[" + m_dataSeries.ParameterList[ParameterType.CompensatedPressure].ReferenceOnGUIUnit.ExportUnit + "]";
                 }
-                temp += m_dataSeries.ParameterList[ParameterType.CompensatedPressure].ParameterGUIName;
-                temp = temp + "[" + m_dataSeries.ParameterList[ParameterType.CompensatedPressure].ReferenceOnGUIUnit.ExportUnit + "]";
             }
 
             foreach (LoggerParameter lp in m_dataSeries.ParameterList)

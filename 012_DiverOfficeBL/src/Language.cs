@@ -56,6 +56,7 @@ namespace DiverOffice.BL
         protected LanguageController()
         {
             m_languageCollection = new LanguageCollection();
+            m_languageCollection.LoadLanguageList();
         }
 
         public Language[] GetAllLanguages

@@ -94,6 +94,15 @@ namespace Tests.BL
             Assert.Equal(10.25, readTemperature.Records[start.AddHours(2)].CurrentValue, 6);
 
             Assert.Equal(new[] { dataSeries.DataSeriesID }, dataController.GetDataSeriesIdsOnLocation(readBack.LocationInformation.ID));
+
+            // Exported as the project chooses (MON and CSV in TestDatabase.NewProject).
+            string folder = Path.Combine(Path.GetTempPath(), "BL export " + dataSeries.DataSeriesID);
+            dataController.ExportDataSeries(dataSeries.DataSeriesID, new ExportSettings(folder));
+            string csv = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "CSV")).Single());
+            Assert.Contains("2024/03/01 14:00:00", csv);
+            Assert.Contains("1002", csv);
+            Assert.Single(Directory.GetFiles(Path.Combine(folder, "MON")));
+            Directory.Delete(folder, true);
         }
         [Fact]
         public void ImportedDatFileIsStoredAsADataSeriesWithItsFile()
