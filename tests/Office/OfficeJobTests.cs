@@ -22,6 +22,25 @@ namespace Tests.Office
             return Convert.ToInt32(Scalar(sql));
         }
 
+        /// <summary>Runs a job with the given application units (ids of length, pressure, temperature, conductivity, altitude),
+        /// then puts back the units the database held.</summary>
+        internal static void WithApplicationUnits(Action job, params int[] ids)
+        {
+            ApplicationUnitController.DisposeInstanceIfExists();
+            ApplicationUnitSelections held = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
+            int[] saved = { held.LengthUnit.UnitID, held.DiverPressureUnit.UnitID, held.TemperatureUnit.UnitID,
+                            held.ConductivityUnit.UnitID, held.AltitudeUnit.UnitID };
+            try
+            {
+                ApplicationUnitController.GetInstance().SaveApplicationUnits(ids[0], ids[1], ids[2], ids[3], ids[4]);
+                job();
+            }
+            finally
+            {
+                ApplicationUnitController.GetInstance().SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
+            }
+        }
+
         [Fact]
         public async Task BusinessLayerStartsOnTheDatabaseAndReadsTheUpdateAndWelcomePages()
         {
@@ -57,16 +76,14 @@ namespace Tests.Office
         [Fact]
         public void UnitsAndLanguageAreChosenAndSaved()
         {
-            ApplicationUnitController units = ApplicationUnitController.GetInstance();
-            ApplicationUnitSelections current = units.CurrentApplicationUnits;
-            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
-                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
-            DataTable lengths = units.LengthUnits.AllUnits;
-            Assert.Equal(new[] { "m", "cm", "mm", "ft", "in" }, lengths.Rows.Cast<DataRow>().Select(r => (string)r["export_name"]));
-            Assert.Equal(AppStrings.appUnitsLengthFeet, lengths.Rows[3][units.LengthUnits.DisplayMemberInDataTable]);
-            Assert.Equal("µS/cm", units.GetUnitByUnitIdParameterType(2, ParameterType.Conductivity).ExportName);
-            try
+            WithApplicationUnits(() =>
             {
+                ApplicationUnitController units = ApplicationUnitController.GetInstance();
+                DataTable lengths = units.LengthUnits.AllUnits;
+                Assert.Equal(new[] { "m", "cm", "mm", "ft", "in" }, lengths.Rows.Cast<DataRow>().Select(r => (string)r["export_name"]));
+                Assert.Equal(AppStrings.appUnitsLengthFeet, lengths.Rows[3][units.LengthUnits.DisplayMemberInDataTable]);
+                Assert.Equal("µS/cm", units.GetUnitByUnitIdParameterType(2, ParameterType.Conductivity).ExportName);
+
                 Assert.True(units.AreApplicationUnitsChanged(4, 3, 2, 2, 1));
                 units.SaveApplicationUnits(4, 3, 2, 2, 1);
                 Assert.False(units.AreApplicationUnitsChanged(4, 3, 2, 2, 1));
@@ -75,22 +92,26 @@ namespace Tests.Office
 
                 // A new controller reads the choice back; the conversions follow it.
                 ApplicationUnitController.DisposeInstanceIfExists();
-                current = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
+                ApplicationUnitSelections current = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
                 Assert.Equal(new[] { "ft", "m", "°F", "µS/cm", "m" }, new[] { current.LengthUnit.ExportName, current.DiverPressureUnit.ExportName,
                     current.TemperatureUnit.ExportName, current.ConductivityUnit.ExportName, current.AltitudeUnit.ExportName });
                 Assert.Equal(10.0, UnitConvertWrapper.ConvertValueUnitToApplicationUnit(304.8, "cm", ParameterType.Length).Value, 6);
-            }
-            finally
-            {
-                ApplicationUnitController.GetInstance().SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
-            }
+            }, 1, 1, 1, 1, 1);
 
+            object language = Scalar("SELECT language_id FROM Application");
             LanguageController languages = LanguageController.GetInstance();
             languages.LoadLanguageList();
             Assert.Contains(languages.GetAllLanguages, l => l.Extension == "zh-CHS");
-            Assert.True(languages.UpdateCurrentLanguage(languages.GetLanguage("Deutsch").Id));
-            Assert.Equal(3, Int("SELECT language_id FROM Application"));
-            Assert.Equal("de", languages.GetCurrentLanguage().Extension);
+            try
+            {
+                Assert.True(languages.UpdateCurrentLanguage(languages.GetLanguage("Deutsch").Id));
+                Assert.Equal(3, Int("SELECT language_id FROM Application"));
+                Assert.Equal("de", languages.GetCurrentLanguage().Extension);
+            }
+            finally
+            {
+                Scalar("UPDATE Application SET language_id=" + (language is DBNull ? "NULL" : language.ToString()));
+            }
         }
 
         [Fact]
@@ -143,97 +164,103 @@ namespace Tests.Office
         [Fact]
         public void MonitoringPointsAndTheirBaroCompensationOptionsAreKept()
         {
-            int projectId = NewProject(Unique("Points"));
-            Assert.True(ProjectController.Instance.LoadProject(projectId));
-            LocationController locations = LocationController.GetInstance();
-            ApplicationUnitSelections units = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
-
-            Location baro = locations.AddNewLocation(new Location("Baro 1", true));
-            BaroCompensationParameters defaults = new BaroCompensationParameters(-1, projectId)
+            WithApplicationUnits(() =>
             {
-                BaroLocationID = baro.ID, GravityType = GravityType.CALCULATED, GravityUnit = units.GravityUnit, GravityValue = 9.81,
-                LatitudeUnit = units.LatitudeUnit, LatitudeValue = 52, AltitudeUnit = units.AltitudeUnit, AltitudeValue = 0, AltitudeUseToc = true,
-                DensityType = DensityType.CONSTANT, DensityUnit = units.DensityUnit, DensityValue = 1001
-            };
-            Assert.True(locations.SaveDefaultBaroCompensationOptions(defaults));
-            Assert.Equal(baro.ID, locations.GetDefaultBaroCompensationOptions(projectId).BaroLocationID);
+                int projectId = NewProject(Unique("Points"));
+                Assert.True(ProjectController.Instance.LoadProject(projectId));
+                LocationController locations = LocationController.GetInstance();
+                ApplicationUnitSelections units = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
 
-            // A new regular point takes the project's default options and barometer.
-            Location well = new Location("Well 1", false) { TopOfCasing = new ValueUnit(12.5, "m"), CableLength = new ValueUnit(30, "m") };
-            well = locations.AddNewLocation(well);
-            Assert.Equal(baro.ID, Int("SELECT baro_location_id FROM Locations WHERE location_id=" + well.ID));
-            Assert.Equal(DensityType.CONSTANT, locations.GetBaroCompensationParameters(well.ID).DensityType);
+                Location baro = locations.AddNewLocation(new Location("Baro 1", true));
+                BaroCompensationParameters defaults = new BaroCompensationParameters(-1, projectId)
+                {
+                    BaroLocationID = baro.ID, GravityType = GravityType.CALCULATED, GravityUnit = units.GravityUnit, GravityValue = 9.81,
+                    LatitudeUnit = units.LatitudeUnit, LatitudeValue = 52, AltitudeUnit = units.AltitudeUnit, AltitudeValue = 0, AltitudeUseToc = true,
+                    DensityType = DensityType.CONSTANT, DensityUnit = units.DensityUnit, DensityValue = 1001
+                };
+                Assert.True(locations.SaveDefaultBaroCompensationOptions(defaults));
+                Assert.Equal(baro.ID, locations.GetDefaultBaroCompensationOptions(projectId).BaroLocationID);
 
-            // The altitude follows the top of casing when the options say so.
-            well.TopOfCasing = new ValueUnit(14, "m");
-            locations.ModifyLocation(well);
-            Assert.Equal(14.0, Convert.ToDouble(Scalar("SELECT top_of_casing FROM Locations WHERE location_id=" + well.ID)));
-            Assert.Equal(14.0, locations.GetBaroCompensationParameters(well.ID).AltitudeValue, 6);
+                // A new regular point takes the project's default options and barometer.
+                Location well = new Location("Well 1", false) { TopOfCasing = new ValueUnit(12.5, "m"), CableLength = new ValueUnit(30, "m") };
+                well = locations.AddNewLocation(well);
+                Assert.Equal(baro.ID, Int("SELECT baro_location_id FROM Locations WHERE location_id=" + well.ID));
+                Assert.Equal(DensityType.CONSTANT, locations.GetBaroCompensationParameters(well.ID).DensityType);
 
-            well.DiverFieldMaxManualMeasurementAndDiverDifference = new ValueUnit(0.05, "m");
-            well.DiverFieldSampleRate = "01M";
-            locations.ModifyDiverFieldSettingsLocation(well);
-            locations.ModifyDiverFieldAction("InstallNewDiver", well.ID);
-            locations.ModifyDiverFieldInstructions("check the cap", well.ID);
-            DataTable sequence = new DataTable();
-            locations.GetListOfLocationSequenceNumbers(projectId, sequence);
-            foreach (DataRow row in sequence.Rows)
-            {
-                row["field_sequence_number"] = Convert.ToInt32(row["location_id"]) == well.ID ? 1 : 2;
-            }
-            locations.UpdateDiverFieldSequenceNumber(sequence);
-            Assert.Equal("01M|InstallNewDiver|check the cap|1", (string)Scalar("SELECT field_sample_rate || '|' || field_action_diver || '|' || " +
-                "field_instructions || '|' || field_sequence_number FROM Locations WHERE location_id=" + well.ID));
+                // The altitude follows the top of casing when the options say so.
+                well.TopOfCasing = new ValueUnit(14, "m");
+                locations.ModifyLocation(well);
+                Assert.Equal(14.0, Convert.ToDouble(Scalar("SELECT top_of_casing FROM Locations WHERE location_id=" + well.ID)));
+                Assert.Equal(14.0, locations.GetBaroCompensationParameters(well.ID).AltitudeValue, 6);
 
-            Db.AddLogger(out int loggerId, 19, "LOC01");
-            LocationLoggerSettings settings = new LocationLoggerSettings { LocationId = well.ID, LoggerId = loggerId, SampleMethod = "T", SampleRate = "01M",
-                PressureRangeValue = 1000, PressureRangeUnit = "cmH2O", FirmwareVersion = "1.23", Status = LoggerStatus.Started, Capacity = 72000 };
-            Assert.Equal("01M", locations.UpdateLocationLoggerSettings(settings, DateTime.Now).SampleRate);
-            Assert.Equal(LoggerStatus.Started, locations.GetLocation(well.ID).LoggerSettings.Status);
+                well.DiverFieldMaxManualMeasurementAndDiverDifference = new ValueUnit(0.05, "m");
+                well.DiverFieldSampleRate = "01M";
+                locations.ModifyDiverFieldSettingsLocation(well);
+                locations.ModifyDiverFieldAction("InstallNewDiver", well.ID);
+                locations.ModifyDiverFieldInstructions("check the cap", well.ID);
+                DataTable sequence = new DataTable();
+                locations.GetListOfLocationSequenceNumbers(projectId, sequence);
+                foreach (DataRow row in sequence.Rows)
+                {
+                    row["field_sequence_number"] = Convert.ToInt32(row["location_id"]) == well.ID ? 1 : 2;
+                }
+                locations.UpdateDiverFieldSequenceNumber(sequence);
+                Assert.Equal("01M|InstallNewDiver|check the cap|1", (string)Scalar("SELECT field_sample_rate || '|' || field_action_diver || '|' || " +
+                    "field_instructions || '|' || field_sequence_number FROM Locations WHERE location_id=" + well.ID));
 
-            baro = locations.GetLocation(baro.ID);
-            baro.IsBaro = false;
-            locations.ModifyLocationFromBaroToRegular(baro);
-            Assert.Equal(0, Int("SELECT is_baro FROM Locations WHERE location_id=" + baro.ID));
-            Assert.Null(locations.GetLocation(well.ID).BaroLocationID);
-            Assert.Equal(DBNull.Value, Scalar("SELECT baro_location_id FROM Locations WHERE location_id=" + well.ID));
-            locations.ModifyLocationFromRegularToBaro(locations.GetLocation(baro.ID));
-            Assert.Equal(1, Int("SELECT is_baro FROM Locations WHERE location_id=" + baro.ID));
+                Db.AddLogger(out int loggerId, 19, "LOC01");
+                LocationLoggerSettings settings = new LocationLoggerSettings { LocationId = well.ID, LoggerId = loggerId, SampleMethod = "T", SampleRate = "01M",
+                    PressureRangeValue = 1000, PressureRangeUnit = "cmH2O", FirmwareVersion = "1.23", Status = LoggerStatus.Started, Capacity = 72000 };
+                Assert.Equal("01M", locations.UpdateLocationLoggerSettings(settings, DateTime.Now).SampleRate);
+                Assert.Equal(LoggerStatus.Started, locations.GetLocation(well.ID).LoggerSettings.Status);
 
-            Assert.True(locations.DeleteLocation(well.ID));
-            Assert.Equal(0, Int("SELECT COUNT(*) FROM Locations WHERE location_id=" + well.ID));
-            Assert.False(locations.DoesLocationNameExist("Well 1"));
+                baro = locations.GetLocation(baro.ID);
+                baro.IsBaro = false;
+                locations.ModifyLocationFromBaroToRegular(baro);
+                Assert.Equal(0, Int("SELECT is_baro FROM Locations WHERE location_id=" + baro.ID));
+                Assert.Null(locations.GetLocation(well.ID).BaroLocationID);
+                Assert.Equal(DBNull.Value, Scalar("SELECT baro_location_id FROM Locations WHERE location_id=" + well.ID));
+                locations.ModifyLocationFromRegularToBaro(locations.GetLocation(baro.ID));
+                Assert.Equal(1, Int("SELECT is_baro FROM Locations WHERE location_id=" + baro.ID));
+
+                Assert.True(locations.DeleteLocation(well.ID));
+                Assert.Equal(0, Int("SELECT COUNT(*) FROM Locations WHERE location_id=" + well.ID));
+                Assert.False(locations.DoesLocationNameExist("Well 1"));
+            }, 1, 1, 1, 1, 1);
         }
 
         [Fact]
         public void ManualMeasurementsAreSavedChangedDefaultedAndDeleted()
         {
-            int projectId = NewProject(Unique("Tape"));
-            int locationId = NewLocation(projectId, "MP-T");
-            ManualMeasurementController measurements = ManualMeasurementController.GetInstance();
+            WithApplicationUnits(() =>
+            {
+                int projectId = NewProject(Unique("Tape"));
+                int locationId = NewLocation(projectId, "MP-T");
+                ManualMeasurementController measurements = ManualMeasurementController.GetInstance();
 
-            DateTime first = new DateTime(2024, 2, 1, 9, 30, 0);
-            Assert.True(measurements.SaveAndEditManualMeasurement(new ManualMeasurement { LocationID = locationId, Value = 1.25m, Date = first, Time = first, LengthUnitID = 1 }));
-            Assert.True(measurements.SaveAndEditManualMeasurement(new ManualMeasurement { LocationID = locationId, Value = 2.5m, Date = first.AddDays(1), Time = first, LengthUnitID = 2 }));
-            Assert.Equal(2, measurements.GetNumberOfManualMeasurements(locationId));
+                DateTime first = new DateTime(2024, 2, 1, 9, 30, 0);
+                Assert.True(measurements.SaveAndEditManualMeasurement(new ManualMeasurement { LocationID = locationId, Value = 1.25m, Date = first, Time = first, LengthUnitID = 1 }));
+                Assert.True(measurements.SaveAndEditManualMeasurement(new ManualMeasurement { LocationID = locationId, Value = 2.5m, Date = first.AddDays(1), Time = first, LengthUnitID = 2 }));
+                Assert.Equal(2, measurements.GetNumberOfManualMeasurements(locationId));
 
-            // Without the licence the last measurement is the default.
-            ManualMeasurement last = measurements.GetDefaultManualMeasurement(locationId);
-            Assert.Equal(2.5m, last.Value);
-            last.Value = 3.75m;
-            Assert.True(measurements.SaveAndEditManualMeasurement(last));
-            Assert.Equal(3.75, Convert.ToDouble(Scalar("SELECT measurement_value FROM ManualMeasurements WHERE measurement_id=" + last.MeasurementID)));
-            Assert.Equal(last.MeasurementID, measurements.ExistsManualMeasurement(first.AddDays(1), locationId));
+                // Without the licence the last measurement is the default.
+                ManualMeasurement last = measurements.GetDefaultManualMeasurement(locationId);
+                Assert.Equal(2.5m, last.Value);
+                last.Value = 3.75m;
+                Assert.True(measurements.SaveAndEditManualMeasurement(last));
+                Assert.Equal(3.75, Convert.ToDouble(Scalar("SELECT measurement_value FROM ManualMeasurements WHERE measurement_id=" + last.MeasurementID)));
+                Assert.Equal(last.MeasurementID, measurements.ExistsManualMeasurement(first.AddDays(1), locationId));
 
-            // Values in the application's length unit (m): 3.75 cm → 0.0375 m.
-            DataTable table = measurements.GetManualMeasurement(locationId);
-            measurements.ConvertValuesToApplicationUnits(table);
-            Assert.Equal(new[] { 1.25, 0.0375 }, table.Rows.Cast<DataRow>().OrderBy(r => (DateTime)r["date_time"]).Select(r => Math.Round(Convert.ToDouble(r["measurement_value"]), 6)));
+                // Values in the application's length unit (m): 3.75 cm → 0.0375 m.
+                DataTable table = measurements.GetManualMeasurement(locationId);
+                measurements.ConvertValuesToApplicationUnits(table);
+                Assert.Equal(new[] { 1.25, 0.0375 }, table.Rows.Cast<DataRow>().OrderBy(r => (DateTime)r["date_time"]).Select(r => Math.Round(Convert.ToDouble(r["measurement_value"]), 6)));
 
-            int firstId = measurements.ExistsManualMeasurement(first, locationId);
-            Assert.True(measurements.DeleteManualMeasurement(firstId, locationId));
-            Assert.Equal(0, Int("SELECT COUNT(*) FROM ManualMeasurements WHERE measurement_id=" + firstId));
-            Assert.True(measurements.HasManualMeasurement(locationId));
+                int firstId = measurements.ExistsManualMeasurement(first, locationId);
+                Assert.True(measurements.DeleteManualMeasurement(firstId, locationId));
+                Assert.Equal(0, Int("SELECT COUNT(*) FROM ManualMeasurements WHERE measurement_id=" + firstId));
+                Assert.True(measurements.HasManualMeasurement(locationId));
+            }, 1, 1, 1, 1, 1);
         }
 
         [Fact]

@@ -111,13 +111,8 @@ namespace Tests.Office
             int locationId = NewLocation(projectId, "MP-U");
             Db.AddManualMeasurement(locationId, 50m, new DateTime(2024, 5, 1), 2);
             Db.SaveBaroCompensationParameters(locationId, 1, 1, 9.81, 1, 52, 1, 30.48, false, 0, 1000, false);
-            ApplicationUnitController units = ApplicationUnitController.GetInstance();
-            ApplicationUnitSelections current = units.CurrentApplicationUnits;
-            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
-                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
-            try
+            WithApplicationUnits(() =>
             {
-                units.SaveApplicationUnits(4, 1, 1, 1, 1);
                 Assert.True(ProjectController.Instance.LoadProject(projectId));
                 BaroCompensationParameters options = LocationController.GetInstance().GetBaroCompensationParameters(locationId);
                 Assert.Equal("ft", options.AltitudeUnit.ExportName);
@@ -135,11 +130,7 @@ namespace Tests.Office
 
                 // No velocity units in the catalogue: a rain parameter has no application unit.
                 Assert.Null(ApplicationUnitController.GetInstance().GetUnitByUnitIdParameterType(1, ParameterType.Rain));
-            }
-            finally
-            {
-                ApplicationUnitController.GetInstance().SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
-            }
+            }, 4, 1, 1, 1, 1);
         }
     }
 }
