@@ -53,6 +53,21 @@ namespace Tests.Core
             return projects.GetCurrentProjectID();
         }
 
+        /// <summary>
+        /// Chooses the application units through the business logic (unit ids of length, pressure, temperature, conductivity,
+        /// altitude) and gives back the ones it replaced: the exports and settings follow them, and other tests change them too.
+        /// </summary>
+        public static int[] SetApplicationUnits(params int[] unitIds)
+        {
+            ApplicationUnitController.DisposeInstanceIfExists();
+            ApplicationUnitController units = ApplicationUnitController.GetInstance();
+            ApplicationUnitSelections current = units.CurrentApplicationUnits;
+            int[] replaced = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
+                               current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
+            units.SaveApplicationUnits(unitIds[0], unitIds[1], unitIds[2], unitIds[3], unitIds[4]);
+            return replaced;
+        }
+
         /// <summary>A monitoring point of the current project, made through the business logic.</summary>
         public static int NewLocation(string name)
         {

@@ -34,15 +34,11 @@ namespace Tests.Core
             Assert.False(projects.Single(p => p.Id == first).IsSelectedProject);
             Assert.True(projects.Single(p => p.Id == last).IsSelectedProject);
 
-            ApplicationUnitController units = ApplicationUnitController.GetInstance();
-            ApplicationUnitSelections current = units.CurrentApplicationUnits;
-            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
-                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
+            // Units and language chosen in the office program: not the first rows of their tables.
             string language = Scalar("SELECT language_id FROM Application");
+            int[] saved = SetApplicationUnits(2, 3, 2, 2, 1);
             try
             {
-                // Units and language chosen in the office program: not the first rows of their tables.
-                units.SaveApplicationUnits(2, 3, 2, 2, 1);
                 LanguageController.GetInstance().UpdateCurrentLanguage(2);
 
                 ApplicationSettings settings = await db.GetApplicationSettings();
@@ -57,7 +53,7 @@ namespace Tests.Core
             }
             finally
             {
-                units.SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
+                SetApplicationUnits(saved);
                 Tests.DB.TestDatabase.Scalar("UPDATE Application SET language_id=" + (language == "" ? "NULL" : language));
             }
         }
@@ -209,32 +205,39 @@ namespace Tests.Core
         [Fact]
         public async Task FinishingFieldWorkExportsTheProjectToXmlAndClosesTheOpenWork()
         {
-            int projectId = NewProject("Core finish");
-            int wellId = NewLocation("WELL-F");
-            IDbService db = NewDbService();
-            await SaveDownload(db, wellId, Download(Start, 5, "AB444"), "AB444");
+            int[] units = SetApplicationUnits(1, 1, 1, 1, 1);
+            try
+            {
+                int projectId = NewProject("Core finish");
+                int wellId = NewLocation("WELL-F");
+                IDbService db = NewDbService();
+                await SaveDownload(db, wellId, Download(Start, 5, "AB444"), "AB444");
 
-            // As MainViewModel: the selected project with its points loaded in full.
-            Project project = (await db.GetAllProjects()).Single(p => p.Id == projectId);
-            project.Locations = new List<Location> { await db.GetLocationDetails(wellId) };
-            ApplicationSettings settings = await db.GetApplicationSettings();
-            string file = Path.Combine(project.ProjectFolder, "finish.xml");
-            await new XmlSerializationService().Serialize(project, file, settings);
-            await db.SetFieldWorkIsDone(project);
-            await db.ResetLocationProperties(project.Locations);
+                // As MainViewModel: the selected project with its points loaded in full, exported in m and cm(H2O).
+                Project project = (await db.GetAllProjects()).Single(p => p.Id == projectId);
+                project.Locations = new List<Location> { await db.GetLocationDetails(wellId) };
+                string file = Path.Combine(project.ProjectFolder, "finish.xml");
+                await new XmlSerializationService().Serialize(project, file, await db.GetApplicationSettings());
+                await db.SetFieldWorkIsDone(project);
+                await db.ResetLocationProperties(project.Locations);
 
-            XElement point = XDocument.Load(file).Root.Element("monitoring-point");
-            Assert.Equal("WELL-F", point.Element("name").Value);
-            Assert.Equal("120.500", point.Element("manual-measurement").Element("value-mm").Value);
-            Assert.Equal("1500.000", point.Element("diver-pressure").Element("value-dp").Value);
-            Assert.Equal("AB444.DAT", point.Element("dat-file-location").Element("filename").Value);
-            Assert.Equal("checked", point.Element("field-notes").Value);
+                XElement point = XDocument.Load(file).Root.Element("monitoring-point");
+                Assert.Equal("WELL-F", point.Element("name").Value);
+                Assert.Equal("120.500", point.Element("manual-measurement").Element("value-mm").Value);
+                Assert.Equal("1500.000", point.Element("diver-pressure").Element("value-dp").Value);
+                Assert.Equal("AB444.DAT", point.Element("dat-file-location").Element("filename").Value);
+                Assert.Equal("checked", point.Element("field-notes").Value);
 
-            Assert.Equal("True", Scalar($"SELECT fieldWorkIsDone FROM ManualMeasurements WHERE location_id={wellId}"));
-            Assert.Equal("True", Scalar($"SELECT fieldWorkIsDone FROM DataSeries WHERE location_id={wellId}"));
-            Assert.Equal($"None||{projectId}", Scalar($"SELECT field_action_diver || '|' || field_notes || '|' || project_id FROM Locations WHERE location_id={wellId}"));
-            Assert.Equal(0, (await db.GetAllLocationsByProjectId(projectId)).Single().LastManualMeasurement.Id);
-            Assert.False(await db.IsLastDataSeriesDownloaded(wellId));
+                Assert.Equal("True", Scalar($"SELECT fieldWorkIsDone FROM ManualMeasurements WHERE location_id={wellId}"));
+                Assert.Equal("True", Scalar($"SELECT fieldWorkIsDone FROM DataSeries WHERE location_id={wellId}"));
+                Assert.Equal($"None||{projectId}", Scalar($"SELECT field_action_diver || '|' || field_notes || '|' || project_id FROM Locations WHERE location_id={wellId}"));
+                Assert.Equal(0, (await db.GetAllLocationsByProjectId(projectId)).Single().LastManualMeasurement.Id);
+                Assert.False(await db.IsLastDataSeriesDownloaded(wellId));
+            }
+            finally
+            {
+                SetApplicationUnits(units);
+            }
         }
     }
 }

@@ -29,12 +29,20 @@ namespace Tests.Core
             await SaveDownload(db, wellId, download, "AB555");
             Project project = (await db.GetAllProjects()).Single(p => p.Id == projectId);
             Location location = await db.GetLocationDetails(wellId);
-            ApplicationSettings settings = await db.GetApplicationSettings();
-
-            // As MonitoringPointViewModel after downloading the Diver-Link's own barometer (type 23, two channels).
-            var logger = new DiverOffice.BL.Logger { TypeID = 23, NumberOfChannels = 2, SerialNumber = "AB555" };
-            new MonSerializationService().Export(download, location, logger, project, settings);
-            new MonSerializationService().Export(download, location, logger, project, settings);
+            ApplicationSettings settings;
+            int[] units = SetApplicationUnits(1, 1, 1, 1, 1);
+            try
+            {
+                // As MonitoringPointViewModel after downloading the Diver-Link's own barometer (type 23, two channels), in cm(H2O).
+                settings = await db.GetApplicationSettings();
+                var logger = new DiverOffice.BL.Logger { TypeID = 23, NumberOfChannels = 2, SerialNumber = "AB555" };
+                new MonSerializationService().Export(download, location, logger, project, settings);
+                new MonSerializationService().Export(download, location, logger, project, settings);
+            }
+            finally
+            {
+                SetApplicationUnits(units);
+            }
 
             string[] files = Directory.GetFiles(Path.Combine(project.ProjectFolder, "MON")).Select(Path.GetFileName).OrderBy(f => f.Length).ToArray();
             Assert.Equal(2, files.Length);
