@@ -133,6 +133,57 @@ namespace Tests.BL
             File.Delete(path);
         }
 
+        [Fact]
+        public void BarometricCompensationStoresTheWaterColumnAboveTheDiver()
+        {
+            int projectId = Tests.DB.TestDatabase.NewProject("BL baro");
+            Assert.True(ProjectController.Instance.LoadProject(projectId));
+            DataController dataController = DataController.GetInstance();
+            LocationController locations = LocationController.GetInstance();
+
+            DateTime start = new DateTime(2024, 6, 1, 0, 0, 0);
+            DataSeries baro = PressureSeries("Baro B", true, "BA001", start, 1030.0, 1031.0, 1032.0, 1033.0);
+            Assert.True(dataController.SaveNewDataSeriesToDB(ref baro, new LocationLoggerSettings { Status = LoggerStatus.Unknown, FirmwareVersion = "" }));
+            DataSeries well = PressureSeries("Well C", false, "WE001", start.AddMinutes(30), 1130.5, 1151.5, 1082.5);
+            Assert.True(dataController.SaveNewDataSeriesToDB(ref well, new LocationLoggerSettings { Status = LoggerStatus.Unknown, FirmwareVersion = "" }));
+            Location wellLocation = locations.GetLocation(well.LocationInformation.ID);
+            wellLocation.BaroLocationID = baro.LocationInformation.ID;
+            locations.ModifyLocation(wellLocation);
+
+            BarometerCompensationController compensation = new BarometerCompensationController
+            {
+                BaroCompensationMethod = BarometricCompensationMethod.WaterColumnAboveDiver
+            };
+            compensation.ValidateAndCompensateDataSeries(dataController.GetDataSeriesWithoutDataPoints(well.DataSeriesID), locations, dataController);
+            Assert.Empty(compensation.InvalidDataSeriesList);
+
+            // The barometer is interpolated between its hourly values: 1030.5, 1031.5, 1032.5 cmH2O.
+            DataSeries compensated = dataController.GetDataSeries(well.DataSeriesID);
+            Assert.Equal(CompensationStatus.Compensated, compensated.Settings.CompensationStatusID);
+            Assert.Equal(BarometricCompensationMethod.WaterColumnAboveDiver, compensated.Settings.BarometricCompensationMethod);
+            LoggerParameter waterColumn = compensated.ParameterList.GetParameterByType(ParameterType.CompensatedPressure);
+            Assert.Equal(new[] { 100.0, 120.0, 50.0 }, waterColumn.Records.Keys.Select(t => Math.Round(waterColumn.Records[t].CurrentValue, 3)));
+            Assert.Equal(3, compensated.ParameterList.GetParameterByType(ParameterType.DiverPressure).Records.Count);
+            Assert.True(dataController.AnyCompensatedDataSeries(new[] { well.DataSeriesID }));
+        }
+
+        private static DataSeries PressureSeries(string location, bool isBaro, string serial, DateTime start, params double[] pressures)
+        {
+            LoggerParameter pressure = new LoggerParameter("PRESSURE", ParameterType.DiverPressure, 0.0, 1000.0, "cmH2O") { ParameterID = -100 };
+            for (int i = 0; i < pressures.Length; i++)
+            {
+                pressure.Records.Add(new LoggerRecord(start.AddHours(i), pressures[i], serial, false));
+            }
+            string serialInformation = "0010 " + serial + " 0119 ";
+            return new DataSeries
+            {
+                LocationInformation = new Location(location, isBaro),
+                LoggerBasic = new LoggerUnchangeableInformation(serialInformation),
+                ParameterList = new LoggerParameterCollection(new[] { pressure }),
+                Settings = new DataSeriesSettings { SampleMode = "T", SampleRate = "00 01:00:00 0", SerialInformation = serialInformation, InstrumentNumber = "" }
+            };
+        }
+
         /// <summary>
         /// A DAT file of a TD-Diver (type 19; pressure and temperature) sampling every hour: header, 2 bytes per value, end byte 0xFD.
         /// </summary>
