@@ -549,7 +549,7 @@ namespace DiverOffice.BL
 	                    double tocAlt = 0f;
 
                         if(dbLocation.TopOfCasing != null) 
-                            tocAlt = UnitConvertWrapper.ConvertLength(baroCompensationOption.AltitudeValue,
+                            tocAlt = UnitConvertWrapper.ConvertLength(dbLocation.TopOfCasing.Value,
                                         dbLocation.TopOfCasing.ExportUnit, UnitConvertWrapper.Meter);
 
 						baroCompensationOption.GravityValue= Formulas.GetGravity(baroCompensationOption.LatitudeValue, tocAlt);

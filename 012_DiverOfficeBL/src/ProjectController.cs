@@ -100,7 +100,7 @@ namespace DiverOffice.BL
                     bResult = true;
                 }
                 
-                if (!File.Exists(defaultFolder + "desktop.ini"))
+                if (!File.Exists(Path.Combine(defaultFolder, "desktop.ini")))
                 {
                     FolderIcon fi = new FolderIcon(defaultFolder);
                     fi.CreateFolderIcon(AppDomain.CurrentDomain.BaseDirectory + "DiverOffice.exe", "DiverOffice project folder");

@@ -29,6 +29,25 @@ namespace Tests.Office
         }
 
         [Fact]
+        public void OptionsAppliedToAllPointsTakeEachPointsTopOfCasingForTheGravity()
+        {
+            int projectId = NewProject(Unique("Apply"));
+            Assert.True(ProjectController.Instance.LoadProject(projectId));
+            LocationController locations = LocationController.GetInstance();
+            Location high = locations.AddNewLocation(new Location("High", false) { TopOfCasing = new ValueUnit(1000, "m") });
+            Location baro = locations.AddNewLocation(new Location("Baro", true));
+            ApplicationUnitSelections units = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
+            locations.ApplyBaroCompensationOptionsToAllRegularLocations(new BaroCompensationParameters(-1, projectId)
+            {
+                BaroLocationID = baro.ID, GravityType = GravityType.CALCULATED, GravityUnit = units.GravityUnit, LatitudeUnit = units.LatitudeUnit,
+                LatitudeValue = 52, AltitudeUnit = units.AltitudeUnit, AltitudeValue = 0, AltitudeUseToc = true,
+                DensityType = DensityType.STANDARD, DensityUnit = units.DensityUnit
+            });
+            Assert.Equal(baro.ID, Int("SELECT baro_location_id FROM Locations WHERE location_id=" + high.ID));
+            Assert.Equal(Formulas.GetGravity(52, 1000), Convert.ToDouble(Scalar("SELECT gravity_value FROM BaroCompensationOption WHERE location_id=" + high.ID)), 5);
+        }
+
+        [Fact]
         public void ProjectNamesStayUniqueAndAChangeOfTheXlsxColumnsAloneIsSaved()
         {
             ProjectController projects = ProjectController.Instance;
