@@ -4,7 +4,7 @@
 // (BCC = byte sum from SOH through ETX); a frame with a wrong checksum or a command the Diver does not know gets no
 // answer, which the caller sees as SerialConnection reports a silent Diver (CommunicationExceptionTimeOut). The reply
 // is SOH text [address:] STX data ETX BCC with as many data bytes as the command letter's hex digits say ("%rc": 5,
-// one-letter commands: none); it must be as long as the caller expects. The data come from what the Diver holds
+// 8 on a CTD-Diver 24, which is sent "$rc"; one-letter commands: none); it must be as long as the caller expects. The data come from what the Diver holds
 // (settings, clock, channels and records, live values, calibration table, memory set by its user); programming
 // commands change them. Memory commands ("M" with a 5-digit, "m" with a 7-digit hex address; ':' and bytes write)
 // read the data memory as the Diver lays it out (header, two bytes per value, end byte 0xFD) and, past it, the
@@ -95,8 +95,10 @@ namespace StandIn.Cable
         /// <summary>Recorded values, one per channel, one record per sample from StartTime on.</summary>
         public List<double[]> Records { get; } = new List<double[]>();
 
-        /// <summary>"%rc": conductivity reference table, row 1 factory values, row 2 user calibration, columns 0-5.</summary>
-        public int[,] CalibrationTable { get; } = new int[3, 6];
+        /// <summary>"%rc": conductivity reference table (row 0 conductivities in µS/cm, row 1 factory values, row 2 user
+        /// calibration), columns 0-5; a CTD-Diver 24 has columns 0-9, A-V, cells of 8 characters, and keeps the table in
+        /// memory at LoggerImp.POINTER_CONDUCTIVITY_TABLE_CTD_24 (one row of 32 four-byte numbers every 128 bytes).</summary>
+        public int[,] CalibrationTable { get; } = new int[3, 32];
 
         /// <summary>"U10": water temperature in degrees Celsius.</summary>
         public double Temperature { get; set; }
@@ -210,7 +212,7 @@ namespace StandIn.Cable
 
         private string Answer(string text, string body, ref string echo)
         {
-            int length = text.Length == 1 ? 0 : text[0] == '%' ? 5 : int.Parse(text.Substring(1), NumberStyles.HexNumber);
+            int length = text.Length == 1 ? 0 : text[0] == '%' ? (TypeId == 24 ? 8 : 5) : int.Parse(text.Substring(1), NumberStyles.HexNumber);
             if (text[0] == 'M' || text[0] == 'm')
             {
                 return AnswerMemory(text[0] == 'M' ? 5 : 7, length == 0 ? 256 : length, body, ref echo);
@@ -218,13 +220,13 @@ namespace StandIn.Cable
 
             if (text[0] == '%')
             {
-                int row = text[1] - '0', column = text[2] - '0';
+                int row = text[1] - '0', column = char.IsDigit(text[2]) ? text[2] - '0' : text[2] - 'A' + 10;
                 if (body.Length > 0)
                 {
                     CalibrationTable[row, column] = int.Parse(body.Trim(), CultureInfo.InvariantCulture);
                 }
 
-                return Field(CalibrationTable[row, column].ToString(CultureInfo.InvariantCulture), 5);
+                return CalibrationTable[row, column].ToString(CultureInfo.InvariantCulture).PadLeft(length);
             }
 
             switch (text)
@@ -311,8 +313,10 @@ namespace StandIn.Cable
             }
 
             byte[] image = DataMemory();
-            return new string(Enumerable.Range(address, length)
-                .Select(i => (char)(i < image.Length ? image[i] : _memory.TryGetValue(i, out byte b) ? b : 0xFF)).ToArray());
+            int table = TypeId == 24 ? LoggerImp.POINTER_CONDUCTIVITY_TABLE_CTD_24 : int.MaxValue;
+            return new string(Enumerable.Range(address, length).Select(i => (char)(i < image.Length ? image[i]
+                : i >= table && i < table + 3 * 128 ? BitConverter.GetBytes(CalibrationTable[(i - table) / 128, (i - table) % 128 / 4])[(i - table) % 4]
+                : _memory.TryGetValue(i, out byte b) ? b : 0xFF)).ToArray());
         }
 
         private void Begin(string status, DateTime startTime)

@@ -196,6 +196,7 @@ namespace Tests.Cable
         public void ReadsTheLiveValues()
         {
             var diver = Ctd(17);
+            DateTime before = diver.Clock;
             ActualValueCollection values = new LoggerImp17(diver).DownloadActualData();
 
             Assert.Equal(3, values.Count);
@@ -203,7 +204,7 @@ namespace Tests.Cable
             Assert.Equal("cmH2O", values[0].ParameterValueUnit.ExportUnit);
             Assert.Equal("Conductivity", values[2].Parameter);
             Assert.Equal(ParameterType.Conductivity, values[2].ParameterType);
-            AssertNear(diver.Clock, values[0].MeasurementDateTime);
+            Assert.InRange(values[0].MeasurementDateTime, before.AddSeconds(-1), diver.Clock);
         }
 
         [Fact]
@@ -237,6 +238,30 @@ namespace Tests.Cable
             Assert.Equal(factory, Enumerable.Range(0, 6).Select(c => diver.CalibrationTable[2, c]));
             Assert.Equal("", diver.CalibrationStart);
             Assert.Equal("STOPPED", diver.Status);
+        }
+
+        [Fact]
+        public void Ctd24CalibrationTableIsReadByCellAndByRowAndRestored()
+        {
+            var diver = Ctd(24);
+            for (int column = 0; column < 32; column++)
+            {
+                diver.CalibrationTable[1, column] = 1000 + 250 * column;
+                diver.CalibrationTable[2, column] = 1003 + 250 * column;
+            }
+
+            var imp = new LoggerImp24(diver);
+
+            imp.ReadCellInCalibrationReferenceTable(out string cell, 1, 12);
+            Assert.Equal("4000", cell);
+            Assert.True(imp.WriteCellInCalibrationReferenceTable("4111", 2, 12));
+            Assert.Equal(4111, diver.CalibrationTable[2, 12]);
+            imp.ReadRowInCalibrationReferenceTable(out byte[] userRow, 2);
+            Assert.Equal(4111, BitConverter.ToInt32(userRow, 12 * 4 + 5));
+
+            Assert.True(imp.RestoreFactorySettings());
+            imp.ReadRowInCalibrationReferenceTable(out userRow, 2);
+            Assert.Equal(Enumerable.Range(0, 32).Select(c => 1000 + 250 * c), Enumerable.Range(0, 32).Select(c => BitConverter.ToInt32(userRow, c * 4 + 5)));
         }
 
         [Fact]
