@@ -12,7 +12,7 @@ namespace DiverOffice.BL
     public class DataController : IDisposable
     {
         private static DataController m_dataController;
-        private IDataDB m_db;
+        private readonly IDataDB m_db;
 
         private DataController()
         {
@@ -37,11 +37,11 @@ namespace DiverOffice.BL
         }
 
         /// <summary>
-        /// Releases the instance; the shared database connection stays with DataDBController.
+        /// Releases the instance; the shared database connection stays with DataDBController,
+        /// so a caller that still holds this instance can go on using it.
         /// </summary>
         public void Dispose()
         {
-            m_db = null;
             m_dataController = null;
         }
 
@@ -510,22 +510,24 @@ namespace DiverOffice.BL
             DataSeries dataSeries = GetDataSeries(dataSeriesId);
             string fileName = ProjectController.Instance.GetExportFileName(dataSeries.LocationInformation.Name,
                 dataSeries.LoggerBasic.SerialNumber, dataSeries.Settings.CompensationStatusID != CompensationStatus.Uncompensated);
+            // The report writers take their values in the application units, as their headers show them.
+            DataSeries guiDataSeries = ConvertDataSeriesIntoGuiUnits(dataSeries);
 
             if (project.ExportMON)
             {
-                new MONReport().Export(exportSettings.ExportFolder, fileName, dataSeries, exportSettings);
+                new MONReport().Export(exportSettings.ExportFolder, fileName, guiDataSeries, exportSettings);
             }
             if (project.ExportCSV)
             {
-                new CSVReport().Export(exportSettings.ExportFolder, fileName, dataSeries, exportSettings);
+                new CSVReport().Export(exportSettings.ExportFolder, fileName, guiDataSeries, exportSettings);
             }
             if (project.ExportNITG)
             {
-                ExportNitgFileController.GetInstance().CreateNITGFile(dataSeries, exportSettings, fileName);
+                ExportNitgFileController.GetInstance().CreateNITGFile(guiDataSeries, exportSettings, fileName);
             }
             if (project.ExportXLSX)
             {
-                new ExportXlsxFile().Export(exportSettings.ExportFolder, fileName, ConvertDataSeriesIntoGuiUnits(dataSeries),
+                new ExportXlsxFile().Export(exportSettings.ExportFolder, fileName, guiDataSeries,
                     exportSettings, project.XlsxColumns);
             }
             if (project.ExportDAT)

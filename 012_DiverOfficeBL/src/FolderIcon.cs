@@ -28,9 +28,9 @@ namespace DiverOffice.BL
 
             File.SetAttributes(iniFile, File.GetAttributes(iniFile) | FileAttributes.Hidden | FileAttributes.System);
 
-            // The shell reads desktop.ini only in a folder marked read-only or system.
+            // The shell reads desktop.ini only in a folder marked read-only or system; system keeps the folder writable.
             DirectoryInfo folder = new DirectoryInfo(FolderPath);
-            folder.Attributes |= FileAttributes.ReadOnly;
+            folder.Attributes |= FileAttributes.System;
         }
     }
 }
