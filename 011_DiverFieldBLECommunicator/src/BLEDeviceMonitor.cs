@@ -503,7 +503,6 @@ namespace DiverField.BLECommunicator
                 if (ChecksumOk(data))
                 {
                     ParseResponse(data);
-                    _autoResetEvent.Set();
                 }
             }
         }
@@ -830,6 +829,7 @@ namespace DiverField.BLECommunicator
                                 DiverData = dataFromRead,
                                 Command = "M80",
                             };
+                            this._autoResetEvent.Set();
                             this.OnDiverDataDownloaded(diverDataDownloadedEventArgs);
                         }
                         else
@@ -840,12 +840,16 @@ namespace DiverField.BLECommunicator
                                 Command = "M80",
                             };
 
+                            this._autoResetEvent.Set();
                             this.OnHeaderDataDownloaded(diverHeaderDownloadedEventArgs);
                         }
 
-                        break;
+                        return;
                 }
             }
+
+            // The reply to an M80 request released its sender before its event; any other reply releases it once parsed.
+            this._autoResetEvent.Set();
         }
 
         /// <summary>

@@ -59,6 +59,13 @@ namespace Tests.BLE
             Assert.True((await _monitor.ConnectAsync(_link.Id)).IsSuccess);
         }
 
+        private void SendM80(int offset)
+        {
+            var command = new LoggerCommand();
+            command.Construct("M80", $"{offset:X5}");
+            _monitor.SendValueToCharacteristic(command.ConstructedCommand, command.ExpectedDataLength);
+        }
+
         private static double Number(string text)
         {
             return double.Parse(text.Substring(0, 10), CultureInfo.InvariantCulture);
@@ -162,28 +169,46 @@ namespace Tests.BLE
         public async Task DownloadsTheMemoryInM80BlocksIntoADataSeries()
         {
             await Connect();
-            var headers = new List<byte[]>();
-            var blocks = new List<byte[]>();
-            _monitor.DiverHeaderDownloaded += (sender, e) => headers.Add(e.HeaderData);
-            _monitor.DiverDataDownloaded += (sender, e) => blocks.Add(e.DiverData);
-            var command = new LoggerCommand();
-            command.Construct("M80", $"{0:X5}");
-            _monitor.SendValueToCharacteristic(command.ConstructedCommand, command.ExpectedDataLength);
-            Assert.True(new LoggerDataFile(Assert.Single(headers).Skip(command.PureDataOffset).Take(128).ToArray()).IsLoggerDataFileEmpty(out int headerLength) == false);
+            _monitor.SendCommandToReadE1Status();
+            var header = new TaskCompletionSource<byte[]>();
+            _monitor.DiverHeaderDownloaded += (sender, e) => header.TrySetResult(e.HeaderData);
+            SendM80(0);
+            byte[] first = await header.Task;
+            Assert.False(new LoggerDataFile(first.Skip(5).Take(128).ToArray()).IsLoggerDataFileEmpty(out int headerLength));
             Assert.Equal(95 + 84 * 2 + 17, headerLength);
 
-            _monitor.IsDataDownload = true;
+            // As DataDownloader does, each block's handler asks for the next block until the data end.
             var memory = new List<byte>();
-            bool end = false;
-            for (int offset = 0; !end; offset += 128)
+            var downloaded = new TaskCompletionSource<bool>();
+            int offset = 0;
+            _monitor.DiverDataDownloaded += (sender, e) => Task.Run(() =>
             {
-                command.Construct("M80", $"{offset:X5}");
-                _monitor.SendValueToCharacteristic(command.ConstructedCommand, command.ExpectedDataLength);
-                Assert.Equal(offset / 128 + 1, blocks.Count); // this request's own reply has been handled
-                int size = Utility.CheckActualSizeForPureData(blocks.Last(), command.PureDataOffset, command.PureDataLength, out end, out bool ok, offset == 0);
-                Assert.True(ok);
-                memory.AddRange(blocks.Last().Skip(command.PureDataOffset).Take(size));
-            }
+                int size = Utility.CheckActualSizeForPureData(e.DiverData, 5, 128, out bool end, out bool ok, offset == 0);
+                memory.AddRange(e.DiverData.Skip(5).Take(size));
+                try
+                {
+                    if (end || !ok)
+                    {
+                        downloaded.SetResult(ok);
+                    }
+                    else
+                    {
+                        SendM80(offset += 128);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    downloaded.TrySetException(ex);
+                }
+            });
+            _monitor.IsDataDownload = true;
+            SendM80(0);
+            Assert.True(await downloaded.Task);
+
+            // Every reply released its sender once: the next command waits for its own reply.
+            _link.Diver = null;
+            _monitor.SendCommandToReadE1Status();
+            Assert.False(_monitor.DiverConnectionStatus.IsConnected);
 
             var file = new LoggerDataFile(memory.ToArray());
             DataSeriesSettings settings = file.ReadDataSeriesSettingInDatFile();
