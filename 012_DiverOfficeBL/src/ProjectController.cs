@@ -215,7 +215,7 @@ namespace DiverOffice.BL
         {
             if (CurrentProject.DiverHubPassword.Length > 1)
             {
-                byte[] dec = ProtectedData.Unprotect(CurrentProject.DiverHubPassword, m_entropy, DataProtectionScope.LocalMachine);
+                byte[] dec = ProtectedData.Unprotect(CurrentProject.DiverHubPassword, m_entropy, DataProtectionScope.CurrentUser);
 
                 string password = Encoding.ASCII.GetString(dec);
                 return password;

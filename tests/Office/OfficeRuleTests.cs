@@ -48,7 +48,7 @@ namespace Tests.Office
         }
 
         [Fact]
-        public void ProjectNamesStayUniqueAndAChangeOfTheXlsxColumnsAloneIsSaved()
+        public void ProjectNamesStayUniqueAndXlsxColumnsAndHubPasswordAreSaved()
         {
             ProjectController projects = ProjectController.Instance;
             string name = Unique("Rules");
@@ -63,6 +63,12 @@ namespace Tests.Office
             projects.TempProject.AddExportXlsxColumn(XlsxExportColumn.Pressure);
             Assert.True(projects.Save());
             Assert.Equal("TimeStamp;Pressure", (string)Scalar("SELECT xlsx_columns FROM Projects WHERE project_id=" + projectId));
+
+            // The Diver-HUB password is kept protected and read back.
+            projects.SaveDiverHubUsernamePassword("hub user", "s3cret");
+            Assert.Equal("hub user", (string)Scalar("SELECT diver_hub_username FROM Projects WHERE project_id=" + projectId));
+            Assert.True(projects.LoadProject(projectId));
+            Assert.Equal("s3cret", projects.GetDiverHubPassword());
 
             // Without file name parts the location's name is the file name.
             projects.CurrentProject.FileNameFormatID1 = projects.CurrentProject.FileNameFormatID2 = projects.CurrentProject.FileNameFormatID3 = -1;
