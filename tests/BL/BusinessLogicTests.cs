@@ -99,8 +99,8 @@ namespace Tests.BL
             string folder = Path.Combine(Path.GetTempPath(), "BL export " + dataSeries.DataSeriesID);
             dataController.ExportDataSeries(dataSeries.DataSeriesID, new ExportSettings(folder));
             string csv = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "CSV")).Single());
+            Assert.Equal(3, csv.Split('\n').Count(line => line.StartsWith("2024/03/01 1")));
             Assert.Contains("2024/03/01 14:00:00", csv);
-            Assert.Contains("1002", csv);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "MON")));
             Directory.Delete(folder, true);
         }
