@@ -89,7 +89,7 @@ namespace DiverOffice.BL
             string separator = m_attributes[18, 1];
             string date = dateTime.ToString("yyyy\\/MM\\/dd");
             string time = dateTime.ToString("HH':'mm':'ss");
-            return objectID + separator + subObjectID + separator + date + separator + time + separator + separator + separator + separator + separator + separator + Environment.NewLine;
+            return objectID + separator + subObjectID + separator + date + separator + time + separator + separator + separator + separator + separator + Environment.NewLine;
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace DiverOffice.BL
                     {
                         cellAddress = columnRelations[XlsxExportColumn.SerialNumber] + (j + 2);
                         var recordSn = dataSeries.ParameterList[ParameterType.DiverPressure].Records[dt];
-                        worksheet.Cell(cellAddress).Value = recordSn.SerialNumber;
+                        worksheet.Cell(cellAddress).Value = recordSn?.SerialNumber;
                     }
                     if (exportColumns.Contains(XlsxExportColumn.Pressure))
                     {

@@ -386,7 +386,7 @@ namespace DiverOffice.BL
                     dataFile.PartOfError = String.Empty;
                     m_noDataInFileList.Add(dataFile);
                 }
-                else if (dataFile.FileContentError && dataFile.PartOfError.Contains(AppStrings.appMsgErrorDataIncomplete)) //Corrupted data
+                else if (dataFile.FileContentError && dataFile.PartOfError.Contains(AppStrings.appMsgDataIncomplete)) //Corrupted data
                 {
                     m_corruptedValuesErrorDataFileList.Add(dataFile);
                 }

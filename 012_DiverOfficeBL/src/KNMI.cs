@@ -192,7 +192,7 @@ namespace DiverOffice.BL
 
             endDate = endDate.AddDays(1);
 
-            var url = $"https://www.daggegevens.knmi.nl/klimatologie/uurgegevens?stns={(int)station}&vars=P:T&start={startDate:yyyyMMdd}&end={endDate:yyyyMMdd}&fmt=json";
+            var url = $"{System.Configuration.ConfigurationManager.AppSettings["KnmiHourlyDataUrl"] ?? "https://www.daggegevens.knmi.nl/klimatologie/uurgegevens"}?stns={(int)station}&vars=P:T&start={startDate:yyyyMMdd}&end={endDate:yyyyMMdd}&fmt=json";
             using (var httpClient = new HttpClient())
             {
                 try
@@ -284,17 +284,17 @@ namespace DiverOffice.BL
 
             var settings = new BaroImportSetting
             {
-                PressureType = "cm",
+                PressureType = "cmH2O",
                 TemperatureType = "C"
             };
 
             var importController = ImportingController.Instance;
-            int importedDataPoints = importController.SaveExternalBaroData(
+            int dataSeriesId = importController.SaveExternalBaroData(
                 dataTable, 
                 2, 
                 GetLocationNameForStation((Station)selectedStation),                 
                 settings);
-            return importedDataPoints;
+            return dataSeriesId > 0 ? dataTable.Rows.Count : -1;
         }
     }
 }

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using DiverOffice.BL;
+using Xunit;
+
+namespace Tests.OfficeData
+{
+    /// <summary>Rules and error paths of the compensation and the reports.</summary>
+    public class OfficeDataRuleTests
+    {
+        [Fact]
+        public void CompensationRefusesWhatItCannotCompensateAndRunsAgainAfterDispose()
+        {
+            OfficeDataJobTests.LoadProject("Compensation rules", "Auto", false);
+            DateTime start = new DateTime(2024, 9, 1, 0, 0, 0);
+            DataSeries baro = OfficeDataJobTests.SaveSeries("Rule baro", true, start, 1000.0, 1000.0);
+            DataSeries lonely = OfficeDataJobTests.SaveSeries("Rule no baro", false, start, 1100.0, 1100.0);
+            DataController data = DataController.GetInstance();
+            LocationController locations = LocationController.GetInstance();
+
+            var compensation = new BarometerCompensationController { BaroCompensationMethod = BarometricCompensationMethod.WaterColumnAboveDiver };
+            compensation.ValidateAndCompensateDataSeries(data.GetDataSeriesWithoutDataPoints(baro.DataSeriesID), locations, data);
+            compensation.ValidateAndCompensateDataSeries(data.GetDataSeriesWithoutDataPoints(lonely.DataSeriesID), locations, data);
+            Assert.Equal(new[] { AppStrings.appMsgItsABaroSerie, AppStrings.appMsgSerieHasNoBaroLocationAssociated }, compensation.InvalidDataSeriesList.Values);
+            Assert.Contains(AppStrings.appMsgSerieHasNoBaroLocationAssociated, compensation.BuildBaroCompLog().ToString());
+            Assert.False(data.AnyCompensatedDataSeries(new[] { lonely.DataSeriesID }));
+            compensation.Dispose();
+
+            // A series outside the barometer's time is refused; one inside is compensated, with the disposed controllers built anew.
+            DataSeries late = OfficeDataJobTests.SaveSeries("Rule late", false, start.AddDays(2), 1100.0, 1100.0);
+            DataSeries inTime = OfficeDataJobTests.SaveSeries("Rule in time", false, start, 1100.0, 1150.0);
+            locations.ApplyBaroToAllRegularLocations(baro.LocationInformation.ID);
+            compensation = new BarometerCompensationController { BaroCompensationMethod = BarometricCompensationMethod.WaterColumnAboveDiver };
+            compensation.ValidateAndCompensateDataSeries(data.GetDataSeriesWithoutDataPoints(late.DataSeriesID), locations, data);
+            compensation.ValidateAndCompensateDataSeries(data.GetDataSeriesWithoutDataPoints(inTime.DataSeriesID), locations, data);
+            Assert.Equal(new[] { AppStrings.appMsgSeriesDoesNotOverlap }, compensation.InvalidDataSeriesList.Values);
+            Assert.True(data.AnyCompensatedDataSeries(new[] { inTime.DataSeriesID }));
+            LoggerParameter compensated = data.GetDataSeries(inTime.DataSeriesID).ParameterList.GetParameterByType(ParameterType.CompensatedPressure);
+            Assert.Equal(150.0, compensated.Records[start.AddHours(1)].CurrentValue, 4);
+        }
+
+        [Fact]
+        public void AnHourWithoutPressureIsReportedInNitgAndXlsx()
+        {
+            OfficeDataJobTests.LoadProject("Report rules", "Auto", true);
+            DataSeries series = OfficeDataJobTests.SaveSeries("Rule report", false, new DateTime(2024, 10, 1, 0, 0, 0), 1, 1200.0);
+            string folder = Path.Combine(Path.GetTempPath(), "OfficeData", "Rules " + series.DataSeriesID);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+
+            DataController.GetInstance().ExportDataSeries(series.DataSeriesID, new ExportSettings(folder));
+
+            // NITG: the hour with a temperature only has as many columns as one with a pressure.
+            string[] nitg = File.ReadAllLines(Directory.GetFiles(Path.Combine(folder, "NITG")).Single());
+            string[] withValue = nitg.Single(l => l.Contains("2024/10/01") && l.Contains("00:00:00")).Split(';');
+            string[] withoutValue = nitg.Single(l => l.Contains("2024/10/01") && l.Contains("01:00:00")).Split(';');
+            Assert.Equal(9, withValue.Length);
+            Assert.Equal(withValue.Length, withoutValue.Length);
+            Assert.Equal("", withoutValue[4]);
+            // XLSX: the row of that hour has its time and temperature, with no pressure and no serial number.
+            using (var workbook = new ClosedXML.Excel.XLWorkbook(Directory.GetFiles(Path.Combine(folder, "XLSX")).Single()))
+            {
+                var sheet = workbook.Worksheet(1);
+                Assert.True(sheet.Cell("B3").IsEmpty() && sheet.Cell("D3").IsEmpty());
+                Assert.Equal(11.0, sheet.Cell("E3").GetDouble(), 6);
+            }
+            Directory.Delete(folder, true);
+        }
+    }
+}
