@@ -80,28 +80,21 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     public enum GattCommunicationStatus
     {
         Success,
-        Unreachable,
-        ProtocolError,
-        AccessDenied
+        Unreachable
     }
 
     public enum GattClientCharacteristicConfigurationDescriptorValue
     {
         None = 0,
-        Notify = 1,
-        Indicate = 2
+        Notify = 1
     }
 
     [Flags]
     public enum GattCharacteristicProperties : uint
     {
         None = 0,
-        Broadcast = 1,
-        Read = 2,
-        WriteWithoutResponse = 4,
         Write = 8,
-        Notify = 16,
-        Indicate = 32
+        Notify = 16
     }
 
     public sealed class GattDescriptor

@@ -12,24 +12,16 @@ namespace Windows.Devices.Enumeration
 {
     public enum DeviceInformationKind
     {
-        Unknown,
-        DeviceInterface,
-        DeviceContainer,
-        Device,
-        DeviceInterfaceClass,
-        AssociationEndpoint,
-        AssociationEndpointContainer,
-        AssociationEndpointService
+        Unknown = 0,
+        AssociationEndpoint = 5
     }
 
     public enum DeviceWatcherStatus
     {
-        Created,
-        Started,
-        EnumerationCompleted,
-        Stopping,
-        Stopped,
-        Aborted
+        Created = 0,
+        Started = 1,
+        EnumerationCompleted = 2,
+        Stopped = 4
     }
 
     public sealed class DeviceInformationPairing
@@ -62,8 +54,6 @@ namespace Windows.Devices.Enumeration
     public sealed class DeviceInformationUpdate
     {
         public string Id { get; internal set; }
-
-        public DeviceInformationKind Kind { get; internal set; }
 
         public IReadOnlyDictionary<string, object> Properties { get; internal set; }
     }
@@ -124,7 +114,7 @@ namespace Windows.Devices.Enumeration
             }
             else
             {
-                var update = new DeviceInformationUpdate { Id = link.Id, Kind = _kind, Properties = properties };
+                var update = new DeviceInformationUpdate { Id = link.Id, Properties = properties };
                 (change == StandInRadio.Change.Updated ? Updated : Removed)?.Invoke(this, update);
             }
         }
@@ -135,11 +125,7 @@ namespace Windows.Devices.Enumeration.Pnp
 {
     public enum PnpObjectType
     {
-        Unknown,
-        DeviceInterface,
-        DeviceContainer,
-        Device,
-        DeviceInterfaceClass
+        DeviceContainer = 2
     }
 
     public static class PnpObject
@@ -152,8 +138,6 @@ namespace Windows.Devices.Enumeration.Pnp
 
     public sealed class PnpObjectUpdate
     {
-        public string Id { get; internal set; }
-
         public IReadOnlyDictionary<string, object> Properties { get; internal set; }
     }
 
@@ -178,7 +162,6 @@ namespace Windows.Devices.Enumeration.Pnp
             {
                 Updated?.Invoke(this, new PnpObjectUpdate
                 {
-                    Id = link.Id,
                     Properties = new Dictionary<string, object> { ["System.Devices.Connected"] = link.IsConnected }
                 });
             }
@@ -190,19 +173,13 @@ namespace Windows.Devices.Radios
 {
     public enum RadioKind
     {
-        Other,
-        WiFi,
-        MobileBroadband,
-        Bluetooth,
-        FM
+        Bluetooth = 3
     }
 
     public enum RadioState
     {
-        Unknown,
-        On,
-        Off,
-        Disabled
+        On = 1,
+        Off = 2
     }
 
     public sealed class Radio
