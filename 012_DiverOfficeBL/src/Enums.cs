@@ -85,6 +85,7 @@ namespace DiverOffice.BL
         Normal = 1,
         [StringValue("Spec.cond.")]
         Special = 2,
+        [StringValue("Conductivity")]
         K1 = Normal
     }
 

@@ -498,7 +498,7 @@ namespace DiverOffice.BL
             var parType = Logger.GetParameterType(typeId, 0);
             var minPressure = UnitConverter.Pressure.Convert(400, "cmH2O", importSetting.PressureValue);
             var maxPressure = UnitConverter.Pressure.Convert(750, "cmH2O", importSetting.PressureValue);
-            loggerParameters[0] = new LoggerParameter(ParameterType.DiverPressure.ToString(), parType, minPressure, maxPressure, importSetting.PressureValue) { ParameterID = -100 };
+            loggerParameters[0] = new LoggerParameter(nameof(ParameterType.DiverPressure), parType, minPressure, maxPressure, importSetting.PressureValue) { ParameterID = -100 };
 
             // Logger Temperature
             if (inNumberOfChannels >= 2)
@@ -509,7 +509,7 @@ namespace DiverOffice.BL
                 var maxTemperature = UnitConverter.Temperature.Convert(80, "°C", importSetting.TemperatureValue);
                 maxTemperature -= UnitConverter.Temperature.Convert(-20, "°C", importSetting.TemperatureValue); 
 
-                loggerParameters[1] = new LoggerParameter(ParameterType.Temperature.ToString(), parType, minTemperature, maxTemperature, importSetting.TemperatureValue) { ParameterID = -99 };
+                loggerParameters[1] = new LoggerParameter(nameof(ParameterType.Temperature), parType, minTemperature, maxTemperature, importSetting.TemperatureValue) { ParameterID = -99 };
             }
 
             return loggerParameters;
