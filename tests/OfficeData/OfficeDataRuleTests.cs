@@ -66,5 +66,28 @@ namespace Tests.OfficeData
             }
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void DatFileWithoutTypeIdTakesTheTypeItsChannelsName()
+        {
+            OfficeDataJobTests.LoadProject("Type id rules", "Manual", false);
+            byte[] bytes = OfficeDataJobTests.DatFile("No type well", "EF321", new DateTime(2024, 6, 2, 8, 0, 0), new[] { 1040.0, 1041.0 }, new[] { 7.5, 7.6 });
+            bytes[3 + 20 + 13] = (byte)'0'; // serial information "0010 EF321 0200 ": no Diver type
+            bytes[3 + 20 + 14] = (byte)'0';
+            string dat = Path.Combine(Path.GetTempPath(), "OfficeData", "NOTYPE.DAT");
+            Directory.CreateDirectory(Path.GetDirectoryName(dat));
+            File.WriteAllBytes(dat, bytes);
+
+            ImportingController importer = ImportingController.Instance;
+            importer.ValidateDataFiles(new[] { dat });
+            importer.RemoveWrongDataFiles();
+            importer.SaveDatAndMonFiles();
+
+            // Two channels and a serial number the project has not seen: a Micro-Diver TD (type 10).
+            DataSeries series = DataController.GetInstance().GetDataSeries(importer.LastDataSerieSaved);
+            Assert.Equal("No type well", series.LocationInformation.Name);
+            Assert.Equal(10, series.LoggerBasic.TypeID);
+            Assert.Equal(2, series.ParameterList.GetParameterByType(ParameterType.DiverPressure).Records.Count);
+        }
     }
 }

@@ -1,0 +1,96 @@
+using System;
+using System.Data;
+using System.Linq;
+using DiverOffice.BL;
+using Xunit;
+
+namespace Tests.OfficeData
+{
+    /// <summary>Plot settings of a series, DXT networks and filter, and the water formulas.</summary>
+    public class SettingsAndFormulaTests
+    {
+        [Fact]
+        public void PlotSettingsOfASeriesAreSaved()
+        {
+            OfficeDataJobTests.LoadProject("Plot", "Auto", false);
+            DataSeries series = OfficeDataJobTests.SaveSeries("Plot well", false, new DateTime(2024, 11, 1), 1100.0, 1120.0);
+            PlotController plot = PlotController.GetInstance();
+            plot.FillCurrentDataSeries(series.DataSeriesID);
+            plot.SavePlotSettings(true, false, 2, 1, 0, false, false);
+            LoggerParameter temperature = plot.CurrentDataSeries.ParameterList.GetParameterByType(ParameterType.Temperature);
+            plot.SavePlotSettings4Parameters(temperature.ParameterID, ChartAxis.Right, ChartType.Bar, new ValueUnit(30.0, "°C"), new ValueUnit(-5.0, "°C"),
+                true, false, 0x00FF00, false, false);
+
+            DataSeries stored = DataController.GetInstance().GetDataSeries(series.DataSeriesID);
+            Assert.True(stored.Settings.ShowIn3D);
+            Assert.False(stored.Settings.ShowLegend);
+            Assert.Equal((ChartTitleOrder)2, stored.Settings.ChartTitleID1);
+            LoggerParameter storedTemperature = stored.ParameterList.GetParameterByType(ParameterType.Temperature);
+            Assert.Equal(ChartType.Bar, storedTemperature.ChartTypeID);
+            Assert.Equal(ChartAxis.Right, storedTemperature.ChartAxisID);
+            Assert.True(storedTemperature.AxisInverted);
+            Assert.Equal(0x00FF00, storedTemperature.ChartSeriesColor);
+            Assert.Equal(30.0, storedTemperature.ChartMaxValueRaw.Value, 6);
+            Assert.Equal(-5.0, storedTemperature.ChartMinValueRaw.Value, 6);
+        }
+
+        [Fact]
+        public void DxtNetworksAndFilterAreKept()
+        {
+            DxtNetworkController dxt = DxtNetworkController.GetInstance();
+            int defaultNetwork = dxt.GetDefaultDxtNetwork();
+            int wakeUp = dxt.GetDgsWakeUpSession(), communication = dxt.GetDgsCommunicationSession();
+            byte[] networkId = { 0x34, 0x7E };
+            dxt.DeleteSelectedNetwork(0x7E34);
+            dxt.LoadNetworkList();
+            try
+            {
+                dxt.CheckNetworkIdAndSaveIfNetworkIdDoesNotExist("Gate", networkId);
+                dxt.CheckNetworkIdAndSaveIfNetworkIdDoesNotExist("Gate again", networkId);
+                Assert.Single(dxt.GetDxtNetworkList().Rows.Cast<DataRow>(), r => Convert.ToInt32(r["network_id"]) == 0x7E34);
+                Assert.Equal("Gate (7E34)", dxt.GetNetworkName(0x7E34));
+                Assert.True(dxt.DxtNetworkIdUsed(0x7E34, "other"));
+                Assert.True(dxt.SetSelectedNetworkAsDefault(0x7E34));
+                Assert.Equal("Gate (7E34)", dxt.GetDefaultDxtNetworkname());
+                Assert.True(dxt.SetDgsWakeUpSession(12) && dxt.SetCommunicationSession(34));
+                Assert.Equal(12, dxt.GetDgsWakeUpSession());
+                Assert.Equal(34, dxt.GetDgsCommunicationSession());
+
+                dxt.DeleteDxtFilter("00:11:22:33:44:55");
+                dxt.DeleteDxtFilter("00:11:22:33:44:66");
+                Assert.True(dxt.CreateDxtFilterIfNotExist("00:11:22:33:44:55"));
+                dxt.LoadDxtInclusionList();
+                Assert.True(dxt.DxtFilterExists("00:11:22:33:44:55"));
+                Assert.True(dxt.UpdateDxtFilter("00:11:22:33:44:55", "00:11:22:33:44:66"));
+                dxt.LoadDxtInclusionList();
+                Assert.Contains(dxt.GetDxtInclusionList().Rows.Cast<DataRow>(), r => r["mac_address"].ToString() == "00:11:22:33:44:66");
+                Assert.True(dxt.DeleteDxtFilter("00:11:22:33:44:66"));
+                dxt.LoadDxtInclusionList();
+                Assert.False(dxt.DxtFilterExists("00:11:22:33:44:66"));
+            }
+            finally
+            {
+                dxt.SetSelectedNetworkAsDefault(defaultNetwork);
+                dxt.SetDgsWakeUpSession(wakeUp);
+                dxt.SetCommunicationSession(communication);
+                dxt.DeleteSelectedNetwork(0x7E34);
+            }
+            Assert.Equal("", dxt.GetNetworkName(0x7E34));
+        }
+
+        [Fact]
+        public void FormulasGiveGravityDensityAndSalinity()
+        {
+            Assert.Equal(9.780318, Formulas.GetGravity(0, 0), 6);
+            Assert.Equal(9.780318 - 0.003085, Formulas.GetGravity(0, 1000), 6);
+            Assert.Equal(9.8322, Formulas.GetGravity(90, 0), 3);
+            Assert.Equal(999.975, Formulas.GetWaterDensity(4.0), 3);
+            Assert.Equal(1027.79, Formulas.GetWaterDensity(4.0, 35.0), 2);
+            Assert.Equal(0.9 * 1013.25, Formulas.GetPressureAtAltitude(1013.25, 0.1 / 0.00011857591), 6);
+            Assert.Equal(10.0, Formulas.GetSpecificConductivityFromConductivity(Formulas.GetConductivityFromSpecificConductivity(10.0, 12.0, 25, 1.91), 12.0, 25, 1.91), 9);
+            Assert.Equal(32.722, Formulas.GetSalinity(50.0), 3);
+            Assert.Equal((32.722 + 34.935) / 2, Formulas.GetSalinity(51.5), 3);
+            Assert.Equal(295.718, Formulas.GetSalinity(400.0), 3);
+        }
+    }
+}
