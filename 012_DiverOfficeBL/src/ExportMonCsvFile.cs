@@ -445,7 +445,7 @@ namespace DiverOffice.BL
             if (nOfDeleted > 0)
             {
                 string fileContent = File.ReadAllText(fullFileName);
-                fileContent = fileContent.Replace("[Data]\r\n" + allDateTime.Count.ToString(), "[Data]\r\n" + (allDateTime.Count - nOfDeleted).ToString());
+                fileContent = fileContent.Replace("[Data]" + Environment.NewLine + allDateTime.Count.ToString(), "[Data]" + Environment.NewLine + (allDateTime.Count - nOfDeleted).ToString());
                 File.WriteAllText(fullFileName, fileContent);
             }
         }
@@ -629,7 +629,7 @@ namespace DiverOffice.BL
         {
             bool bResult = false;
             string extName = this.FileExtensionName;
-            string folderName = strFolderName + extName + "\\";
+            string folderName = strFolderName + extName + Path.DirectorySeparatorChar;
             string fullFileName = folderName + strFileName + "." + extName;
 
             try

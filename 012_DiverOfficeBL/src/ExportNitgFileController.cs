@@ -39,7 +39,7 @@ namespace DiverOffice.BL
                 Directory.CreateDirectory(rootName);
             }
 
-            string dataFolder = rootName + "NITG\\";
+            string dataFolder = rootName + "NITG" + Path.DirectorySeparatorChar;
 
             if (!Directory.Exists(dataFolder))
             {
@@ -61,11 +61,11 @@ namespace DiverOffice.BL
             try
             {
                 string folder = CheckDirectory(exportSettings.ExportFolder);
-                string name = folder + "\\" + fileName + ".NITG";
+                string name = folder + fileName + ".NITG";
                 int index = 1;
                 while (System.IO.File.Exists(name))
                 {
-                    name = folder + "\\" + fileName + "_" + index.ToString() + ".NITG";
+                    name = folder + fileName + "_" + index.ToString() + ".NITG";
                     index++;
                 }
 

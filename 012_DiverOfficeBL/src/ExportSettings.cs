@@ -44,7 +44,7 @@ namespace DiverOffice.BL
             }
             set
             {
-                if(value.Substring(value.Length - 1, 1) != @"\") { value = value + @"\"; }
+                if(value.Substring(value.Length - 1, 1) != System.IO.Path.DirectorySeparatorChar.ToString()) { value = value + System.IO.Path.DirectorySeparatorChar; }
                 m_exportFolder = value;
             }
         }

@@ -18,11 +18,11 @@ namespace DiverOffice.BL
         {
             CheckDirectory(strFolderName);
 
-            string strFilePath = strFolderName + "XLSX\\" + strFileName + ".xlsx";
+            string strFilePath = strFolderName + "XLSX" + Path.DirectorySeparatorChar + strFileName + ".xlsx";
             int i = 1;
             while (File.Exists(strFilePath))
             {
-                strFilePath = strFolderName + "XLSX\\" + strFileName + "_" + i + ".xlsx";
+                strFilePath = strFolderName + "XLSX" + Path.DirectorySeparatorChar + strFileName + "_" + i + ".xlsx";
                 i++;
             }
             Dictionary<XlsxExportColumn, string> columnRelations = new Dictionary<XlsxExportColumn, string>();
@@ -181,7 +181,7 @@ namespace DiverOffice.BL
             if (!Directory.Exists(strFolderName))
                 Directory.CreateDirectory(strFolderName);
 
-            string strFilePath = strFolderName + "XLSX\\";
+            string strFilePath = strFolderName + "XLSX" + Path.DirectorySeparatorChar;
             if (!Directory.Exists(strFilePath))
                 Directory.CreateDirectory(strFilePath);
         }

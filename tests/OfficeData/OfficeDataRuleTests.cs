@@ -89,5 +89,23 @@ namespace Tests.OfficeData
             Assert.Equal(10, series.LoggerBasic.TypeID);
             Assert.Equal(2, series.ParameterList.GetParameterByType(ParameterType.DiverPressure).Records.Count);
         }
+
+        [Fact]
+        public void MonFileCountsTheRecordsLeftAfterDeletedOnes()
+        {
+            OfficeDataJobTests.LoadProject("Deleted rules", "Auto", false);
+            DataSeries series = OfficeDataJobTests.SaveSeries("Rule deleted", false, new DateTime(2024, 10, 2, 0, 0, 0), 1200.0, 1201.0, 1202.0);
+            Tests.DB.TestDatabase.Scalar("UPDATE DataPoints SET is_deleted = 1 WHERE rowid = (SELECT MIN(rowid) FROM DataPoints WHERE data_series_id = " + series.DataSeriesID + ")");
+            string folder = Path.Combine(Path.GetTempPath(), "OfficeData", "Deleted " + series.DataSeriesID);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+
+            DataController.GetInstance().ExportDataSeries(series.DataSeriesID, new ExportSettings(folder));
+
+            string[] mon = File.ReadAllLines(Directory.GetFiles(Path.Combine(folder, "MON")).Single());
+            int data = Array.IndexOf(mon, "[Data]");
+            Assert.Equal("2", mon[data + 1]);
+            Assert.Equal(2, mon.Skip(data + 2).Count(l => l.StartsWith("2024/10/02")));
+            Directory.Delete(folder, true);
+        }
     }
 }
