@@ -75,5 +75,37 @@ namespace Tests.OfficeData
             Assert.Equal(new[] { 1012.0, 1013.0 }, pressure.Records.Keys.Select(t => pressure.Records[t].CurrentValue));
             Assert.Equal(-999, ImportingController.Instance.SaveExternalBaroData(table, 1, "", new BaroImportSetting()));
         }
+
+        [Fact]
+        public async Task KnmiAnswersWithoutDataOrWithAnErrorStoreNothing()
+        {
+            OfficeDataJobTests.LoadProject("KNMI errors", "Auto", false);
+            int before = LocationController.GetInstance().AllLocationsInCurrentProject.Length;
+            Assert.Equal(KNMI.KnmiDownloadResult.NoData, await Download(HttpStatusCode.NoContent, ""));
+            Assert.Equal(KNMI.KnmiDownloadResult.NoData, await Download(HttpStatusCode.OK, "[{\"station_code\":260,\"date\":\"2024-03-01T00:00:00.000Z\",\"hour\":1,\"P\":null,\"T\":48}]"));
+            Assert.Equal(KNMI.KnmiDownloadResult.NoConnection, await Download(HttpStatusCode.ServiceUnavailable, ""));
+            Assert.Equal(before, LocationController.GetInstance().AllLocationsInCurrentProject.Length);
+        }
+
+        private static async Task<KNMI.KnmiDownloadResult> Download(HttpStatusCode status, string json)
+        {
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(new Uri(ConfigurationManager.AppSettings["KnmiHourlyDataUrl"]).GetLeftPart(UriPartial.Authority) + "/");
+                listener.Start();
+                Task serve = Task.Run(async () =>
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    context.Response.StatusCode = (int)status;
+                    byte[] body = Encoding.UTF8.GetBytes(json);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                });
+                var (result, points, _) = await KNMI.GetAndSaveKnmiData(KNMI.Station.Eelde, new DateTime(2024, 3, 1), new DateTime(2024, 3, 1), 5m);
+                await serve;
+                Assert.Equal(-1, points);
+                return result;
+            }
+        }
     }
 }

@@ -107,5 +107,28 @@ namespace Tests.OfficeData
             Assert.Equal(2, mon.Skip(data + 2).Count(l => l.StartsWith("2024/10/02")));
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void FilesOfOnePointAreMergedIntoOneSeriesWhenTheProjectMerges()
+        {
+            OfficeDataJobTests.LoadProject("Merge rules", "Auto", false);
+            string folder = Path.Combine(Path.GetTempPath(), "OfficeData");
+            Directory.CreateDirectory(folder);
+            DateTime start = new DateTime(2024, 6, 3, 0, 0, 0);
+            string first = Path.Combine(folder, "MERGE-1.MON"), second = Path.Combine(folder, "MERGE-2.MON");
+            File.WriteAllText(first, OfficeDataJobTests.MonFile("Merge well", start, 1010.0, 1011.0));
+            File.WriteAllText(second, OfficeDataJobTests.MonFile("Merge well", start.AddHours(2), 1012.0, 1013.0));
+
+            ImportingController importer = ImportingController.Instance;
+            importer.ValidateDataFiles(new[] { first, second });
+            importer.RemoveWrongDataFiles();
+            importer.SaveDatAndMonFiles();
+
+            Location point = LocationController.GetInstance().GetExistingLocation("Merge well");
+            DataSeries series = DataController.GetInstance().GetDataSeries(DataController.GetInstance().GetDataSeriesIdsOnLocation(point.ID).Single());
+            LoggerParameter pressure = series.ParameterList.GetParameterByType(ParameterType.DiverPressure);
+            Assert.Equal(Enumerable.Range(0, 4).Select(h => start.AddHours(h)), pressure.Records.Keys);
+            Assert.Equal(1013.0, pressure.Records[start.AddHours(3)].CurrentValue, 6);
+        }
     }
 }
