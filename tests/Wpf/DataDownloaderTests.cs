@@ -27,6 +27,7 @@ namespace Tests.Wpf
             StartTime = StartTime,
             Clock = StartTime.AddHours(1),
         };
+        private static int _links;
         private readonly DiverLink _link;
         private readonly BLEDeviceMonitor _monitor = new BLEDeviceMonitor();
         private readonly string _projectFolder = Path.Combine(Path.GetTempPath(), "DataDownloaderTests-" + Guid.NewGuid().ToString("N"));
@@ -35,14 +36,20 @@ namespace Tests.Wpf
         {
             _diver.Channels.Add(new DiverChannel { Name = "PRESSURE", Unit = "cmH2O", Range = 1500, Value = 1010.25 });
             _diver.Channels.Add(new DiverChannel { Name = "TEMPERATURE", Unit = "°C", Reference = -20, Range = 100, Value = 9.5 });
-            _link = new DiverLink("Diver Link 54322", "c0:4b:b2:2a:11:4d") { Diver = _diver };
+            _link = new DiverLink("Diver Link 54322", "c0:4b:b2:2a:12:" + Interlocked.Increment(ref _links).ToString("x2")) { Diver = _diver };
             StandInRadio.Add(_link);
         }
 
         public void Dispose()
         {
-            _monitor.DisconnectAsync().Wait();
-            StandInRadio.Remove(_link);
+            try
+            {
+                _monitor.DisconnectAsync().Wait();
+            }
+            finally
+            {
+                StandInRadio.Remove(_link);
+            }
         }
 
         /// <summary>Connects, reads the Diver's settings into a logger and downloads as MonitoringPointViewModel does.</summary>
@@ -107,6 +114,7 @@ namespace Tests.Wpf
 
             Assert.True(result.IsCancelled);
             Assert.False(result.IsCompleted);
+            Assert.True(SpinWait.SpinUntil(() => !_monitor.IsConnected, TimeSpan.FromSeconds(10)));
         }
     }
 }

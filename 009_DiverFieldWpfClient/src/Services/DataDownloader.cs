@@ -348,6 +348,9 @@ namespace DiverField.WpfClient.Services
 
         private async void DiverDataDownloadHandler(object sender, DiverDataDownloadedEventArgs e)
         {
+            // Handled off the monitor's notification thread, which holds its reply lock until this returns: the next
+            // block is requested below and its reply must not wait for that lock.
+            await Task.Yield();
             bool cancel = false;
             LoggerCommand loggerCommand = new LoggerCommand();
             loggerCommand.Construct("M80", $"{_offsetBLE:X5}");
