@@ -62,7 +62,7 @@ namespace Tests.OfficeData
             {
                 var sheet = workbook.Worksheet(1);
                 Assert.True(sheet.Cell("B3").IsEmpty() && sheet.Cell("D3").IsEmpty());
-                Assert.Equal(11.0, sheet.Cell("E3").GetDouble(), 6);
+                Assert.Equal(UnitConvertWrapper.ConvertValueUnitToApplicationUnit(11.0, "°C", ParameterType.Temperature).Value, sheet.Cell("E3").GetDouble(), 6);
             }
             Directory.Delete(folder, true);
         }

@@ -14,12 +14,23 @@ namespace Tests.OfficeData
         {
             OfficeDataJobTests.LoadProject("Plot", "Auto", false);
             DataSeries series = OfficeDataJobTests.SaveSeries("Plot well", false, new DateTime(2024, 11, 1), 1100.0, 1120.0);
-            PlotController plot = PlotController.GetInstance();
-            plot.FillCurrentDataSeries(series.DataSeriesID);
-            plot.SavePlotSettings(true, false, 2, 1, 0, false, false);
-            LoggerParameter temperature = plot.CurrentDataSeries.ParameterList.GetParameterByType(ParameterType.Temperature);
-            plot.SavePlotSettings4Parameters(temperature.ParameterID, ChartAxis.Right, ChartType.Bar, new ValueUnit(30.0, "°C"), new ValueUnit(-5.0, "°C"),
-                true, false, 0x00FF00, false, false);
+            ApplicationUnitSelections current = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
+            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
+                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
+            try
+            {
+                ApplicationUnitController.GetInstance().SaveApplicationUnits(1, 1, 1, 1, 1); // the plot shows °C
+                PlotController plot = PlotController.GetInstance();
+                plot.FillCurrentDataSeries(series.DataSeriesID);
+                plot.SavePlotSettings(true, false, 2, 1, 0, false, false);
+                LoggerParameter temperature = plot.CurrentDataSeries.ParameterList.GetParameterByType(ParameterType.Temperature);
+                plot.SavePlotSettings4Parameters(temperature.ParameterID, ChartAxis.Right, ChartType.Bar, new ValueUnit(30.0, "°C"), new ValueUnit(-5.0, "°C"),
+                    true, false, 0x00FF00, false, false);
+            }
+            finally
+            {
+                ApplicationUnitController.GetInstance().SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
+            }
 
             DataSeries stored = DataController.GetInstance().GetDataSeries(series.DataSeriesID);
             Assert.True(stored.Settings.ShowIn3D);
