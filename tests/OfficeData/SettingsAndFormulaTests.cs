@@ -1,12 +1,13 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using DiverOffice.BL;
 using Xunit;
 
 namespace Tests.OfficeData
 {
-    /// <summary>Plot settings of a series, DXT networks and filter, and the water formulas.</summary>
+    /// <summary>Plot settings of a series, DXT networks and filter, the water formulas, and the move of a series' BLOB into data-point rows.</summary>
     public class SettingsAndFormulaTests
     {
         [Fact]
@@ -102,6 +103,63 @@ namespace Tests.OfficeData
             Assert.Equal(32.722, Formulas.GetSalinity(50.0), 3);
             Assert.Equal((32.722 + 34.935) / 2, Formulas.GetSalinity(51.5), 3);
             Assert.Equal(295.718, Formulas.GetSalinity(400.0), 3);
+        }
+
+        [Fact]
+        public void SeriesBlobIsMovedIntoDataPointRows()
+        {
+            OfficeDataJobTests.LoadProject("Blob", "Auto", false);
+            DateTime start = new DateTime(2024, 12, 1, 6, 0, 0);
+            DataSeries series = OfficeDataJobTests.SaveSeries("Blob well", false, start, 1000.0);
+            int parameterId = series.ParameterList.GetParameterByType(ParameterType.DiverPressure).ParameterID;
+            // Records as the older database kept them: parameter id, value, time in ticks (20 bytes each).
+            byte[] blob = new[] { 1000.25, 1001.75 }.SelectMany((v, i) => BitConverter.GetBytes(parameterId)
+                .Concat(BitConverter.GetBytes(v)).Concat(BitConverter.GetBytes(start.AddHours(i).Ticks))).ToArray();
+
+            // The upgrade works on the database file the settings name (a folder relative to the current one): a copy with this series alone.
+            Assert.False(Path.IsPathRooted(DiverOffice.DB.SQLiteDB.SqliteFilePath()));
+            string folder = Path.Combine(Path.GetTempPath(), "OfficeData", "Blob");
+            string copy = Path.Combine(folder, DiverOffice.DB.SQLiteDB.SqliteFilePath().TrimStart(Path.DirectorySeparatorChar));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(DiverOffice.DB.SQLiteDB.SqliteFilePath(), copy, true);
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + copy))
+            {
+                connection.Open();
+                var command = new System.Data.SQLite.SQLiteCommand("DELETE FROM DataSeries WHERE data_series_id <> @id; DELETE FROM DataPoints; " +
+                    "UPDATE DataSeries SET logger_data = @blob, data_length = @length WHERE data_series_id = @id", connection);
+                command.Parameters.AddWithValue("@id", series.DataSeriesID);
+                command.Parameters.AddWithValue("@blob", blob);
+                command.Parameters.AddWithValue("@length", blob.Length);
+                command.ExecuteNonQuery();
+            }
+            string current = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = folder;
+                MoveBlobToDataPoints.MoveBlobDataToDataPoints(new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + copy))
+            {
+                connection.Open();
+                var command = new System.Data.SQLite.SQLiteCommand("SELECT COUNT(*), SUM(parameter_value), MIN(parameter_id) = MAX(parameter_id) AND MIN(parameter_id) = @parameter, " +
+                    "(SELECT data_length || '/' || IFNULL(logger_data, 'none') FROM DataSeries) FROM DataPoints WHERE data_series_id = @id", connection);
+                command.Parameters.AddWithValue("@id", series.DataSeriesID);
+                command.Parameters.AddWithValue("@parameter", parameterId);
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(2L, reader.GetInt64(0));
+                    Assert.Equal(2002.0, reader.GetDouble(1), 6);
+                    Assert.Equal(1L, reader.GetInt64(2));
+                    Assert.Equal("2/none", reader.GetString(3));
+                }
+            }
+            Directory.Delete(folder, true);
         }
     }
 }
