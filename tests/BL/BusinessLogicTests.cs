@@ -96,7 +96,7 @@ namespace Tests.BL
             Assert.Equal(new[] { dataSeries.DataSeriesID }, dataController.GetDataSeriesIdsOnLocation(readBack.LocationInformation.ID));
 
             // Exported as the project chooses (MON and CSV in TestDatabase.NewProject).
-            string folder = Path.Combine(Path.GetTempPath(), "BL export " + dataSeries.DataSeriesID);
+            string folder = Path.Combine(Path.GetTempPath(), "BL export " + Guid.NewGuid());
             dataController.ExportDataSeries(dataSeries.DataSeriesID, new ExportSettings(folder));
             string csv = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "CSV")).Single());
             Assert.Equal(3, csv.Split('\n').Count(line => line.StartsWith("2024/03/01 1")));
