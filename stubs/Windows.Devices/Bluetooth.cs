@@ -1,7 +1,8 @@
 // Stand-in for the Windows Runtime types of Windows.Devices.Bluetooth and Windows.Devices.Bluetooth.GenericAttributeProfile
 // (Windows 10): a Bluetooth LE device found on the stand-in radio (StandInRadio), its GATT services and characteristics.
 // A Diver Link has one service, the transparent UART; its characteristic passes each written frame to the link
-// (DiverLink.Receive) and sends the reply back as one notification, on a thread of its own, while notifications are on.
+// (DiverLink.Receive) and sends the reply back as one notification, one connection interval later on a thread of its own,
+// while notifications are on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,6 +157,9 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
     public sealed class GattCharacteristic
     {
+        /// <summary>The notification with the reply goes out at the next connection event (7.5 ms, the shortest Bluetooth LE allows).</summary>
+        private static readonly TimeSpan ConnectionInterval = TimeSpan.FromMilliseconds(7.5);
+
         private GattClientCharacteristicConfigurationDescriptorValue _configuration;
 
         internal GattCharacteristic(GattDeviceService service)
@@ -197,7 +201,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
             byte[] reply = Service.Device.Link.Receive(((ByteBuffer)value).Bytes);
             if (reply != null && _configuration == GattClientCharacteristicConfigurationDescriptorValue.Notify)
             {
-                Task.Run(() => ValueChanged?.Invoke(this, new GattValueChangedEventArgs(new ByteBuffer(reply))));
+                Task.Delay(ConnectionInterval).ContinueWith(t => ValueChanged?.Invoke(this, new GattValueChangedEventArgs(new ByteBuffer(reply))));
             }
 
             return AsyncOperation<GattCommunicationStatus>.FromResult(GattCommunicationStatus.Success);

@@ -169,8 +169,7 @@ namespace Tests.BLE
         public async Task DownloadsTheMemoryInM80BlocksIntoADataSeries()
         {
             await Connect();
-            _monitor.SendCommandToReadE1Status();
-            var header = new TaskCompletionSource<byte[]>();
+            var header = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
             _monitor.DiverHeaderDownloaded += (sender, e) => header.TrySetResult(e.HeaderData);
             SendM80(0);
             byte[] first = await header.Task;
@@ -179,9 +178,10 @@ namespace Tests.BLE
 
             // As DataDownloader does, each block's handler asks for the next block until the data end.
             var memory = new List<byte>();
-            var downloaded = new TaskCompletionSource<bool>();
+            var downloaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var handlers = new List<Task>();
             int offset = 0;
-            _monitor.DiverDataDownloaded += (sender, e) => Task.Run(() =>
+            _monitor.DiverDataDownloaded += (sender, e) => handlers.Add(Task.Run(() =>
             {
                 int size = Utility.CheckActualSizeForPureData(e.DiverData, 5, 128, out bool end, out bool ok, offset == 0);
                 memory.AddRange(e.DiverData.Skip(5).Take(size));
@@ -200,15 +200,16 @@ namespace Tests.BLE
                 {
                     downloaded.TrySetException(ex);
                 }
-            });
+            }));
             _monitor.IsDataDownload = true;
             SendM80(0);
             Assert.True(await downloaded.Task);
+            await Task.WhenAll(handlers.ToArray());
 
-            // Every reply released its sender once: the next command waits for its own reply.
+            // Every reply released its sender once: a command the Diver, now gone, leaves unanswered times out.
             _link.Diver = null;
-            _monitor.SendCommandToReadE1Status();
-            Assert.False(_monitor.DiverConnectionStatus.IsConnected);
+            Assert.Throws<CommunicationException>(() => _monitor.SendCommandsToReadActualData());
+            Assert.Equal(E1StatusCodes.ErrorResponse, _monitor.DiverConnectionStatus.E1StatusCode);
 
             var file = new LoggerDataFile(memory.ToArray());
             DataSeriesSettings settings = file.ReadDataSeriesSettingInDatFile();
