@@ -4,7 +4,6 @@ namespace FontAwesome5
 {
 	public enum EFontAwesomeIcon
 	{
-		None,
 		Solid_CheckCircle,
 		Solid_ExclamationCircle
 	}

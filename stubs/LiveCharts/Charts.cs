@@ -13,7 +13,6 @@ namespace LiveCharts.Definitions.Series
 {
 	public interface ISeriesView
 	{
-		string Title { get; }
 	}
 }
 

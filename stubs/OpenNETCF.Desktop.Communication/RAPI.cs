@@ -21,14 +21,9 @@ namespace OpenNETCF.Desktop.Communication
         {
             Active?.Invoke();
         }
-
-        internal void RaiseDisconnect()
-        {
-            Disconnect?.Invoke();
-        }
     }
 
-    public class RAPI : IDisposable
+    public class RAPI
     {
         private readonly string m_deviceRoot;
 
@@ -42,8 +37,6 @@ namespace OpenNETCF.Desktop.Communication
 
         public bool DevicePresent => !string.IsNullOrEmpty(m_deviceRoot) && Directory.Exists(m_deviceRoot);
 
-        public bool Connected { get; private set; }
-
         public void Connect(bool waitForInit)
         {
             if (!DevicePresent)
@@ -51,14 +44,7 @@ namespace OpenNETCF.Desktop.Communication
                 throw new IOException("No device connected");
             }
 
-            Connected = true;
             ActiveSync.RaiseActive();
-        }
-
-        public void Disconnect()
-        {
-            Connected = false;
-            ActiveSync.RaiseDisconnect();
         }
 
         public void CopyFileFromDevice(string localFileName, string remoteFileName, bool overwrite)
@@ -74,11 +60,6 @@ namespace OpenNETCF.Desktop.Communication
         public void DeleteDeviceFile(string remoteFileName)
         {
             File.Delete(DevicePath(remoteFileName));
-        }
-
-        public void Dispose()
-        {
-            Connected = false;
         }
 
         private string DevicePath(string remoteFileName)

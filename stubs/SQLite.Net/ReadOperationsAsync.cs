@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using System.Threading;
 using System.Threading.Tasks;
 using SQLite.Net.Async;
 using SQLiteNetExtensions.Extensions;
@@ -12,19 +11,18 @@ namespace SQLiteNetExtensionsAsync.Extensions
 {
     public static class ReadOperations
     {
-        public static Task<List<T>> GetAllWithChildrenAsync<T>(this SQLiteAsyncConnection conn, Expression<Func<T, bool>> filter = null,
-            bool recursive = false, CancellationToken cancellationToken = default(CancellationToken)) where T : class, new()
+        public static Task<List<T>> GetAllWithChildrenAsync<T>(this SQLiteAsyncConnection conn, Expression<Func<T, bool>> filter, bool recursive)
+            where T : class, new()
         {
             return conn.RunAsync(connection =>
             {
-                var query = connection.Table<T>();
-                var elements = (filter != null ? query.Where(filter) : query).ToList();
+                var elements = connection.Table<T>().Where(filter).ToList();
                 foreach (var element in elements)
                 {
                     connection.GetChildren(element, recursive);
                 }
                 return elements;
-            }, cancellationToken);
+            });
         }
     }
 }

@@ -246,11 +246,6 @@ namespace System.Data.SqlServerCe
             errors.Add(error);
         }
 
-        public int Count
-        {
-            get { return errors.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return errors.GetEnumerator();

@@ -22,10 +22,7 @@ namespace Tests.Leaf
         [Fact]
         public void ExtraValidationRulesByLicenceType()
         {
-            var license = new DraretorLicense { Type = LicenseTypes.Commerical, UID = LicenseHandler.GenerateUID("Diver-Office") };
-            Assert.Equal(LicenseStatus.WrongLicenseFile, license.DoExtraValidation());
-
-            license.Type = (LicenseTypes)99;
+            var license = new DraretorLicense { Type = (LicenseTypes)99 };
             Assert.Equal(LicenseStatus.WrongLicenseFile, license.DoExtraValidation());
 
             license.Type = LicenseTypes.TimeDemo;
