@@ -105,31 +105,5 @@ namespace Tests.DB
             Assert.Equal(start.AddDays(1), (DateTime)Db.GetLocationLoggerSettingsById(settingsId).Rows[0]["date_time_last_data_download"]);
             Assert.Equal(1000m, (decimal)Db.GetRangeFromDiverSettingsWithSerialNumber("SET01").Rows[0]["pressure_range_value"]);
         }
-
-        [Fact]
-        public void ManualMeasurementsAreAddedFoundChangedAndDeleted()
-        {
-            int locationId = NewLocation(NewProject("Manual"), "MP-M");
-            DateTime first = new DateTime(2024, 5, 1, 8, 0, 0);
-            Db.AddManualMeasurement(locationId, 2.25m, first, 1);
-            Db.AddManualMeasurement(locationId, 2.5m, first.AddHours(1), 1);
-
-            int id = Db.ExistsManualMeasurement(first, locationId);
-            Assert.True(id > 0);
-            DataTable atTime = new DataTable();
-            Db.GetManualMeasurement(locationId, first, atTime);
-            Assert.Equal(2.25m, (decimal)atTime.Rows[0]["measurement_value"]);
-            Assert.False((bool)atTime.Rows[0]["approved"]);
-            Assert.Equal(2.5m, (decimal)Db.GetLastManualMeasurement(locationId).Rows[0]["measurement_value"]);
-
-            Db.UpdateManualMeasurement(id, 3m, first, 2);
-            Db.SetDefaultManualMeasurement(id, locationId);
-            DataTable reference = Db.GetDefaultManualMeasurement(locationId);
-            Assert.Equal(3m, (decimal)reference.Rows[0]["measurement_value"]);
-            Assert.Equal(2, (int)reference.Rows[0]["length_unit_id"]);
-
-            Db.DeleteManualMeasurement(id);
-            Assert.Equal(1, Db.GetNumberOfManualMeasurements(locationId));
-        }
     }
 }

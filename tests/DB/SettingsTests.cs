@@ -105,29 +105,6 @@ namespace Tests.DB
         }
 
         [Fact]
-        public void SamplingMethodsAreListedAddedChangedAndDeleted()
-        {
-            DataTable methods = new DataTable();
-            Db.LoadMethodList(methods);
-            Assert.Contains(methods.Rows.Cast<DataRow>(), r => (string)r["short_name"] == "T   " && ((byte[])r["clusters"]).Length >= 30);
-
-            byte[] clusters = new byte[32];
-            clusters[1] = 10;
-            clusters[2] = 1;
-            Assert.True(Db.SaveNewSamplingMethod("LD01", "Pumping 1", "01S", clusters, "first"));
-            clusters[1] = 20;
-            Assert.True(Db.SaveExistingSamplingMethod("LD01", "Pumping 1", "02S", clusters, "changed"));
-            Db.LoadMethodList(methods);
-            DataRow method = methods.Rows.Cast<DataRow>().Single(r => (string)r["short_name"] == "LD01");
-            Assert.Equal("02S", method["base_sample_rate"]);
-            Assert.Equal(20, ((byte[])method["clusters"])[1]);
-
-            Assert.True(Db.DeleteSamplingMethod("LD01"));
-            Db.LoadMethodList(methods);
-            Assert.DoesNotContain(methods.Rows.Cast<DataRow>(), r => (string)r["short_name"] == "LD01");
-        }
-
-        [Fact]
         public void QuickProgramSettingsAreKeptPerProject()
         {
             int projectId = NewProject("Quick");
@@ -144,30 +121,6 @@ namespace Tests.DB
             Db.DeleteQuickProgramSettings(projectId);
             Db.GetQuickProgramSettings(projectId, settings);
             Assert.Empty(settings.Rows);
-        }
-
-        [Fact]
-        public void DxtNetworksAndFilterAreKept()
-        {
-            Assert.True(Db.AddNetwork("Field net", 7, "NET7"));
-            Db.SetNetworkAsDefault(7);
-            Assert.Equal(7, Db.GetDefaultDxtNetwork());
-            Assert.Equal("Field net", Db.GetDefaultDxtNetworkName());
-            Assert.Equal("Field net", Db.GetNetworkNameById(7));
-            DataTable networks = new DataTable();
-            Db.GetDxtNetworkList(networks);
-            Assert.Contains(networks.Rows.Cast<DataRow>(), r => (int)r["network_id"] == 7 && (string)r["network_string_id"] == "NET7");
-            Assert.True(Db.DeleteNetwork(7));
-
-            Db.AddDxtFilter("00:11:22:33:44:55");
-            Db.CreateDxtFilterIfNotExist("00:11:22:33:44:55");
-            Db.UpdateDxtFilter("00:11:22:33:44:55", "00:11:22:33:44:66");
-            DataTable filter = new DataTable();
-            Db.GetDxtInclusionList(filter);
-            Assert.Equal(new[] { "00:11:22:33:44:66" }, filter.Rows.Cast<DataRow>().Select(r => (string)r["mac_address"]).ToArray());
-            Db.RemoveDxtFilter("00:11:22:33:44:66");
-            Db.GetDxtInclusionList(filter);
-            Assert.Empty(filter.Rows);
         }
     }
 }

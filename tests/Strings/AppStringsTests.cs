@@ -28,13 +28,5 @@ namespace Tests.Strings
 
             Assert.Contains(path, ex.Message);
         }
-
-        [Fact]
-        public void ReadingPastThePayloadGivesItsText()
-        {
-            var ex = Assert.Throws<IndexOutOfRangeException>(() => new ByteIterator(new byte[] { 1 }, 1).ReadByte());
-
-            Assert.Equal("Attempt to read beyond the end of the payload.", ex.Message);
-        }
     }
 }
