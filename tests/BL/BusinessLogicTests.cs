@@ -10,6 +10,44 @@ namespace Tests.BL
 {
     public class BusinessLogicTests
     {
+        // Unit ids of the seeded unit tables: length 4 = ft, pressure 3 = m(H2O), temperature 2 = °F,
+        // conductivity 2 = µS/cm, altitude 1 = m.
+        [Fact]
+        public void UnitConvertWrapperConvertsBetweenTheApplicationUnits()
+        {
+            ApplicationUnitController units = ApplicationUnitController.GetInstance();
+            ApplicationUnitSelections current = units.CurrentApplicationUnits;
+            int[] saved = { current.LengthUnit.UnitID, current.DiverPressureUnit.UnitID, current.TemperatureUnit.UnitID,
+                            current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
+            try
+            {
+                units.SaveApplicationUnits(4, 3, 2, 2, 1);
+
+                ValueUnit pressure = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(250, "cmH2O", ParameterType.DiverPressure);
+                Assert.Equal("m", pressure.ExportUnit);
+                Assert.Equal(2.5, pressure.Value, 6);
+                Assert.Equal(250, UnitConvertWrapper.ConvertValueUnitFromApplicationUnit(2.5, "cmH2O", ParameterType.CompensatedPressure), 6);
+
+                ValueUnit length = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(new ValueUnit(3.048, "m"), ParameterType.Length);
+                Assert.Equal("ft", length.ExportUnit);
+                Assert.Equal(10.0, length.Value, 4);
+
+                ValueUnit temperature = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(100, "°C", ParameterType.Temperature);
+                Assert.Equal("°F", temperature.ExportUnit);
+                Assert.Equal(212.0, temperature.Value, 6);
+                ValueUnit inCelsius = UnitConvertWrapper.ConvertValueUnitFromApplicationUnit(temperature, "°C", ParameterType.Temperature);
+                Assert.Equal(100.0, inCelsius.Value, 6);
+
+                ValueUnit conductivity = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(1.5, "mS/cm", ParameterType.Conductivity);
+                Assert.Equal("µS/cm", conductivity.ExportUnit);
+                Assert.Equal(1500.0, conductivity.Value, 6);
+            }
+            finally
+            {
+                units.SaveApplicationUnits(saved[0], saved[1], saved[2], saved[3], saved[4]);
+            }
+        }
+
         [Fact]
         public void DataControllerStoresAndReadsBackADataSeries()
         {
