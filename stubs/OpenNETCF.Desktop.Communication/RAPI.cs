@@ -15,6 +15,7 @@ namespace OpenNETCF.Desktop.Communication
     {
         public event ActiveHandler Active;
 
+        // The stand-in's device stays while the program runs: nothing raises Disconnect.
         public event DisconnectHandler Disconnect;
 
         internal void RaiseActive()
