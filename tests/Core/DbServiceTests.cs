@@ -216,6 +216,7 @@ namespace Tests.Core
                 // As MainViewModel: the selected project with its points loaded in full, exported in m and cm(H2O).
                 Project project = (await db.GetAllProjects()).Single(p => p.Id == projectId);
                 project.Locations = new List<Location> { await db.GetLocationDetails(wellId) };
+                project.Locations[0].CableLength = 122;
                 string file = Path.Combine(project.ProjectFolder, "finish.xml");
                 await new XmlSerializationService().Serialize(project, file, await db.GetApplicationSettings());
                 await db.SetFieldWorkIsDone(project);
@@ -225,6 +226,8 @@ namespace Tests.Core
                 Assert.Equal("WELL-F", point.Element("name").Value);
                 Assert.Equal("120.500", point.Element("manual-measurement").Element("value-mm").Value);
                 Assert.Equal("1500.000", point.Element("diver-pressure").Element("value-dp").Value);
+                // 120.5 m - (122 m - (1500 - 1000 cmH2O)): the water column is worked in m.
+                Assert.Equal("3.500", point.Element("difference-between-diver-and-manual-measurement").Element("value-delta").Value);
                 Assert.Equal("AB444.DAT", point.Element("dat-file-location").Element("filename").Value);
                 Assert.Equal("checked", point.Element("field-notes").Value);
 

@@ -62,16 +62,16 @@ namespace DiverField.Core.Services
                                                             (
                                                                 location.CableLength.GetConvertedUnit(location.LengthUnit, applicationSettings.LengthUnitExportName, ParameterType.DeviceDepth).Value -
                                                                 (
-                                                                    realTimeDataPoint.ParameterValue.GetConvertedUnit(realTimeDataPoint.ParameterUnit, applicationSettings.PressureUnitExportName, ParameterType.Pressure).Value -
-                                                                    realTimeBaroDataPoint.ParameterValue.GetConvertedUnit(realTimeBaroDataPoint.ParameterUnit, applicationSettings.PressureUnitExportName, ParameterType.Pressure).Value
+                                                                    realTimeDataPoint.ParameterValue.GetConvertedUnit(realTimeDataPoint.ParameterUnit, applicationSettings.LengthUnitExportName, ParameterType.Pressure).Value -
+                                                                    realTimeBaroDataPoint.ParameterValue.GetConvertedUnit(realTimeBaroDataPoint.ParameterUnit, applicationSettings.LengthUnitExportName, ParameterType.Pressure).Value
                                                                 )
                                                             )
                                                         ).ToString("F3", CultureInfo.InvariantCulture)
                                                     : realTimeDataPoint.ParameterValue == null || realTimeBaroDataPoint.ParameterValue == null
 												        ? null
 												        : (
-                                                            realTimeDataPoint.ParameterValue.GetConvertedUnit(realTimeDataPoint.ParameterUnit, applicationSettings.PressureUnitExportName, ParameterType.Pressure).Value -
-                                                            realTimeBaroDataPoint.ParameterValue.GetConvertedUnit(realTimeBaroDataPoint?.ParameterUnit, applicationSettings.PressureUnitExportName, ParameterType.Pressure).Value
+                                                            realTimeDataPoint.ParameterValue.GetConvertedUnit(realTimeDataPoint.ParameterUnit, applicationSettings.LengthUnitExportName, ParameterType.Pressure).Value -
+                                                            realTimeBaroDataPoint.ParameterValue.GetConvertedUnit(realTimeBaroDataPoint?.ParameterUnit, applicationSettings.LengthUnitExportName, ParameterType.Pressure).Value
                                                         ).ToString("F3", CultureInfo.InvariantCulture)
                                             )
 										),
