@@ -12,8 +12,8 @@ namespace DiverOffice.BL
         /// </summary>
         public enum DiverType
         {
-            Diver = 0,
-            Baro = 1
+            Baro = 0,
+            Diver = 1
         }
 
         /// <summary>

@@ -36,6 +36,14 @@ namespace Tests.Gateway
         }
 
         [Fact]
+        public void CableAndGatewayNameTheInstrumentOfADxtFrameAlike()
+        {
+            // SerialConnection writes (byte)DxtController.DiverType where the gateway library reads DataLoggerType.
+            Assert.Equal((byte)DataLoggerType.Baro, (byte)DiverOffice.BL.DxtController.DiverType.Baro);
+            Assert.Equal((byte)DataLoggerType.Diver, (byte)DiverOffice.BL.DxtController.DiverType.Diver);
+        }
+
+        [Fact]
         public void MacsAndBlockNumbersAreBigEndianOnTheWire()
         {
             Assert.Equal(new byte[] { 0x01, 0x02 }, EndianBitConverter.Big.GetBytes((ushort)0x0102));
