@@ -530,7 +530,7 @@ namespace DiverOffice.BL
                 new ExportXlsxFile().Export(exportSettings.ExportFolder, fileName, guiDataSeries,
                     exportSettings, project.XlsxColumns);
             }
-            if (project.ExportDAT)
+            if (project.ExportDAT && (ApplicationController.License?.EnableDatFileExport ?? false))
             {
                 foreach (DataRow row in m_db.GetDatFiles(dataSeriesId).Rows)
                 {

@@ -131,6 +131,14 @@ namespace Tests.BL
             Assert.Equal(8.6, temperature.Records[start.AddHours(1)].CurrentValue, 3);
             Assert.Equal(1L, Tests.DB.TestDatabase.Scalar("SELECT COUNT(*) FROM DataFiles WHERE data_series_id=" + dataSeriesId));
             File.Delete(path);
+
+            // Without a licence that allows it, no DAT file is exported, though the project asks for one.
+            ProjectController.Instance.CurrentProject.ExportDAT = true;
+            string folder = Path.Combine(Path.GetTempPath(), "BL DAT export " + Guid.NewGuid());
+            DataController.GetInstance().ExportDataSeries(dataSeriesId, new ExportSettings(folder));
+            Assert.True(Directory.Exists(Path.Combine(folder, "MON")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "DAT")));
+            Directory.Delete(folder, true);
         }
 
         [Fact]
