@@ -464,18 +464,17 @@ namespace DiverOffice.BL
             foreach (LoggerParameter loggerParameter in dataSeries.ParameterList)
             {
                 ValueUnit reference = loggerParameter.ReferenceOnGUIUnit;
-                ValueUnit range = loggerParameter.RangeOnGUIUnit;
-                ValueUnit chartMax = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(loggerParameter.ChartMaxValueRaw, loggerParameter.ParameterType);
-                ValueUnit chartMin = UnitConvertWrapper.ConvertValueUnitToApplicationUnit(loggerParameter.ChartMinValueRaw, loggerParameter.ParameterType);
+                string unit = loggerParameter.OriginalReference.ExportUnit;
 
+                // Reference, range and axis limits stay in the parameter's own unit, into which PlotController converts
+                // the limits it saves; the records are converted to the application unit.
                 LoggerParameter guiParameter = new LoggerParameter(loggerParameter.ParameterID, loggerParameter.ParameterName,
-                    loggerParameter.ParameterType, reference.Value, range.Value, reference.ExportUnit,
+                    loggerParameter.ParameterType, loggerParameter.OriginalReference.Value, loggerParameter.OriginalRange.Value, unit,
                     loggerParameter.ChartAxisID, loggerParameter.ChartTypeID,
-                    chartMax?.Value ?? double.MaxValue, chartMin?.Value ?? double.MinValue,
+                    loggerParameter.ChartMaxValueRaw?.Value ?? double.MaxValue, loggerParameter.ChartMinValueRaw?.Value ?? double.MinValue,
                     loggerParameter.AxisInverted, loggerParameter.AxisAutoscale, loggerParameter.ChartSeriesColor,
                     dataSeries.Settings.BarometricCompensationMethod);
 
-                string unit = loggerParameter.OriginalReference.ExportUnit;
                 foreach (LoggerRecord record in loggerParameter.Records)
                 {
                     guiParameter.Records.Add(new LoggerRecord(record)

@@ -20,12 +20,13 @@ namespace Tests.OfficeData
                             current.ConductivityUnit.UnitID, current.AltitudeUnit.UnitID };
             try
             {
-                ApplicationUnitController.GetInstance().SaveApplicationUnits(1, 1, 1, 1, 1); // the plot shows °C
+                ApplicationUnitController.GetInstance().SaveApplicationUnits(1, 3, 1, 1, 1); // the plot shows m(H2O), the series holds cmH2O
                 PlotController plot = PlotController.GetInstance();
                 plot.FillCurrentDataSeries(series.DataSeriesID);
                 plot.SavePlotSettings(true, false, 2, 1, 0, false, false);
-                LoggerParameter temperature = plot.CurrentDataSeries.ParameterList.GetParameterByType(ParameterType.Temperature);
-                plot.SavePlotSettings4Parameters(temperature.ParameterID, ChartAxis.Right, ChartType.Bar, new ValueUnit(30.0, "°C"), new ValueUnit(-5.0, "°C"),
+                LoggerParameter pressure = plot.CurrentDataSeries.ParameterList.GetParameterByType(ParameterType.DiverPressure);
+                ApplicationUnit shown = ApplicationUnitController.GetInstance().CurrentApplicationUnits.DiverPressureUnit;
+                plot.SavePlotSettings4Parameters(pressure.ParameterID, ChartAxis.Right, ChartType.Bar, new ValueUnit(13.0, shown), new ValueUnit(11.0, shown),
                     true, false, 0x00FF00, false, false);
             }
             finally
@@ -37,13 +38,13 @@ namespace Tests.OfficeData
             Assert.True(stored.Settings.ShowIn3D);
             Assert.False(stored.Settings.ShowLegend);
             Assert.Equal((ChartTitleOrder)2, stored.Settings.ChartTitleID1);
-            LoggerParameter storedTemperature = stored.ParameterList.GetParameterByType(ParameterType.Temperature);
-            Assert.Equal(ChartType.Bar, storedTemperature.ChartTypeID);
-            Assert.Equal(ChartAxis.Right, storedTemperature.ChartAxisID);
-            Assert.True(storedTemperature.AxisInverted);
-            Assert.Equal(0x00FF00, storedTemperature.ChartSeriesColor);
-            Assert.Equal(30.0, storedTemperature.ChartMaxValueRaw.Value, 6);
-            Assert.Equal(-5.0, storedTemperature.ChartMinValueRaw.Value, 6);
+            LoggerParameter storedPressure = stored.ParameterList.GetParameterByType(ParameterType.DiverPressure);
+            Assert.Equal(ChartType.Bar, storedPressure.ChartTypeID);
+            Assert.Equal(ChartAxis.Right, storedPressure.ChartAxisID);
+            Assert.True(storedPressure.AxisInverted);
+            Assert.Equal(0x00FF00, storedPressure.ChartSeriesColor);
+            Assert.Equal(1300.0, storedPressure.ChartMaxValueRaw.Value, 6);
+            Assert.Equal(1100.0, storedPressure.ChartMinValueRaw.Value, 6);
         }
 
         [Fact]
