@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ALTALIX.Diver.DataFormats;
 using ALTALIX.Diver.Exporters;
 using Xunit;
@@ -44,6 +45,25 @@ namespace Tests.Gateway
                 "01/03/2026 12:10:00 -10.000000", "01/03/2026 12:20:00 0.00000000", "" }, ciwLines[1]);
             Assert.StartsWith("WELL-07_GO_12345_", ciw[0].FileNameProposal);
             Assert.Equal(DatImage.Start.AddMinutes(20), ciw[0].LastExportedMeasurementPoint);
+        }
+
+        [Fact]
+        public void CiwWritesWholeValuesBehindAPointAndAFilePerChannelIntoTheFolder()
+        {
+            // The pressure channel as reference "0" and range "1000" without decimals: its values are whole numbers.
+            byte[] image = (byte[])Image.Clone();
+            int pressure = Encoding.ASCII.GetString(image).IndexOf("PRESSURE");
+            Encoding.ASCII.GetBytes("0         ").CopyTo(image, pressure + 20);
+            Encoding.ASCII.GetBytes("1000      ").CopyTo(image, pressure + 36);
+            string folder = Path.Combine(Path.GetTempPath(), "CIW " + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+
+            Assert.True(new DATToCIWExporter().Export(DatFile.Open(image), folder));
+
+            Assert.Equal(2, Directory.GetFiles(folder).Length);
+            string[] go = File.ReadAllLines(Directory.GetFiles(folder, "WELL-07_GO_12345_*.txt").Single());
+            Assert.Equal(new[] { "01/03/2026 12:00:00 500.500000", "01/03/2026 12:10:00 0.00000000", "01/03/2026 12:20:00 1000.00000" }, go.Skip(6));
+            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -3,20 +3,26 @@
  * only. Each file names a location, a parameter code and a time notation before its data section.
  * The first channel's identification code decides between air data and water data, with channel 0
  * as pressure and channel 1 as temperature. Measurements can be limited to those strictly newer
- * than a given time, and every file gets the same filtered set.
+ * than a given time, and every file gets the same filtered set. The path overload writes those files
+ * under their proposed names into the directory path and reports success as a boolean instead of throwing.
  */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using log4net;
 using ALTALIX.Diver.DataFormats;
 using ALTALIX.Diver.Interfaces;
+using ALTALIX.Diver.Utilities;
 
 namespace ALTALIX.Diver.Exporters
 {
     public class DATToCIWExporter : IDatFileExporter
     {
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
         private enum ParameterCode
         {
             AirTemperature, BaroPressure, WaterTemperature, WaterPressure
@@ -25,6 +31,27 @@ namespace ALTALIX.Diver.Exporters
         public string FormatName
         {
             get { return "CIW"; }
+        }
+
+        public bool Export(DatFile file, string path)
+        {
+            bool result = false;
+
+            try
+            {
+                foreach (ExportResult exportResult in this.Export(file))
+                {
+                    exportResult.Stream.SaveAsFile(Path.Combine(path, exportResult.FileNameProposal));
+                }
+
+                result = true;
+            }
+            catch (Exception exc)
+            {
+                log.Error(string.Format("Error during exporting to {0} format", this.FormatName), exc);
+            }
+
+            return result;
         }
 
         public List<ExportResult> Export(DatFile file, DateTime? measurementNewerThan = null)
@@ -104,14 +131,20 @@ namespace ALTALIX.Diver.Exporters
                 {
                     sw.Write(string.Format("{0}", item.DateTime.ToString("dd/MM/yyyy HH:mm:ss ", ci)));
                     // Each value is cut to at most 10 characters and then right-padded with '0' to
-                    // exactly 10, e.g. 12.5 becomes 12.5000000 and 1234.567891234 becomes
-                    // 1234.56789; an empty string becomes 0000000000.
+                    // exactly 10, behind a decimal point it gets when it has none, e.g. 12.5 becomes
+                    // 12.5000000, 1000 becomes 1000.00000 and 1234.567891234 becomes 1234.56789; an
+                    // empty string becomes 0.00000000.
                     string value = item.Values[channelIndex].ToString("", ci);
                     value = value.Length > 10 ? value.Remove(10) : value;
 
                     if (value.Length == 0)
                     {
                         value = "0";
+                    }
+
+                    if (value.Length < 10 && !value.Contains("."))
+                    {
+                        value += ".";
                     }
 
                     sw.Write(value.PadRight(10, '0'));

@@ -16,6 +16,13 @@ namespace ALTALIX.Diver.Interfaces
         string FormatName { get; }
 
         /// <summary>
+        /// Export the provided dat file.
+        /// </summary>
+        /// <param name="file">dat file.</param>
+        /// <param name="path">output directory where export need to be created.</param>
+        bool Export(DatFile file, string path);
+
+        /// <summary>
         /// Export the measurements of the DatFile given.
         /// </summary>
         /// <param name="file">dat file.</param>
