@@ -1095,10 +1095,10 @@ namespace Draretor.CalibrationCertificate
             double maxErrorPercentage = -1;
             foreach (DataRow data in calibrationCertificateData.ConductivityDataTable.Rows)
             {
-                // The error is made absolute before use, so the printed reading is always input
-                // plus the absolute error.
+                // The printed reading is the input plus the signed error; the deviation takes the
+                // absolute error.
                 Double error = Math.Abs(Convert.ToDouble(data["error"]));
-                Double reading = Convert.ToDouble(data["input"]) + error;
+                Double reading = Convert.ToDouble(data["input"]) + Convert.ToDouble(data["error"]);
                 // Percentage of the printed reading. For example input 1.000 and error 0.030 give
                 // reading 1.030 and 0.030 / 1.030 × 100 ≈ 2.91%.
                 Double errorPercentage = error / reading * 100;

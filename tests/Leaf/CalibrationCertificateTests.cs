@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Draretor.CalibrationCertificate;
 using PdfSharp.Fonts;
@@ -36,6 +37,10 @@ namespace Tests.Leaf
             var certificate = Certificate(24, Data, folder);
 
             Assert.True(certificate.CreateCalibrationCertificate());
+            var document = (MigraDoc.DocumentObjectModel.Document)typeof(CalibrationCertificate)
+                .GetField("m_document", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(certificate);
+            // The Diver read 12880 µS/cm 5 µS/cm low.
+            Assert.Contains("12.875", MigraDoc.DocumentObjectModel.IO.DdlWriter.WriteToString(document));
             certificate.SaveCalibrationCertificate2Pdf();
 
             Assert.Equal(Path.Combine(folder, "20240301-12345.pdf"), certificate.PdfFilename);
