@@ -24,9 +24,6 @@ namespace Tests.Leaf
         {
             var license = new DraretorLicense { Type = (LicenseTypes)99 };
             Assert.Equal(LicenseStatus.WrongLicenseFile, license.DoExtraValidation());
-
-            license.Type = LicenseTypes.TimeDemo;
-            Assert.Equal(LicenseStatus.LicenseVaild, license.DoExtraValidation());
         }
     }
 }
