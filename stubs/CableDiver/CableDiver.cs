@@ -5,7 +5,7 @@
 // answer, which the caller sees as SerialConnection reports a silent Diver (CommunicationExceptionTimeOut). The reply
 // is SOH text [address:] STX data ETX BCC with as many data bytes as the command letter's hex digits say ("%rc": 5,
 // 8 on a CTD-Diver 24, which is sent "$rc"; one-letter commands: none); it must be as long as the caller expects. The data come from what the Diver holds
-// (settings, clock, channels and records, live values, calibration table, memory set by its user); programming
+// (settings, clock, channels and records, new-data start, live values, calibration table, memory set by its user); programming
 // commands change them. Memory commands ("M" with a 5-digit, "m" with a 7-digit hex address; ':' and bytes write)
 // read the data memory as the Diver lays it out (header, two bytes per value, end byte 0xFD) and, past it, the
 // memory its user or a write set, 0xFF where nothing was written.
@@ -44,6 +44,7 @@ namespace StandIn.Cable
         private const string ReverseTimeFormat = "ss:mm:HH dd/MM/yy";
 
         private readonly Dictionary<int, byte> _memory = new Dictionary<int, byte>();
+        private string _newDataStart = new string((char)0xFF, 17);
         private TimeSpan _clockOffset;
         private TypeOfConnectedDevice _connectedDevice;
         private DxtController.DiverType _dxtDiverType;
@@ -100,10 +101,10 @@ namespace StandIn.Cable
         /// memory at LoggerImp.POINTER_CONDUCTIVITY_TABLE_CTD_24 (one row of 32 four-byte numbers every 128 bytes).</summary>
         public int[,] CalibrationTable { get; } = new int[3, 32];
 
-        /// <summary>"U10": water temperature in degrees Celsius.</summary>
+        /// <summary>"U10" and "g32": water temperature in degrees Celsius.</summary>
         public double Temperature { get; set; }
 
-        /// <summary>"y10": the conductivity reading while calibrating.</summary>
+        /// <summary>"y10" and "g32": the conductivity reading while calibrating.</summary>
         public int CalibrationValue { get; set; }
 
         /// <summary>"k10": the solution a calibration was started for; empty when none runs.</summary>
@@ -288,6 +289,14 @@ namespace StandIn.Cable
                 case "G32":
                     return string.Concat(Channels.Take((length - 20) / 10).Select(c => Number(c.Value)))
                            + Clock.ToString("yy/MM/dd HH:mm:ss.ff", CultureInfo.InvariantCulture);
+                case "g32":
+                    // While calibrating (CTD-Diver 24): pressure, water temperature, conductivity reading, clock.
+                    return Number(Channels[0].Value) + Number(Temperature) + Field(CalibrationValue.ToString(CultureInfo.InvariantCulture), 10)
+                           + Clock.ToString("yy/MM/dd HH:mm:ss.ff", CultureInfo.InvariantCulture);
+                case "d11":
+                    // Start of the data not yet downloaded ("ss:mm:HH dd/MM/yy"; all 0xFF when reset).
+                    _newDataStart = body.Length > 0 ? body : _newDataStart;
+                    return _newDataStart;
                 case "k10":
                     CalibrationStart = body;
                     return Field(body, 16);
