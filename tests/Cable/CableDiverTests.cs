@@ -3,15 +3,21 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using DiverField.WpfClient.Services;
 using DiverOffice.BL;
+using DiverOffice.BL.CtdUserCalibration;
 using StandIn.Cable;
 using Xunit;
 
 namespace Tests.Cable
 {
-    // The Diver jobs over the cable, through the LoggerImpNN classes the program picks by type, with the stand-in
-    // Diver in SerialConnection's place (the real cable needs Windows' serial port).
+    // The Diver jobs over the cable, through the LoggerImpNN classes the program picks by type (starting and CTD-24
+    // calibration through Logger, DiverProgrammer and the controllers), with the stand-in Diver in SerialConnection's
+    // place (the real cable needs Windows' serial port).
     public class CableDiverTests
     {
         private static CableDiver Ctd(int typeId)
@@ -25,6 +31,16 @@ namespace Tests.Cable
             diver.Channels.Add(new CableDiverChannel { Name = "TEMPERATURE", Unit = "°C", Reference = -20, Range = 100, Value = 11.25 });
             diver.Channels.Add(new CableDiverChannel { Name = "CONDUCTIVITY", Unit = "mS/cm", Reference = 0, Range = 30, Value = 0.845 });
             return diver;
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        // The Diver in SerialConnection's place under a Logger (its constructor joins a SerialConnection).
+        private static Logger OnCable(Logger logger, CableDiver diver)
+        {
+            typeof(Logger).GetField("m_conn", Private).SetValue(logger, diver);
+            typeof(Logger).GetField("m_loggerImp", Private).SetValue(logger, new LoggerImpDefault(diver));
+            return logger;
         }
 
         private static void AssertNear(DateTime expected, DateTime actual)
@@ -108,24 +124,33 @@ namespace Tests.Cable
         }
 
         [Fact]
-        public void StartsNowStartsInTheFutureAndStops()
+        public async Task StartsNowStartsInTheFutureAndStops()
         {
-            var diver = Ctd(17);
-            var imp = new LoggerImp17(diver);
+            var diver = Ctd(21);
+            diver.Channels.RemoveAt(2);
+            Logger logger = OnCable(new Logger(), diver);
+            var programmer = new DiverProgrammer();
+            Assert.True(logger.ReadSettings());
+            var downloaded = new DateTime(2026, 3, 1, 12, 0, 0);
+            logger.UpdateNewDataDownloadSettings(downloaded);
+            Assert.True(logger.ReadPartialDownloadSettings(out byte[] newDataStart));
+            Assert.Equal(downloaded.ToString("ss:mm:HH dd/MM/yy", CultureInfo.InvariantCulture), Encoding.ASCII.GetString(newDataStart));
 
-            imp.ResetPartialDownloadSettings();
-            imp.Start();
-            Assert.StartsWith("START", imp.ReadStatusAndMemory());
+            await programmer.StartLoggerAsync(logger);
+            Assert.Equal(LoggerStatus.Started, logger.Status);
+            Assert.Equal("STARTED", diver.Status);
             AssertNear(diver.Clock, diver.StartTime);
+            Assert.False(logger.ReadPartialDownloadSettings(out _));
 
             DateTime future = diver.Clock.Date.AddDays(2).AddHours(6);
-            imp.StartInFuture(future);
-            string status = imp.ReadStatusAndMemory();
-            Assert.False(status.StartsWith("START") || status.StartsWith("STOP"), status);
+            await programmer.StartLoggerInFutureAsync(future, logger);
+            Assert.Equal(LoggerStatus.FutureStart, logger.Status);
+            Assert.Equal("FUTURE START", diver.Status);
             Assert.Equal(future, diver.StartTime);
 
-            imp.Stop();
-            Assert.StartsWith("STOP", imp.ReadStatusAndMemory());
+            await programmer.StopLoggerAsync(logger);
+            Assert.Equal(LoggerStatus.Stopped, logger.Status);
+            Assert.Equal("STOPPED", diver.Status);
         }
 
         [Fact]
@@ -241,27 +266,41 @@ namespace Tests.Cable
         }
 
         [Fact]
-        public void Ctd24CalibrationTableIsReadByCellAndByRowAndRestored()
+        public void CalibratesACtd24AndRestoresItsFactoryTable()
         {
             var diver = Ctd(24);
             for (int column = 0; column < 32; column++)
             {
-                diver.CalibrationTable[1, column] = 1000 + 250 * column;
-                diver.CalibrationTable[2, column] = 1003 + 250 * column;
+                diver.CalibrationTable[0, column] = 5000 * column;
+                diver.CalibrationTable[1, column] = 10000 * column;
             }
 
-            var imp = new LoggerImp24(diver);
+            diver.WriteMemory(LoggerImp.POINTER_CONDUCTIVITY_CALIBRATION_DATA_CTD_24 + 7, Encoding.ASCII.GetBytes("2025-06-01"));
+            diver.Temperature = 20;
+            diver.CalibrationValue = 9400;
+            LoggerController.DisposeInstanceIfExists();
+            OnCable((Logger)typeof(LoggerController).GetField("m_logger", Private).GetValue(LoggerController.GetInstance()), diver);
+            try
+            {
+                CalibrationController calibration = CalibrationController.GetInstance(24);
+                Assert.True(calibration.InitCalibration());
+                // 5 mS/cm reads 10000 in the factory table; at 20 °C the solution has 4523 µS/cm, read as 9400.
+                Assert.True(calibration.Calibrate(CalibrationSolution.Solution5Point000));
+                Assert.True(calibration.WriteResult());
+                Assert.Equal(Enumerable.Range(0, 32).Select(c => (int)Math.Round(10000 * c * 1.0391)), Enumerable.Range(0, 32).Select(c => diver.CalibrationTable[2, c]));
+                CalibrationHistoryController.GetInstance(24).ReadHistoryData(out List<CalibrationHistoryRow> history);
+                Assert.Equal(new[] { 0, 1 }, history.Select(r => r.SequenceNumber));
+                Assert.Equal(new DateTime(2025, 6, 1, 12, 0, 0), history[0].CalibrationTime);
+                Assert.Equal(10391, history[1].R[2]);
 
-            imp.ReadCellInCalibrationReferenceTable(out string cell, 1, 12);
-            Assert.Equal("4000", cell);
-            Assert.True(imp.WriteCellInCalibrationReferenceTable("4111", 2, 12));
-            Assert.Equal(4111, diver.CalibrationTable[2, 12]);
-            imp.ReadRowInCalibrationReferenceTable(out byte[] userRow, 2);
-            Assert.Equal(4111, BitConverter.ToInt32(userRow, 12 * 4 + 5));
-
-            Assert.True(imp.RestoreFactorySettings());
-            imp.ReadRowInCalibrationReferenceTable(out userRow, 2);
-            Assert.Equal(Enumerable.Range(0, 32).Select(c => 1000 + 250 * c), Enumerable.Range(0, 32).Select(c => BitConverter.ToInt32(userRow, c * 4 + 5)));
+                Assert.True(calibration.RestoreFactorySettings());
+                Assert.Equal(Enumerable.Range(0, 32).Select(c => 10000 * c), Enumerable.Range(0, 32).Select(c => diver.CalibrationTable[2, c]));
+            }
+            finally
+            {
+                CalibrationController.DisposeInstanceIfExists();
+                LoggerController.DisposeInstanceIfExists();
+            }
         }
 
         [Fact]
