@@ -8,9 +8,15 @@
 // any other opcode gets the "invalid command" acknowledge AB FF 00 02 CD).
 // Data mode: "+++" returns to command mode; the host's UART frames are [type][MAC, big-endian][payload] (6 connect,
 // 7 disconnect, 1 data); frames to the host end with 3F and the frame type. A data frame carries a DXT frame
-// AB [length][type][logger type][payload]: type 0 a Diver frame 01 [command] 02 [data] 03 [byte sum] that the Diver
-// answers (F24 serial information, D11 clock, any other or a bad sum: the error frame "F"), type 1/2 asks for the
-// Diver's memory, sent as 64-byte blocks [serial, 10 chars][block number BE][data] up to the block with the end byte.
+// AB [length][type][logger type][payload]. A DXT has a Baro port (logger type 0) and a Diver port (1), each answered
+// by its own instrument (a port without one answers "F"). Type 0 is a Diver frame 01 [command] 02 [data] 03 [byte sum]
+// that the instrument answers from its state (F24 serial information, D11 clock get/set, L14 location, S3 sample rate
+// get/set, B start, B11 future start, E stop, C14 product identification "type:name:version", #14 status and free
+// records, M40 64 bytes of memory at a hex address; any other or a bad sum: the error frame "F"). Type 1 (all data)
+// and 2 (last data) ask for the memory, sent as 64-byte blocks [serial, 10 chars][block number BE][data] up to the
+// block with the end byte; last data begins at the block holding the first record that no download has served yet.
+// A start begins a new series: the memory keeps its header with the location, sample rate and start time then set,
+// and no records.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,17 +28,132 @@ using System.Threading;
 
 namespace DiverGateway
 {
-    /// <summary>A DXT in range of the gateway and the Diver (or Baro) behind it, with the Diver's memory (a DAT image).</summary>
+    /// <summary>A DXT in range of the gateway, with the instrument on its Diver port and the one on its Baro port (null: none).</summary>
     public class Transmitter
     {
         public string Mac { get; set; }
-        public bool IsBaro { get; set; }
+        public Instrument Diver { get; set; }
+        public Instrument Baro { get; set; }
+    }
+
+    /// <summary>
+    /// A Diver or Baro behind a DXT: its memory (a DAT image: header, records, end byte), its clock, the location and
+    /// sample rate its next series takes (at first those of the series in memory), its status, and how far downloads
+    /// have served its memory.
+    /// </summary>
+    public class Instrument
+    {
+        internal const byte EndOfData = 253;
+        private const string TimeFormat = "yy/MM/dd HH:mm:ss", IntervalFormat = @"dd\ hh\:mm\:ss\ f", RateUnits = "TSMH", Firmware = "V1.00";
+        private const int Capacity = 48000;
+        private static readonly TimeSpan[] RateSteps = { TimeSpan.FromMilliseconds(10), TimeSpan.FromSeconds(1), TimeSpan.FromMinutes(1), TimeSpan.FromHours(1) };
+        private TimeSpan clockOffset;
+        private string location;
+        private TimeSpan sampleRate;
+        private string status = "STOPPED";
+
+        public Instrument(byte[] memory)
+        {
+            Memory = memory;
+            location = Text(3, 20).TrimEnd();
+            sampleRate = TimeSpan.ParseExact(Text(HeaderSize - 53, 13), IntervalFormat, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The data memory: the series the instrument holds.</summary>
         public byte[] Memory { get; set; }
+
+        /// <summary>Where in Memory the records that no download has served begin.</summary>
+        internal int Served { get; set; }
+
+        /// <summary>The serial information of the header (16 characters, the serial number at 5-9).</summary>
+        internal string Serial
+        {
+            get { return Text(23, 16); }
+        }
+
+        private int Channels
+        {
+            get { return int.Parse(Text(34, 2)); }
+        }
+
+        private int HeaderSize
+        {
+            get { return 112 + 84 * Channels; }
+        }
+
+        private DateTime Clock
+        {
+            get { return DateTime.Now + clockOffset; }
+        }
+
+        /// <summary>The data field that answers command with the data field body; null for a command it does not know.</summary>
+        internal string Answer(string command, string body)
+        {
+            switch (command)
+            {
+                case "F24":
+                    return Serial.PadRight(36);
+                case "D11":
+                    if (body.Length > 0)
+                    {
+                        clockOffset = DateTime.ParseExact(body, TimeFormat, CultureInfo.InvariantCulture) - DateTime.Now;
+                    }
+
+                    return Clock.ToString(TimeFormat, CultureInfo.InvariantCulture);
+                case "L14":
+                    location = body.TrimEnd();
+                    return location.PadRight(20);
+                case "S3":
+                    if (body.Length > 0)
+                    {
+                        sampleRate = TimeSpan.FromTicks(RateSteps[RateUnits.IndexOf(body[0])].Ticks * int.Parse(body.Substring(1)));
+                    }
+
+                    int unit = Enumerable.Range(0, RateUnits.Length).First(i => sampleRate.Ticks / RateSteps[i].Ticks <= 99);
+                    return RateUnits[unit] + (sampleRate.Ticks / RateSteps[unit].Ticks).ToString("00");
+                case "B":
+                    Begin("STARTED", Clock);
+                    return "";
+                case "B11":
+                    Begin("FUTURE START", DateTime.ParseExact(body, TimeFormat, CultureInfo.InvariantCulture));
+                    return body;
+                case "E":
+                    status = "STOPPED";
+                    return "";
+                case "C14":
+                    return string.Format("{0}:{1}:{2}", Text(36, 2), Text(39, 11).TrimEnd(), Firmware).PadRight(20);
+                case "#14":
+                    int records = (Array.IndexOf(Memory, EndOfData) - HeaderSize) / (2 * Channels + (Memory[HeaderSize - 40] == 'T' ? 0 : 1));
+                    return string.Format("{0,-13} {1,6}", status, Capacity - records);
+                case "M40":
+                    int address = int.Parse(body, NumberStyles.HexNumber);
+                    return new string(Enumerable.Range(address, 64).Select(i => (char)(i < Memory.Length ? Memory[i] : 0xFF)).ToArray());
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>Begins a new series: the header with the location, sample rate and start time, and no records.</summary>
+        private void Begin(string newStatus, DateTime startTime)
+        {
+            status = newStatus;
+            var memory = Memory.Take(HeaderSize).Concat(new[] { EndOfData }).ToArray();
+            Encoding.ASCII.GetBytes(location.PadRight(20)).CopyTo(memory, 3);
+            Encoding.ASCII.GetBytes(sampleRate.ToString(IntervalFormat, CultureInfo.InvariantCulture)).CopyTo(memory, HeaderSize - 53);
+            Encoding.ASCII.GetBytes(startTime.ToString("ss:mm:HH dd/MM/yy", CultureInfo.InvariantCulture)).CopyTo(memory, HeaderSize - 36);
+            Memory = memory;
+            Served = 0;
+        }
+
+        private string Text(int index, int count)
+        {
+            return Encoding.ASCII.GetString(Memory, index, count);
+        }
     }
 
     public class StandInGateway : IDisposable
     {
-        private const byte Start = 0xAB, Stop = 0xCD, Stuff = 0xEF, EndOfData = 253;
+        private const byte Start = 0xAB, Stop = 0xCD, Stuff = 0xEF;
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<Transmitter> transmitters;
         private TcpClient client;
@@ -275,46 +396,38 @@ namespace DiverGateway
             return true;
         }
 
-        /// <summary>The Diver behind the DXT answers one DXT frame.</summary>
+        /// <summary>The instrument on the DXT port that the frame names answers one DXT frame.</summary>
         private void Diver(Transmitter transmitter, byte[] macBytes, byte[] dxtFrame)
         {
             byte type = dxtFrame[2], loggerType = dxtFrame[3];
-            string serial = Encoding.ASCII.GetString(transmitter.Memory, 23, 16);
-            if (type == 1 || type == 2)
+            var instrument = loggerType == 0 ? transmitter.Baro : loggerType == 1 ? transmitter.Diver : null;
+            if ((type == 1 || type == 2) && instrument != null)
             {
-                // All data and last data alike: the stand-in keeps no record of earlier downloads.
-                for (int block = 0; block * 64 < transmitter.Memory.Length; block++)
+                // All data from block 0, last data from the block holding the first record not served yet.
+                for (int block = type == 2 ? instrument.Served / 64 : 0; block * 64 < instrument.Memory.Length; block++)
                 {
-                    byte[] data = transmitter.Memory.Skip(block * 64).Take(64).ToArray();
-                    var section = Encoding.ASCII.GetBytes(serial.Substring(5, 5).PadRight(10))
+                    byte[] data = instrument.Memory.Skip(block * 64).Take(64).ToArray();
+                    var section = Encoding.ASCII.GetBytes(instrument.Serial.Substring(5, 5).PadRight(10))
                         .Concat(new[] { (byte)(block >> 8), (byte)block })
                         .Concat(data).Concat(Enumerable.Repeat((byte)0xFF, 64 - data.Length));
                     SendData(macBytes, new byte[] { Start, 80, type, loggerType }.Concat(section).ToArray());
-                    if (data.Contains(EndOfData))
+                    if (data.Contains(Instrument.EndOfData))
                     {
                         break;
                     }
                 }
 
+                instrument.Served = Array.IndexOf(instrument.Memory, Instrument.EndOfData);
                 return;
             }
 
             byte[] request = dxtFrame.Skip(4).Take(dxtFrame[1] - 4).ToArray();
             int stx = Array.IndexOf(request, (byte)2);
             string command = stx > 1 ? Encoding.ASCII.GetString(request, 1, stx - 1) : "";
-            bool valid = request.Length >= 5 && request[0] == 1 && request[request.Length - 2] == 3
-                && (byte)request.Take(request.Length - 1).Sum(b => b) == request[request.Length - 1]
-                && loggerType == (transmitter.IsBaro ? 0 : 1);
-            string text;
-            if (valid && command == "F24")
-            {
-                text = serial.PadRight(36);
-            }
-            else if (valid && command == "D11")
-            {
-                text = DateTime.Now.ToString("yy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
-            }
-            else
+            bool valid = instrument != null && request.Length >= 5 && request[0] == 1 && request[request.Length - 2] == 3
+                && (byte)request.Take(request.Length - 1).Sum(b => b) == request[request.Length - 1];
+            string text = valid ? instrument.Answer(command, Encoding.ASCII.GetString(request, stx + 1, request.Length - stx - 3)) : null;
+            if (text == null)
             {
                 command = "F";
                 text = "";
@@ -323,7 +436,7 @@ namespace DiverGateway
             var reply = new List<byte> { 1 };
             reply.AddRange(Encoding.ASCII.GetBytes(command));
             reply.Add(2);
-            reply.AddRange(Encoding.ASCII.GetBytes(text));
+            reply.AddRange(text.Select(c => (byte)c));
             reply.Add(3);
             reply.Add((byte)reply.Sum(b => b));
             SendData(macBytes, new byte[] { Start, (byte)(4 + reply.Count), 0, loggerType }.Concat(reply).ToArray());

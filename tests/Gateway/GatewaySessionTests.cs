@@ -17,7 +17,7 @@ namespace Tests.Gateway
             const string mac = "00154FABCDEF00EF"; // AB, CD and EF are stuffed in the scan reply
             byte[] memory = DatImage.Write('T', new[] { 15015, 10500 }, new[] { 0, 3000 }, new[] { 30000, 6000 },
                 new[] { 100, 200 }, new[] { 200, 300 }, new[] { 300, 400 }, new[] { 400, 500 }, new[] { 500, 600 });
-            using (var standIn = new StandInGateway("DG-S 00042", new Transmitter { Mac = mac, Memory = memory }))
+            using (var standIn = new StandInGateway("DG-S 00042", new Transmitter { Mac = mac, Diver = new Instrument(memory) }))
             {
                 standIn.WakeupSessionDuration = 15;
                 standIn.CommSessionDuration = 90;
