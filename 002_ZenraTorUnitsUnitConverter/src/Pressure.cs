@@ -270,7 +270,8 @@ namespace ZenraTor.Units.UnitConverter
                 return UnitMatrix.Pressure.UnitName.MM;
             }
 
-            if (string.Compare(sUnitName, "dm", true) == 0)
+            if (string.Compare(sUnitName, "dm", true) == 0 ||
+                string.Compare(sUnitName, DMH2O, true) == 0)
             {
                 return UnitMatrix.Pressure.UnitName.DM;
             }
