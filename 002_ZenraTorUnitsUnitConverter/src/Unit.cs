@@ -130,7 +130,11 @@ namespace ZenraTor.Units.UnitConverter
                 try
                 {
                     Unit.Convert(0.0, sUnitNameFrom, sUnitNameTo);
-                    return true;
+                    return (Pressure.IsValidUnit(sUnitNameFrom) && Pressure.IsValidUnit(sUnitNameTo))
+                        || (Temperature.IsValidUnit(sUnitNameFrom) && Temperature.IsValidUnit(sUnitNameTo))
+                        || (Length.IsValidUnit(sUnitNameFrom) && Length.IsValidUnit(sUnitNameTo))
+                        || (Flowman.IsValidUnit(sUnitNameFrom) && Flowman.IsValidUnit(sUnitNameTo))
+                        || (Conductivity.IsValidUnit(sUnitNameFrom) && Conductivity.IsValidUnit(sUnitNameTo));
                 }
                 catch
                 {
