@@ -18,7 +18,7 @@ namespace Utils
         {
             //Don't include not used signatures
             int firmwareEnd = firmwareString.IndexOf(EndOfFirmware);
-            string firmwareAndSignatureBase = firmwareString.Substring(0, firmwareEnd + EndOfFirmware.Length) +
+            string firmwareAndSignatureBase = (firmwareEnd < 0 ? firmwareString : firmwareString.Substring(0, firmwareEnd + EndOfFirmware.Length)) +
                                               diverTypeId + filename;
             StringBuilder sb = new StringBuilder();
             foreach (byte b in GetHash(firmwareAndSignatureBase))
@@ -33,7 +33,7 @@ namespace Utils
             int firmwareEnd = firmwareString.IndexOf(EndOfFirmware);
 
             //Check if there actualy is a hash
-            bool hasHash = firmwareEnd + EndOfFirmware.Length < firmwareString.Length;
+            bool hasHash = firmwareEnd >= 0 && firmwareEnd + EndOfFirmware.Length < firmwareString.Length;
 
             string hash = GetHashFromFirmwareAsString(firmwareString, diverTypeId, firmwareFilename);
 
