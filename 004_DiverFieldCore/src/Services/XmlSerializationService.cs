@@ -28,9 +28,9 @@ namespace DiverField.Core.Services
 							new XElement("monitoring-point",
 								new XElement("name", location.Name),
 								new XElement("manual-measurement",
-									new XElement("timestamp-mm", new XAttribute(xsi + "nil", location.LastManualMeasurement.MeasurementValue == null), location?.LastManualMeasurement?.MeasurementValue == null ? null : location?.LastManualMeasurement?.DateTime?.ToString("s", CultureInfo.InvariantCulture)),
-									new XElement("value-mm", new XAttribute(xsi + "nil", location.LastManualMeasurement.MeasurementValue == null), location?.LastManualMeasurement.MeasurementValue == null ? null : location?.LastManualMeasurement.MeasurementValue.GetConvertedUnit(location.LengthUnit, applicationSettings.LengthUnitExportName, ParameterType.DeviceDepth).Value.ToString("F3", CultureInfo.InvariantCulture)),
-									new XElement("unit-mm", location.LastManualMeasurement.MeasurementValue == null ? null : applicationSettings.LengthUnitExportName)
+									new XElement("timestamp-mm", new XAttribute(xsi + "nil", location.LastManualMeasurement?.MeasurementValue == null), location?.LastManualMeasurement?.MeasurementValue == null ? null : location?.LastManualMeasurement?.DateTime?.ToString("s", CultureInfo.InvariantCulture)),
+									new XElement("value-mm", new XAttribute(xsi + "nil", location.LastManualMeasurement?.MeasurementValue == null), location?.LastManualMeasurement?.MeasurementValue == null ? null : location?.LastManualMeasurement.MeasurementValue.GetConvertedUnit(location.LengthUnit, applicationSettings.LengthUnitExportName, ParameterType.DeviceDepth).Value.ToString("F3", CultureInfo.InvariantCulture)),
+									new XElement("unit-mm", location.LastManualMeasurement?.MeasurementValue == null ? null : applicationSettings.LengthUnitExportName)
 								),
 								location?.LastManualMeasurement?.RealTimeDataPoints?.Where(realTimeDataPoint => realTimeDataPoint.ManualMeasurementId.Equals(location.LastManualMeasurement.Id)).Where(realTimeDataPoint => realTimeDataPoint.ParameterTypeId.Equals((int)ParameterType.BarometricPressure)).Select(realTimeDataPoint =>
 									new XElement("barometric-pressure",
@@ -75,7 +75,7 @@ namespace DiverField.Core.Services
                                                         ).ToString("F3", CultureInfo.InvariantCulture)
                                             )
 										),
-										new XElement("unit-delta", (location.CompareDiverToBarometricPressure == false && location.LastManualMeasurement.MeasurementValue != null && location.LastManualMeasurement.RealTimeDataPoints[0].ParameterValue != null && location.CableLength != null && realTimeBaroDataPoint.ParameterValue != null) ? applicationSettings.LengthUnitExportName : (location.CompareDiverToBarometricPressure == true && location.LastManualMeasurement.RealTimeDataPoints[0].ParameterValue != null && realTimeBaroDataPoint.ParameterValue != null) ? applicationSettings.LengthUnitExportName + "H2O" : null)
+										new XElement("unit-delta", (location.CompareDiverToBarometricPressure == false && location.LastManualMeasurement.MeasurementValue != null && location.LastManualMeasurement.RealTimeDataPoints.FirstOrDefault(pressurePoint => pressurePoint.ManualMeasurementId.Equals(location.LastManualMeasurement.Id) && pressurePoint.ParameterTypeId.Equals((int)ParameterType.Pressure))?.ParameterValue != null && location.CableLength != null && realTimeBaroDataPoint.ParameterValue != null) ? applicationSettings.LengthUnitExportName : (location.CompareDiverToBarometricPressure == true && location.LastManualMeasurement.RealTimeDataPoints.FirstOrDefault(pressurePoint => pressurePoint.ManualMeasurementId.Equals(location.LastManualMeasurement.Id) && pressurePoint.ParameterTypeId.Equals((int)ParameterType.Pressure))?.ParameterValue != null && realTimeBaroDataPoint.ParameterValue != null) ? applicationSettings.LengthUnitExportName + "H2O" : null)
 									)
 								),
 								location?.LastManualMeasurement?.RealTimeDataPoints?.Where(realTimeDataPoint => realTimeDataPoint.ManualMeasurementId.Equals(location.LastManualMeasurement.Id)).Where(realTimeDataPoint => realTimeDataPoint.ParameterTypeId.Equals((int)ParameterType.Pressure)).Select(realTimeDataPoint =>
