@@ -68,7 +68,7 @@ namespace ALTALIX.Diver.Communication.DataLoggerCommands
                 */
             string VL60Value = string.Empty;
             if (parameterTimeSpan.TotalMilliseconds <= 990)
-                VL60Value = "T" + (50).ToString().PadLeft(2,'0');
+                VL60Value = "T" + ((int)(parameterTimeSpan.TotalMilliseconds / 10)).ToString().PadLeft(2,'0');
             else if (parameterTimeSpan.TotalSeconds >= 1 && parameterTimeSpan.TotalSeconds <= 99)
                 VL60Value = string.Format("S{0}", ((int)parameterTimeSpan.TotalSeconds).ToString().PadLeft(2, '0'));
             else if (parameterTimeSpan.TotalMinutes >= 1 && parameterTimeSpan.TotalMinutes <= 99)
