@@ -126,7 +126,10 @@ namespace ALTALIX.Diver.Communication.GateSMessages
                     string msg = string.Format("Invalid protocol of the acknownledgement message. Try {0}", i);
                     //Sometimes the gate is in command mode and sometimes he's not ?
                     if (i < tries - 1)
+                    {
                         log.Warn(msg);
+                        continue;
+                    }
                     else
                         throw new InvalidDataException(msg);
                 }
