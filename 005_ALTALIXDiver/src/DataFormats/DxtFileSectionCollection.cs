@@ -306,7 +306,9 @@ namespace ALTALIX.Diver.DataFormats
 
 					return !string.IsNullOrWhiteSpace(item.SerialNumber.Trim('\0', ' '));
 				})
-				.Max(item => item.BlockNumber);
+				.Select(item => item.BlockNumber)
+				.DefaultIfEmpty()
+				.Max();
 
 			ushort newMaxBlockNumber = Math.Max(currentMaxBlockNumber, maxBlockNumberOfNewItems);
 
@@ -455,6 +457,7 @@ namespace ALTALIX.Diver.DataFormats
 				{
 					// we are above biggest block number
 					this.sections.Add(item);
+					this.WasChanged = true;
 				}
 			}
 
