@@ -116,6 +116,11 @@ namespace ALTALIX.Diver.DataFormats.Household
                     typeof( DateTime? ),
                     ( value ) =>
                     {
+                        if ( String.IsNullOrWhiteSpace( value ) )
+                        {
+                            return null;
+                        }
+
                         return DateTime.ParseExact( value, DATETIME_FORMAT, CultureInfo.InvariantCulture );
                     }
                 }
