@@ -139,7 +139,11 @@ namespace ALTALIX.Diver.DataFormats
 		{
 			stream.Position = 0;
 			var byteBuffer = new byte[stream.Length];
-			stream.Read(byteBuffer, 0, byteBuffer.Length);
+			int offset = 0, read;
+			while (offset < byteBuffer.Length && (read = stream.Read(byteBuffer, offset, byteBuffer.Length - offset)) > 0)
+			{
+				offset += read;
+			}
 			return LogFile.Open(byteBuffer);
 		}
 
