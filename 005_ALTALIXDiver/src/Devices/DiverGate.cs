@@ -650,9 +650,11 @@ namespace ALTALIX.Diver.Devices
                         }
                         catch (Exception ex)
                         {
-                            // A parse failure ends the polling loop. The bytes stay in
-                            // receiveBuffer and the method returns without waiting any longer.
+                            // A parse failure ends the polling loop. The first byte is dropped
+                            // so the next call resyncs, and the method returns without waiting
+                            // any longer.
                             LogError("Error in creating the uart frame", ex);
+                            receiveBuffer.RemoveAt(0);
                             break;
                         }
 
@@ -712,6 +714,7 @@ namespace ALTALIX.Diver.Devices
                     }
 
                     // receive more bytes
+                    uartFrame = null;
                     Thread.Sleep(100);
                 }
             }
@@ -980,7 +983,7 @@ namespace ALTALIX.Diver.Devices
                 {
                     // Each block starts with a line that holds the direction marker and a
                     // timestamp.
-                    writer.WriteLine(string.Format((received ? "[IN]  {0}" : "[OUT] {0}"), DateTime.Now.ToString("HH:mm:ss:ms dd-MM-yyyy")));
+                    writer.WriteLine(string.Format((received ? "[IN]  {0}" : "[OUT] {0}"), DateTime.Now.ToString("HH:mm:ss:fff dd-MM-yyyy")));
 
                     // Bytes are written as 0xNN, 16 per line, e.g. 20 bytes give one line of 16
                     // and one of 4. An empty line then separates the blocks.
