@@ -28,7 +28,7 @@ namespace ALTALIX.Diver.IO
 
         public bool DataAvailable
         {
-            get { return this.serialPort != null && this.serialPort.BytesToRead > 0; }
+            get { return this.serialPort != null && this.serialPort.IsOpen && this.serialPort.BytesToRead > 0; }
         }
 
         public string EndPoint { get; private set; }
@@ -105,10 +105,15 @@ namespace ALTALIX.Diver.IO
         {
             this.serialPort.ReadTimeout = timeOutInSeconds == -1 ? -1 : (timeOutInSeconds * 1000);
             this.serialPort.WriteTimeout = timeOutInSeconds == -1 ? -1 : (timeOutInSeconds * 1000);
-            int retVal = this.Read(buffer, offset, count);
-            this.serialPort.ReadTimeout = DefaultTimeoutInSeconds == -1 ? -1 : (DefaultTimeoutInSeconds * 1000);
-            this.serialPort.WriteTimeout = DefaultTimeoutInSeconds == -1 ? -1 : (DefaultTimeoutInSeconds * 1000);
-            return retVal;
+            try
+            {
+                return this.Read(buffer, offset, count);
+            }
+            finally
+            {
+                this.serialPort.ReadTimeout = DefaultTimeoutInSeconds == -1 ? -1 : (DefaultTimeoutInSeconds * 1000);
+                this.serialPort.WriteTimeout = DefaultTimeoutInSeconds == -1 ? -1 : (DefaultTimeoutInSeconds * 1000);
+            }
         }
 
         public void Dispose()
