@@ -70,9 +70,16 @@ namespace ALTALIX.Diver.IO
         {
             this.socket.ReceiveTimeout = timeOutInSeconds == -1 ? -1 : timeOutInSeconds * 1000;
             this.socket.SendTimeout = timeOutInSeconds == -1 ? -1 : timeOutInSeconds * 1000;
-            int retVal = this.Read(buffer, offset, count);
-            this.socket.ReceiveTimeout = DefaultTimeoutInSeconds == -1 ? -1 : DefaultTimeoutInSeconds * 1000;
-            this.socket.SendTimeout = DefaultTimeoutInSeconds == -1 ? -1 : DefaultTimeoutInSeconds * 1000;
+            int retVal;
+            try
+            {
+                retVal = this.Read(buffer, offset, count);
+            }
+            finally
+            {
+                this.socket.ReceiveTimeout = DefaultTimeoutInSeconds == -1 ? -1 : DefaultTimeoutInSeconds * 1000;
+                this.socket.SendTimeout = DefaultTimeoutInSeconds == -1 ? -1 : DefaultTimeoutInSeconds * 1000;
+            }
             return retVal;
         }
 
