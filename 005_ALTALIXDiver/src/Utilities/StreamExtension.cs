@@ -19,7 +19,7 @@ namespace ALTALIX.Diver.Utilities
                 }
             }
 
-            using (FileStream fs = File.Create(path, (int)stream.Length))
+            using (FileStream fs = File.Create(path, Math.Max(1, (int)stream.Length)))
             {
                 // Rewinds first so the full content is written wherever the caller left the
                 // position.
