@@ -429,7 +429,8 @@ namespace DiverOffice.DB
                 {
                     return 1;
                 }
-                SqlConnection tmpConn = new SqlConnection();
+                using (SqlConnection tmpConn = new SqlConnection())
+                {
                 tmpConn.ConnectionString = m_connStringMaster;
                 tmpConn.Open();
 
@@ -453,6 +454,7 @@ namespace DiverOffice.DB
                 }
                 tmpConn.Close();
                 return result;
+                }
             }
             catch (SqlException ex)
             {
@@ -472,7 +474,8 @@ namespace DiverOffice.DB
         {
             try
             {
-                SqlConnection tmpConn = new SqlConnection();
+                using (SqlConnection tmpConn = new SqlConnection())
+                {
                 tmpConn.ConnectionString = m_connString;
                 tmpConn.Open();
 
@@ -489,6 +492,7 @@ namespace DiverOffice.DB
                 int result = tmpDataTable.Rows.Count;
                 tmpConn.Close();
                 return result;
+                }
             }
             catch (SqlException ex)
             {
@@ -705,7 +709,10 @@ namespace DiverOffice.DB
                     conn.Close();
                     conn.Dispose();
                 }
-                cmd.Dispose();
+                if (cmd != null)
+                {
+                    cmd.Dispose();
+                }
                 conn = null;
                 cmd = null;
             }
@@ -849,6 +856,14 @@ namespace DiverOffice.DB
             {
                 bolResult = false;
                 throw new DataDBAttachException(ex.Message, ex) { CheckingFileDBError = true };
+            }
+            finally
+            {
+                if (tmpResult != null)
+                {
+                    tmpResult.Close();
+                }
+                tmpConn.Close();
             }
             return bolResult;
         }
