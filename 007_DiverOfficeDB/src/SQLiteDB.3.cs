@@ -482,7 +482,7 @@ namespace DiverOffice.DB
                 {
                     if (!reader.IsDBNull(0))
                     {
-                        bFileExists = reader.GetInt32(0) == 1;
+                        bFileExists = reader.GetInt32(0) > 0;
                     }
                 }
                 reader.Close();
