@@ -287,7 +287,7 @@ namespace DiverOffice.DB
                 isQueriedSQL = true;
             }
 
-            catch (SQLiteException e) when (e.GetBaseException().HResult == m_noWriteAccess)
+            catch (SQLiteException e) when (e.ResultCode == SQLiteErrorCode.ReadOnly)
             {
                 throw new UnauthorizedAccessException(m_messageUserDoesNotHaveWriteAccess, e);
             }
@@ -308,9 +308,9 @@ namespace DiverOffice.DB
         {
             try
             {
-                m_transactionInProgress = true;
                 m_sqliteConnection.Open();
                 m_transaction = m_sqliteConnection.BeginTransaction();
+                m_transactionInProgress = true;
             }
             catch (SQLiteException e) when (e.GetBaseException().HResult == m_noWriteAccess)
             {
@@ -322,6 +322,11 @@ namespace DiverOffice.DB
                 ShowErrors(e);
             }
             catch (Exception e) { throw new DataDBException(e.ToString()); }
+            finally
+            {
+                if (!m_transactionInProgress)
+                    m_sqliteConnection.Close();
+            }
         }
 
         public void Commit()
