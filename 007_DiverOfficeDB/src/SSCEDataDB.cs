@@ -202,12 +202,20 @@ namespace DiverOffice.DB
                 CreateConnection(fullDBFileName);
 
 
-                String sqlPatch;
-                // Each patch script has to write a newer database_version, otherwise IsPatchNeeded
-                // returns the same script again and this loop repeats it.
-                while (IsPatchNeeded(out sqlPatch))
-                    // Do a database patch
-                    ExecuteSQLInStrings(sqlPatch);
+                try
+                {
+                    String sqlPatch;
+                    // Each patch script has to write a newer database_version, otherwise IsPatchNeeded
+                    // returns the same script again and this loop repeats it.
+                    while (IsPatchNeeded(out sqlPatch))
+                        // Do a database patch
+                        ExecuteSQLInStrings(sqlPatch);
+                }
+                catch
+                {
+                    CloseDBConnection();
+                    throw;
+                }
             }
             catch (SqlCeException ex1)
             {
