@@ -163,14 +163,14 @@ namespace DiverField.WpfClient.Services
                 startAddress += nMemoryBlockSize;
 
                 // go through the data logger
-                do
+                while (startAddress < nMemoryAmountToRead)
                 {
                     bool bMoreData2;
                     logger.GetLoggerData(nMemoryBlockSize, out bytesDataBlock, startAddress, out nNumOfBytesObtained, out bMoreData2);
 
                     Array.Copy(bytesDataBlock, 0, bytesRawData, startAddress, nNumOfBytesObtained);
                     startAddress += nMemoryBlockSize;
-                } while (startAddress < nMemoryAmountToRead);
+                }
 
                 // copy to the target bytes
                 bytesHeader = new byte[nFileCapacity];
