@@ -550,7 +550,7 @@ namespace DiverField.WpfClient.ViewModels
                 DiverPressure = pressureDataPoint?.ParameterValue,
                 DiverPressureTime = pressureDataPoint?.ParameterTime,
                 DiverTime = pressureDataPoint?.ParameterTime,
-                IsProcessed = location?.LastManualMeasurement?.RealTimeTime.IsProcessed ?? false,
+                IsProcessed = location?.LastManualMeasurement?.RealTimeTime?.IsProcessed ?? false,
                 LocationLengthUnit = location?.LengthUnit,
                 LocationLengthUnitId = location?.LengthUnitId,
                 ManualMeasurementTime = location?.LastManualMeasurement?.DateTime,
@@ -605,7 +605,11 @@ namespace DiverField.WpfClient.ViewModels
             Location.CableLength = Location.UseCalculatedCableLength ? Location.CableLength : CableLength;
             Location.CalculatedCableLength = Location.UseCalculatedCableLength ? CableLength : Location.CalculatedCableLength;
             Location.DiverManualMeasurementDifference = DiverManualMeasurementDifference;
-            Location.LastManualMeasurement.RealTimeTime.ProcessingError = ProcessingError;
+            if (Location.LastManualMeasurement?.RealTimeTime != null)
+            {
+                Location.LastManualMeasurement.RealTimeTime.ProcessingError = ProcessingError;
+            }
+
             Location.CompareDiverToBarometricPressure = CompareDiverToBarometricPressure;
             Location.FieldActionDiverStatus = FieldActionDiverStatus;
 
