@@ -79,7 +79,7 @@ namespace DiverField.WpfClient.ViewModels
         {
             get
             {
-                return SelectedProject.DiverHubUid != string.Empty;
+                return SelectedProject != null && SelectedProject.DiverHubUid != string.Empty;
             }
         }
 
@@ -104,7 +104,7 @@ namespace DiverField.WpfClient.ViewModels
 
                 if (SelectedProject != null)
                 {
-                    LoadLocations(SelectedProject.Id).AsResult(); // ASYNC!!!
+                    LoadLocationsObserved(SelectedProject.Id); // ASYNC!!!
                     CheckProjectFolderExists(SelectedProject.ProjectFolder);
                     SetSelectedProject();
                 }
@@ -156,7 +156,8 @@ namespace DiverField.WpfClient.ViewModels
             set
             {
                 Set(ref _search, value);
-                FilteredLocations = Locations.Where(l => l.Name.Contains(Search)).ToList();
+                FilterLocations(SelectedFilter);
+                FilteredLocations = FilteredLocations?.Where(l => l.Name.Contains(Search)).ToList();
                 SortFilteredLocationsBySequence();
             }
         }
@@ -179,10 +180,9 @@ namespace DiverField.WpfClient.ViewModels
         ///     Show only locations in the ListView where FieldActionDiverStatus is not LocationAddedAfterDiverReprogrammed
         /// </summary>
         /// <param name="selectedFilter">
-        ///     The selected filter is stored in the application resources to load when opening application.
         ///     Filters the monitoring points depending on the selected filter.
         /// </param>
-        private void SetFilteredLocations(KeyValuePair<MonitoringPointsFilter, string> selectedFilter)
+        private void FilterLocations(KeyValuePair<MonitoringPointsFilter, string> selectedFilter)
         {
             Log.Info("Set filtered locations");
 
@@ -213,6 +213,14 @@ namespace DiverField.WpfClient.ViewModels
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        ///     Filters the monitoring points; the selected filter is stored in the application resources to load when opening application.
+        /// </summary>
+        private void SetFilteredLocations(KeyValuePair<MonitoringPointsFilter, string> selectedFilter)
+        {
+            FilterLocations(selectedFilter);
 
             if (selectedFilter.Value == null)
             {
@@ -258,6 +266,25 @@ namespace DiverField.WpfClient.ViewModels
                 _applicationContext.Locations = Locations.ToArray();
                 SetFilteredLocations(SelectedFilter);
                 SortFilteredLocationsBySequence();
+            }
+        }
+
+        private async void LoadLocationsObserved(int projectId)
+        {
+            try
+            {
+                await LoadLocations(projectId);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Loading locations failed");
+
+                _shell.ShowMessage(new Message
+                {
+                    Title = DiverField.WpfClient.Properties.Resources.Error,
+                    Style = MessageStyle.Error,
+                    Text = e.Message
+                });
             }
         }
 
