@@ -287,6 +287,13 @@ namespace DiverField.WpfClient.ViewModels
             catch (Exception e)
             {
                 Log.Error(e, "KeepBluetoothAlive exception");
+                try
+                {
+                    _keepBluetoothAliveTimer.Change(DiverLinkKeepAliveInterval, DiverLinkKeepAliveInterval);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
 
@@ -1038,7 +1045,7 @@ namespace DiverField.WpfClient.ViewModels
         /// the location values, the notes or the comparison mode changed. Declining goes straight
         /// back to the main screen; accepting leaves navigation to SaveDataMonitoringPointScreen.
         /// </summary>
-        public void GoBack()
+        public async void GoBack()
         {
             Log.Info("Going back from Monitoring Point View to Main View");
             // A download that is already cancelled is not cancelled again, so only the cursor is
@@ -1054,7 +1061,7 @@ namespace DiverField.WpfClient.ViewModels
                 ResetMouseOverrideCursor();
             }
 
-            DisconnectDiverLink();
+            await DisconnectDiverLink();
 
             // These three flags are the only triggers for the save prompt; with none set, the
             // screen is left without one.
@@ -2013,6 +2020,7 @@ namespace DiverField.WpfClient.ViewModels
             using (_shell.Wait((Control)this.GetView(), false))
             {
                 await InitializeLocationFromLogger();
+                _applicationContext.CurrentLocation = _locationViewModel;
                 DiverName = _locationViewModel.Name;
             }
 
@@ -2309,6 +2317,7 @@ namespace DiverField.WpfClient.ViewModels
             catch (Exception exception)
             {
                 Log.Error(exception, "DownloadData exception");
+                IsDownloading = false;
                 DataDownloadErrorMessage(IsDownloadCancelled);
             }
 
@@ -2434,7 +2443,10 @@ namespace DiverField.WpfClient.ViewModels
         {
             _dataDownloader.BluetoothDownloadCompleted -= _dataDownloader_BluetoothDownloadCompleted;
 
-            SetParametersPlotSettings(e.DownloadResult.DataSeries.Parameters);
+            if (e.DownloadResult?.DataSeries?.Parameters != null)
+            {
+                SetParametersPlotSettings(e.DownloadResult.DataSeries.Parameters);
+            }
 
             if (_locationViewModel.Location.LocationLoggerSettings != null)
             {
