@@ -572,6 +572,12 @@ namespace DiverField.WpfClient.ViewModels
                 }
 
                 await UpdateFinishViewWithDiverData();
+
+                if (!IsProgramAndStartDiverInProgress)
+                {
+                    return;
+                }
+
                 FinalizeProgramAndStartDiver();
 
                 await _dbService.UpdateDiverStatusAfterReprogram(_locationViewModel.Location.Id);
@@ -758,6 +764,7 @@ namespace DiverField.WpfClient.ViewModels
                 {
                     if (!await _diverProgrammer.StartLoggerInFutureAsync(futureDateTime, _logger))
                     {
+                        await FutureStartDiverErrorMessage();
                         return null;
                     }
                 }
@@ -837,7 +844,12 @@ namespace DiverField.WpfClient.ViewModels
 
         private async Task UpdateFinishViewWithDiverData()
         {
-            await ReadSettingsFromLogger(false);
+            if (!await ReadSettingsFromLogger(false))
+            {
+                InitializeProgramDiverWorkflow();
+                return;
+            }
+
             var sampleRateAndUnit = _logger.GetSampleRateAndUnitEnum();
 
             SampleRateValue = sampleRateAndUnit.Value;
