@@ -115,10 +115,20 @@ namespace DiverField.WpfClient.ViewModels
                     IsOkEnabled = false;
                     IsCancelEnabled = false;
 
-                    await ActiveMessage.OkAsync();
-
-                    IsOkEnabled = true;
-                    IsCancelEnabled = true;
+                    try
+                    {
+                        await ActiveMessage.OkAsync();
+                    }
+                    catch (Exception exc)
+                    {
+                        Log.Error(exc, exc.Message);
+                        throw;
+                    }
+                    finally
+                    {
+                        IsOkEnabled = true;
+                        IsCancelEnabled = true;
+                    }
                 }
             }
             else
