@@ -215,6 +215,7 @@ namespace DiverOffice.BL
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
