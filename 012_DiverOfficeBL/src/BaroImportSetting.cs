@@ -36,7 +36,7 @@ namespace DiverOffice.BL
             {
                 foreach (DataRow dataRow in tempTable.Rows)
                 {
-                    if (dataRow[0].ToString() == TemperatureType || dataRow[2].ToString().Contains(TemperatureType))
+                    if (dataRow[0].ToString() == TemperatureType || dataRow[2].ToString() == TemperatureType || dataRow[2].ToString() == "°" + TemperatureType)
                     {
                         return dataRow[2].ToString();
                     }
