@@ -33,9 +33,11 @@ namespace DiverOffice.BL
         /// <summary>Read limit are in the stream specified by length</summary>
         public byte[] GetBufferReference(int length)
         {
-            if (curIB >= _aBytes.Length)
+            if (curIB + length > _aBytes.Length)
                 throw new IndexOutOfRangeException(AppStrings.msgReadBeyondPayload);
-            return _aBytes;
+            byte[] result = _aBytes.Skip(curIB).Take(length).ToArray();
+            curIB += length;
+            return result;
         }
 
         /// <summary>Constructor, initialize the class with a byte[] and the starting position in the byte[] to read</summary>
