@@ -13,7 +13,7 @@ namespace DiverOffice.BL.CtdUserCalibration
             switch (calibrationSolution)
             {
                 case CalibrationSolution.Solution1Point413:
-                    startString = "1.423     2+T   ";
+                    startString = "1.413     2+T   ";
                     break;
 
                 case CalibrationSolution.Solution5Point000:
