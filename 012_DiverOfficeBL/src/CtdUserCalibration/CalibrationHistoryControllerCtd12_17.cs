@@ -49,6 +49,7 @@ namespace DiverOffice.BL.CtdUserCalibration
                 return false;
             if (!TryParseM40(calRow, out CalibrationHistoryRow row))
                 return false;
+            calibrationHistoryList.Add(row);
             for (int i = 1; i < 16; i++)
             {
                 _loggerController.ReadRowInCalibrationHistoryTable(out calRow, addr + i * blockSize);
