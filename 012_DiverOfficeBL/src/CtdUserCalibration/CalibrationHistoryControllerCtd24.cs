@@ -182,7 +182,7 @@ namespace DiverOffice.BL.CtdUserCalibration
                 arrayByte[i] = byte.MaxValue;
             }
 
-            Encoding.ASCII.GetBytes(calibrationHistoryRow.CalibrationTime.ToString("ss:mm:HH dd/MM/yy")).CopyTo(arrayByte, 0);
+            Encoding.ASCII.GetBytes(calibrationHistoryRow.CalibrationTime.ToString("ss:mm:HH dd/MM/yy", CultureInfo.InvariantCulture)).CopyTo(arrayByte, 0);
             BitConverter.GetBytes(row).CopyTo(arrayByte, 17);
 
             for (int i = 0; i < calibrationHistoryRow.R.Length; i++)
