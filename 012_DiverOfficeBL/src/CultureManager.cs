@@ -35,7 +35,7 @@ namespace DiverOffice.BL
             {
                 string fullDateTimePattern = CultureInfo.CurrentCulture.DateTimeFormat.FullDateTimePattern;
                 int num = fullDateTimePattern.IndexOf("tt");
-                if (num >= 0)
+                if (num >= 0 && fullDateTimePattern.Substring(num + 2).Trim().Length == 0)
                 {
                     fullDateTimePattern = string.Concat(fullDateTimePattern.Substring(0, num).Trim(), ".f tt");
                 }
