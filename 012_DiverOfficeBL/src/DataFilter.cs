@@ -10,7 +10,7 @@ namespace DiverOffice.BL
         // Default start DateTime Tag
         static DateTime DEFAULTSTARTDATETIME = new DateTime(1990, 1, 1, 0, 0, 0);
         // Default end DateTime Tag
-        static DateTime DEFAULTENDDATETIME = DateTime.Now;
+        static DateTime DEFAULTENDDATETIME { get { return DateTime.Now; } }
 
         // Fields.
         private bool m_unfit;
