@@ -123,7 +123,7 @@ namespace DiverOffice.BL
         {
             int i = 0;
 
-            while ((byteArray[i] != 0xFF) && i < (32 * 256))
+            while (i < (32 * 256) && (byteArray[i] != 0xFF))
             {
                 ++i;
             }
