@@ -137,6 +137,7 @@ namespace DiverOffice.BL
                 {300,295.718}
             };
             int index = 0;
+            specConductivity = Math.Max(specConductivity, 0);
             while (index < (conductivityListData.Length / 2 - 2) && (conductivityListData[index, 0] <= specConductivity))
             {
                 index = index + 1;
