@@ -57,6 +57,7 @@ namespace DiverOffice.BL
             {
                 if (e is CustomBLException)
                 { throw new CustomBLException(fileDir + " \n " + e.Message, e); }
+                throw;
             }
 
             return fileToSave;
