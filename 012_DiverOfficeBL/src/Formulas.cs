@@ -54,13 +54,13 @@ namespace DiverOffice.BL
         public static double GetSalinity(double specConductivity)
         {
             double[,] numArray = new double[,] { { 0, 0 }, { 0.1, 0.046 }, { 0.3, 0.142 }, { 0.5, 0.24 }, { 0.7, 0.34 }, { 1, 0.492 }, { 2, 1.016 }, { 3.8, 2.001 }, { 5, 2.679 }, { 7, 3.836 }, { 9, 5.022 }, { 11, 6.233 }, { 13, 7.464 }, { 15, 8.714 }, { 17, 9.981 }, { 20, 11.911 }, { 23, 13.873 }, { 26, 15.865 }, { 29, 17.885 }, { 32, 19.931 }, { 35, 22.003 }, { 38, 24.099 }, { 41, 26.22 }, { 44, 28.364 }, { 47, 30.532 }, { 50, 32.722 }, { 53, 34.935 }, { 56, 37.172 }, { 59, 39.43 }, { 62, 41.712 }, { 65, 44.016 }, { 300, 295.718 } };
-            int num = 0;
-            while ((num < (int)numArray.Length / 2 - 2) && numArray[num, 0] <= specConductivity)
+            int num = 1;
+            while ((num < (int)numArray.Length / 2 - 1) && numArray[num, 0] <= specConductivity)
             {
                 num++;
             }
             double value1;
-            if ((numArray[num + 1, 0] != numArray[num, 0]) && !(specConductivity > 300))
+            if ((numArray[num - 1, 0] != numArray[num, 0]) && !(specConductivity > 300))
             {
                 double value2 = ((numArray[num, 1] - numArray[num - 1, 1]) / (numArray[num, 0] - numArray[num - 1, 0]));
                 value1 = (specConductivity - numArray[num, 0]) * value2 + numArray[num, 1];
