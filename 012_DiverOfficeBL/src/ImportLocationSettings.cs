@@ -205,7 +205,7 @@ namespace DiverOffice.BL
                 {
                     break;
                 }
-                int ProgressPercent = 100 * i++ / dataTableImportData.Rows.Count;
+                int ProgressPercent = 100 * ++i / dataTableImportData.Rows.Count;
                 if (ProgressPercent > ProgressPercentOld)
                 {
                     bw.ReportProgress(ProgressPercent);
@@ -303,7 +303,7 @@ namespace DiverOffice.BL
                 string locationName = row[2].ToString();
                 string messageImportStatus = row["message"].ToString();
 
-                if (!messageImportStatus.Contains(AppStrings.appMsgErrLocationMissing))
+                if (!messageImportStatus.Contains(AppStrings.appMsgErrLocationMissing) && !messageImportStatus.Contains(AppStrings.appMsgInvalidLocationName))
                 {
                     var saveResult = SaveLocationSettingsToDatabase(row, unitList, addLocationIfNotExists, columnMap);
                     if (saveResult == LocationImportStatus.imported)
@@ -446,6 +446,10 @@ namespace DiverOffice.BL
             {
                 if (fields.Length < inMinimumColumns || dataTableImportData.Columns.Count < 4)
                 {
+                    if (dataTableImportData.Columns.Count == 0)
+                    {
+                        dataTableImportData = CreateHeader(new string[0], false);
+                    }
                     DataRow dataRow = dataTableImportData.NewRow();
                     dataRow[0] = "Error";
                     dataRow[1] = ErrorSymbol;
@@ -631,7 +635,10 @@ namespace DiverOffice.BL
                 locationController.ModifyLocation(location);
                 locationController.ModifyDiverFieldSettingsLocation(location);
                 locationController.ModifyDiverFieldAction(location.DiverFieldActionDiver, location.ID);
-                locationController.ModifyDiverFieldInstructions(dataRowLocationSettings[8].ToString(), location.ID);
+                if (columnMap[6] != AppStrings.appDoNotImport)
+                {
+                    locationController.ModifyDiverFieldInstructions(dataRowLocationSettings[8].ToString(), location.ID);
+                }
             }
             catch (Exception ex)
             {
