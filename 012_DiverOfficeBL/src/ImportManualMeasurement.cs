@@ -127,8 +127,16 @@ namespace DiverOffice.BL
 							fields[1] = e.Message;
 						}
 
+						var errorsBefore = numErrorsAfterParsing;
+						if (dataTableImportData.Columns.Count == 0)
+						{
+							dataTableImportData = CreateHeader(new string[0], false);
+						}
 						ParseTextLine(dataTableImportData, fields, inMinimumColumns);
-						numErrorsAfterParsing++;
+						if (numErrorsAfterParsing == errorsBefore)
+						{
+							numErrorsAfterParsing++;
+						}
 					}
 					finally
 					{
@@ -374,8 +382,9 @@ namespace DiverOffice.BL
 				mc.SaveAndEditManualMeasurement(manualMeasurement);
 				return true;
 			}
-			catch
+			catch (Exception e)
 			{
+				dataRowManualMeasurements["message"] = e.Message;
 				return false;
 			}
 			finally
