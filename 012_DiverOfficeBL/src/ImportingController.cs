@@ -238,7 +238,14 @@ namespace DiverOffice.BL
                     
                     LocationLoggerSettings newLocationLoggerSettings = new LocationLoggerSettings { Status = LoggerStatus.Unknown, FirmwareVersion = "" };
 
-                    dc.SaveNewDataSeriesToDB(ref ds, newLocationLoggerSettings);
+                    bool isSaved = dc.SaveNewDataSeriesToDB(ref ds, newLocationLoggerSettings);
+                    if (!isSaved)
+                    {
+                        foreach (DataFile df in dataFiles)
+                        {
+                            df.IsImported = false;
+                        }
+                    }
 
                     //Last import: Save the dat files
                     nLogger.Info("    Finished: Saving merged time series to database");
@@ -253,7 +260,7 @@ namespace DiverOffice.BL
                         nLogger.Info("    DAT file saved to database: " + df.FileName);
                     }
 
-                    if (ds.DataSeriesID != -1)
+                    if (isSaved && ds.DataSeriesID != -1)
                     {
                         LastDataSerieSaved = ds.DataSeriesID;
                     }
@@ -289,6 +296,11 @@ namespace DiverOffice.BL
             dataTableSorted.DefaultView.RowFilter = string.Empty;
             dataTableSortedView.Sort = "timestamp";
             dataTableSorted = dataTableSortedView.ToTable();
+
+            if (dataTableSorted.Rows.Count == 0)
+            {
+                return -999;
+            }
 
             // settings
             DateTime minDate = (DateTime)dataTableSorted.Rows[0]["timestamp"];
