@@ -86,11 +86,11 @@ namespace DiverOffice.BL {
                         for(int i = 0; i < nNoOfPressure; i++) {
                             RequestType rt = (RequestType)arr[i];
                             if(rt == RequestType.PressureRange) {
-                                strPartOfError = "      " + AppStrings.appParameterPressureName + " " +
+                                strPartOfError += "      " + AppStrings.appParameterPressureName + " " +
                                                  AppStrings.appMsgInvalidRange + Environment.NewLine;
                             }
                             if(rt == RequestType.ConductivityRange) {
-                                strPartOfError = "      " + AppStrings.appParameterConductivityName + " " +
+                                strPartOfError += "      " + AppStrings.appParameterConductivityName + " " +
                                                  AppStrings.appMsgInvalidRange + Environment.NewLine;
                             }
                         }
