@@ -85,6 +85,7 @@ namespace DiverOffice.BL
                           location.DiverFieldActionDiver,                                                   
                           location.DiverFieldSampleRate, location.DiverFieldSampleMethod,
                           location.DiverFieldInstructions, location.DiverFieldNotes);
+            DiverFieldSyncClockAndRestartAfterDownload = location.DiverFieldSyncClockAndRestartAfterDownload;
         }
 
         public Location(string locationName, bool IsBaro)
