@@ -172,7 +172,7 @@ namespace DiverOffice.BL
         private bool ReadTypeIdAndFirmwareVersion()
         {
             string typeIdAndFirmwareVersion = m_loggerImp.ReadType();
-            if (typeIdAndFirmwareVersion.Length >= 2)
+            if (typeIdAndFirmwareVersion.Length >= 20)
             {
                 FirmwareVersion = typeIdAndFirmwareVersion.Substring(15, 5);
 
