@@ -86,7 +86,8 @@ namespace DiverOffice.BL
         {
             if(!DoesLoggerExist(loggerBasic.SerialNumber, out var loggerID))
             {
-                AddLogger(loggerBasic, out loggerID);
+                if (!AddLogger(loggerBasic, out loggerID))
+                    throw new DataBLException("LoggerCollection.GetLoggerIfExistOtherwiseAddAndGet(LoggerUnchangeableInformation loggerBasic)", loggerBasic.SerialNumber);
             }
             return new LoggerUnchangeableInformation(loggerID, loggerBasic.TypeID, 
                 loggerBasic.SerialNumber, loggerBasic.NumberOfParameters);
