@@ -1224,9 +1224,15 @@ namespace DiverOffice.BL
 
 		public string ReadLocation()
 		{
-			m_logger.Connect();
-			m_logger.ReadLocation();
-			m_logger.Disconnect();
+			try
+			{
+				m_logger.Connect();
+				m_logger.ReadLocation();
+			}
+			finally
+			{
+				m_logger.Disconnect();
+			}
 			return m_logger.Location;
 		}
 
@@ -1278,9 +1284,15 @@ namespace DiverOffice.BL
 
 		public LoggerStatus ReadSampleRate()
 		{
-			m_logger.Connect();
-			m_logger.ReadSampleRate();
-			m_logger.Disconnect();
+			try
+			{
+				m_logger.Connect();
+				m_logger.ReadSampleRate();
+			}
+			finally
+			{
+				m_logger.Disconnect();
+			}
 			return m_logger.Status;
 		}
 
@@ -1550,9 +1562,15 @@ namespace DiverOffice.BL
 
 		public LoggerStatus ReadStatusAndMemory()
 		{
-			m_logger.Connect();
-			m_logger.ReadStatusAndMemory(24000);
-			m_logger.Disconnect();
+			try
+			{
+				m_logger.Connect();
+				m_logger.ReadStatusAndMemory(24000);
+			}
+			finally
+			{
+				m_logger.Disconnect();
+			}
 			return m_logger.Status;
 		}
 
@@ -2524,14 +2542,13 @@ namespace DiverOffice.BL
 				byte[] array = new byte[num2];
 				Array.Copy(logData, 0, array, num, memoryBlockSize);
 				num += memoryBlockSize;
-				do
+				while (num < num2 && actualSize == memoryBlockSize)
 				{
 					m_logger.GetLoggerData(memoryBlockSize, out logData, num, out actualSize, out var _);
 					Array.Copy(logData, 0, array, num, actualSize);
 					num += actualSize;
 					lastSuccessfulBlock += memoryBlockSize;
 				}
-				while (num < num2 && actualSize == memoryBlockSize);
 				m_firstDataByteFD = false;
 				if (array.Length > headerSize)
 				{
