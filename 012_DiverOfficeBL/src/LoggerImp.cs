@@ -1239,7 +1239,7 @@ namespace DiverOffice.BL
 
       loggerData = new byte[dataWithReadLgth];
 
-      Array.Copy(readArray, 0, loggerData, offSet, readSize);
+      Array.Copy(readArray, 0, loggerData, offSet, nActualSize);
       offSet += readSize;
 
       do
