@@ -50,6 +50,8 @@ namespace DiverOffice.BL
             ParameterActualValue actual = ReadLoggerParameterActualData("I14", "V10", ParameterType.DiverPressure);
             actual.MeasurementDateTime = ReadLastMeasurementDateTimeForOldDivers(1);
             string stringAltitude = ReadAltitude(); 
+            if (stringAltitude.Trim().Length == 0)
+                stringAltitude = "0".PadRight(16);
             actual.ParameterValueUnit.Value=Utility.ConvertPressureFromRelativeToAbsolute(
                 actual.ParameterValueUnit.Value,
                 actual.ParameterValueUnit.ExportUnit,
