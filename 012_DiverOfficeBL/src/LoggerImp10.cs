@@ -46,6 +46,8 @@ namespace DiverOffice.BL
             ActualValueCollection actual = new ActualValueCollection(2);
             ParameterActualValue pressureActual = ReadLoggerParameterActualData("I14", "V10", ParameterType.DiverPressure);
             string stringAltitude = ReadAltitude(); 
+            if (stringAltitude.Trim().Length == 0)
+                stringAltitude = "0".PadRight(16);
             pressureActual.ParameterValueUnit.Value = Utility.ConvertPressureFromRelativeToAbsolute(
                 pressureActual.ParameterValueUnit.Value,
                 pressureActual.ParameterValueUnit.ExportUnit,
