@@ -53,6 +53,8 @@ namespace DiverOffice.BL
             ParameterActualValue pressureActual = ReadLoggerParameterActualData("I14", "V10",
                 temp.Substring(0, 10), dateTime, ParameterType.DiverPressure);
             string stringAltitude = ReadAltitude(); 
+            if (stringAltitude.Trim().Length == 0)
+                stringAltitude = "0".PadRight(16);
             pressureActual.ParameterValueUnit.Value = Utility.ConvertPressureFromRelativeToAbsolute(
                 pressureActual.ParameterValueUnit.Value,
                 pressureActual.ParameterValueUnit.ExportUnit,
