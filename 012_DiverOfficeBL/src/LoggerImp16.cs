@@ -97,7 +97,7 @@ namespace DiverOffice.BL
             cmd.Construct("M20", strPointerNewSamplingName);
             byte[] byteLoggerData;
             conn.SendAndReceive(cmd.ConstructedCommand, cmd.ExpectedDataLength, out byteLoggerData);
-            int nMemoryLength = cmd.PureDataLength - cmd.PureDataOffset;
+            int nMemoryLength = cmd.PureDataLength;
             byte[] byteLoggerReceivedCommand = new byte[nMemoryLength];
             Array.Copy(byteLoggerData, cmd.PureDataOffset, byteLoggerReceivedCommand, 0, nMemoryLength);
             strDisplayName = Encoding.UTF8.GetString(byteLoggerReceivedCommand);
