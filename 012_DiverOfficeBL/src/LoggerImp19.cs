@@ -143,7 +143,7 @@ namespace DiverOffice.BL
             cmd.Construct("M20", strPointer);
             conn.SendAndReceive(cmd.ConstructedCommand, cmd.ExpectedDataLength, out byte[] byteLoggerData);
 
-            int nPureDataLength = cmd.PureDataLength - cmd.PureDataOffset;
+            int nPureDataLength = cmd.PureDataLength;
             byte[] byteDisplayName = new byte[nPureDataLength];
             Array.Copy(byteLoggerData, cmd.PureDataOffset, byteDisplayName, 0, nPureDataLength);
             strDisplayName = System.Text.Encoding.UTF8.GetString(byteDisplayName);
