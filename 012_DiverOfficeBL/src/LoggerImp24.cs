@@ -266,7 +266,7 @@ namespace DiverOffice.BL
 			string strPointer = POINTER_PUMPTEST_NAME_CTD_24.ToString("X7");
 			cmd.Construct("m20", strPointer);
 			base.conn.SendAndReceive( cmd.ConstructedCommand, cmd.ExpectedDataLength, out byte[] readback );
-			int lenOut = cmd.PureDataLength - cmd.PureDataOffset;
+			int lenOut = cmd.PureDataLength;
 			byte[] byteTemp = new byte[lenOut];
 			Array.Copy(readback, cmd.PureDataOffset, byteTemp, 0, lenOut);
 			strDisplayName = Encoding.UTF8.GetString( byteTemp );
