@@ -138,8 +138,11 @@ namespace DiverOffice.BL
 
             this.CreateLoggerParameter(loggerParameter.ParameterID, loggerParameter.ParameterName, loggerParameter.ParameterType,
                 loggerParameter.OriginalReference.Value, loggerParameter.OriginalRange.Value, loggerParameter.OriginalReference.GuiUnit,
-                loggerParameter.ChartAxisID, loggerParameter.ChartTypeID, loggerParameter.ChartMaxValueRaw.Value, loggerParameter.ChartMinValueRaw.Value,
+                loggerParameter.ChartAxisID, loggerParameter.ChartTypeID,
+                loggerParameter.ChartMaxValueRaw != null ? loggerParameter.ChartMaxValueRaw.Value : double.MaxValue,
+                loggerParameter.ChartMinValueRaw != null ? loggerParameter.ChartMinValueRaw.Value : double.MinValue,
                 loggerParameter.AxisInverted, loggerParameter.AxisAutoscale, loggerParameter.ChartSeriesColor);
+            this.ParameterNameForMONFiles = loggerParameter.ParameterNameForMONFiles;
 
             foreach (LoggerRecord record in loggerParameter.Records)
             {
