@@ -75,7 +75,7 @@ namespace DiverOffice.BL
             if (DiverGateRemoved)
             {
                 var ser = Registry.LocalMachine.OpenSubKey(SERIALCOMM);
-                var valueNames = ser.GetValueNames();
+                var valueNames = ser?.GetValueNames() ?? new string[0];
 
                 foreach (var valueName in valueNames)
                 {
@@ -84,6 +84,8 @@ namespace DiverOffice.BL
                         port = ser.GetValue(valueName).ToString();
                     }
                 }
+
+                ser?.Dispose();
 
                 GetUsbReadingUnit = new UsbReadingUnit
                 {
@@ -111,7 +113,7 @@ namespace DiverOffice.BL
             if (ReadingUnitRemoved)
             {
                 var ser = Registry.LocalMachine.OpenSubKey(SERIALCOMM);
-                var valueNames = ser.GetValueNames();
+                var valueNames = ser?.GetValueNames() ?? new string[0];
 
                 foreach (var valueName in valueNames)
                 {
@@ -120,6 +122,8 @@ namespace DiverOffice.BL
                         portNames.Add(ser.GetValue(valueName).ToString());
                     }
                 }
+
+                ser?.Dispose();
 
                 currentPort = SetUsbReadingUnit(currentPort, portNames, m_usbReadingUnitList[0]);
                 m_currentReadingUnitPortName = currentPort;
@@ -155,12 +159,13 @@ namespace DiverOffice.BL
             GetUsbReadingUnit = defaultReadingUnit;
             var regexFtdiUsbIdentifier = @"VID_0403\+PID_[A-F0-9]{4}";
             var regexTiUsbIdentifier = @"VID_2047&PID_0AB9";
-            var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity");
+            using (var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity"))
             for (var i = 0; i < portNames.Count; i++)
             {
-                foreach (var mo in searcher.Get().OfType<ManagementObject>())
+                using (var results = searcher.Get())
+                foreach (var mo in results.OfType<ManagementObject>())
                 {
-                    if (mo["Caption"]?.ToString().ToLower().Contains(portNames[i].ToLower()) ?? false)
+                    if (mo["Caption"]?.ToString().ToLower().Contains("(" + portNames[i].ToLower() + ")") ?? false)
                     {
                         var matchFtdi = Regex.Match(mo["DeviceID"].ToString(), regexFtdiUsbIdentifier,
                             RegexOptions.IgnoreCase);
