@@ -216,7 +216,7 @@ namespace DiverOffice.BL
             manualMeasurement.MeasurementID = measurementId;
             manualMeasurement.Value = (decimal) datatable.Rows[0]["measurement_value"];
             manualMeasurement.LengthUnitID = (int) datatable.Rows[0]["length_unit_id"];
-            manualMeasurement.Approved = (bool) datatable.Rows[0]["approved"];
+            manualMeasurement.Approved = datatable.Rows[0]["approved"] is bool approved && approved;
             return manualMeasurement;
         }
 
