@@ -436,8 +436,9 @@ namespace DiverOffice.BL
                                     remindString = value;
                                 }
                             }
-                            if (string.Compare(file.Name.Replace(DELIMITER, string.Empty), "Startdate/time", true) == 0
+                            if ((string.Compare(file.Name.Replace(DELIMITER, string.Empty), "Startdate/time", true) == 0
                                 || string.Compare(file.Name.Replace(DELIMITER, string.Empty), "Enddate/time", true) == 0)
+                                && remindString.IndexOf(DELIMITER) >= 0)
                             {
                                 int spaceIndex = remindString.IndexOf(DELIMITER);
                                 string time = remindString.Substring(0, spaceIndex).Trim();
