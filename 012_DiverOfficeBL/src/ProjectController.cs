@@ -217,7 +217,7 @@ namespace DiverOffice.BL
             {
                 byte[] dec = ProtectedData.Unprotect(CurrentProject.DiverHubPassword, m_entropy, DataProtectionScope.CurrentUser);
 
-                string password = Encoding.ASCII.GetString(dec);
+                string password = Encoding.UTF8.GetString(dec);
                 return password;
             }
 
@@ -265,7 +265,7 @@ namespace DiverOffice.BL
             String[] substrings = { "\\", "/", ":", "*", "?", "<", ">", "|", "\"" };
             if (substrings.Any(fileName.Contains))
             {
-                var regexSearch = new Regex("[" + string.Join(string.Empty, substrings) + "]");
+                var regexSearch = new Regex("[" + Regex.Escape(string.Join(string.Empty, substrings)) + "]");
                 fileName = regexSearch.Replace(fileName, "-");
             }
 
@@ -715,7 +715,7 @@ namespace DiverOffice.BL
 
         public void SaveDiverHubUsernamePassword(String username, String password)
         {
-            byte[] enc = ProtectedData.Protect(Encoding.ASCII.GetBytes(password), m_entropy, DataProtectionScope.CurrentUser);
+            byte[] enc = ProtectedData.Protect(Encoding.UTF8.GetBytes(password), m_entropy, DataProtectionScope.CurrentUser);
 
             CurrentProject.DiverHubPassword = enc;
             CurrentProject.DiverHubUsername = username;
