@@ -26,7 +26,7 @@ namespace DiverOffice.BL
         /// 取得檔案的個數。
         /// </summary>
         public int Length
-        { get => m_fileNames.Count; }
+        { get => m_fileNames?.Count ?? 0; }
     }
 
     /// <summary>
