@@ -263,7 +263,7 @@ namespace DiverOffice.BL
 
             for (int i = 0; i < columnCount; i++)
             {
-                sbData.Append(seperator + dt.Columns[i].Caption);
+                sbData.Append((i > 0 ? seperator : string.Empty) + dt.Columns[i].Caption);
             }
             sbData.Append(Environment.NewLine);
 
@@ -272,7 +272,7 @@ namespace DiverOffice.BL
             {
                 for (int j = 0; j < columnCount; j++)
                 {
-                    sbData.Append(seperator + dt.Rows[i][j].ToString());
+                    sbData.Append((j > 0 ? seperator : string.Empty) + dt.Rows[i][j].ToString());
                 }
                 sbData.Append(Environment.NewLine);
             }
@@ -406,7 +406,7 @@ namespace DiverOffice.BL
         public ApplicationUnit BarometricPressureUnit { get; set; }
         public ValueUnit BarometricPressure
         {
-            get { return new ValueUnit( BarometricPressureValue, ApplicationUnitController.GetInstance().CurrentApplicationUnits.DiverPressureUnit.ExportName); }
+            get { return new ValueUnit( BarometricPressureValue, BarometricPressureUnit.ExportName); }
         }
         public ValueUnit ActualPressure { get; set; }
         public DateTime ActualDateTime { get; set; }
