@@ -198,10 +198,10 @@ namespace DiverOffice.BL
                     result = (int.Parse(sampleRateValue) * memoryCapacity);
                     break;
                 case LoggerSampleRateUnit.Minute:
-                    result = (SECONDSFOR1MINUTE * int.Parse(sampleRateValue) * memoryCapacity);
+                    result = (int)Math.Min(int.MaxValue, (long)SECONDSFOR1MINUTE * int.Parse(sampleRateValue) * memoryCapacity);
                     break;
                 case LoggerSampleRateUnit.Hour:
-                    result = (SECONDSFOR1HOUR * int.Parse(sampleRateValue) * memoryCapacity);
+                    result = (int)Math.Min(int.MaxValue, (long)SECONDSFOR1HOUR * int.Parse(sampleRateValue) * memoryCapacity);
                     break;
                 default:
                     result = 0; //Can not be.
