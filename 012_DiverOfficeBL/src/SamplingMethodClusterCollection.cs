@@ -162,7 +162,7 @@ namespace DiverOffice.BL
 				byte[] smccValues = smcc.Values;
 				byte[] myValues = this.Values;
 
-				for (int i = 0; i < this.Values.Length - 1; i++)
+				for (int i = 0; i < this.Values.Length; i++)
 				{
 					if (myValues[i] != smccValues[i])
 					{
