@@ -709,7 +709,7 @@ namespace DiverOffice.BL
                     /*When set the Diver-Gate Read buffer will be flushed before receiving first byte
                      for each scan. We need to complet the scan in progress and discard buffer with its data.*/
 
-                    if (m_BytesInReadBuffer >= m_ExpectedDataLength)
+                    if (m_expectedData != null && m_BytesInReadBuffer >= m_ExpectedDataLength)
                     {
                         var buffer = new byte[m_BytesInReadBuffer];
                         var found = new byte[m_ExpectedDataLength];
@@ -808,7 +808,7 @@ namespace DiverOffice.BL
 
                     //Diver address is Start in data
                     int address_Location = ByteSearch(m_ReadBuffer, m_DxtAddress, 0, (byte) 255, out diverAddress);
-                    if (address_Location <= (m_BytesInReadBuffer - 8)) //Include BBC(8 bytes) to prevent Index outside boundary
+                    if (address_Location >= 0 && address_Location <= (m_BytesInReadBuffer - 8)) //Include BBC(8 bytes) to prevent Index outside boundary
                     {
                         m_StartOfDiverResponseInReadBuffer = address_Location + 12;
                         m_NumBytesInDiverResponse = m_BytesInReadBuffer - address_Location - 14;
