@@ -19,6 +19,10 @@ namespace DiverOffice.BL
             else
             {
                 FieldInfo fieldInfo = type.GetField(value.ToString());
+                if (fieldInfo == null)
+                {
+                    return null;
+                }
                 var attributes = fieldInfo.GetCustomAttributes(typeof(StringValueAttribute), false) as StringValueAttribute[];
                 if (attributes.Length != 0)
                 {
