@@ -164,8 +164,8 @@ namespace DiverOffice.BL
 
                     if (!deviceFileExists && DoesFileExistOnDiverPocket(ExtraFileName))
                     {
-                        m_openRAPI.CopyFileFromDevice(Path.Combine(DestPath, ExtraFileName), ExtraFileName, true);
-                        var path = ReadFiles(Path.Combine(DestPath, ExtraFileName));
+                        m_openRAPI.CopyFileFromDevice(Path.Combine(DestPath, ExtraFileName.TrimStart('\\')), ExtraFileName, true);
+                        var path = ReadFiles(Path.Combine(DestPath, ExtraFileName.TrimStart('\\')));
                         deviceFileExists = DoesFileExistOnDiverPocket(Path.Combine(path, DPEXEFILENAME));
                         if (deviceFileExists)
                         {
@@ -213,6 +213,13 @@ namespace DiverOffice.BL
 
         public void Dispose()
         {
+            if (m_openRAPI != null)
+            {
+                m_openRAPI.ActiveSync.Active -= ActiveSync_Active;
+                m_openRAPI.ActiveSync.Disconnect -= ActiveSync_Disconnect;
+                m_openRAPI.Dispose();
+            }
+
             Devices = null;
             m_fieldDeviceFiles = null;
             m_sychronizeDataController = null;
@@ -334,6 +341,8 @@ namespace DiverOffice.BL
                     catch (Exception ex)
                     {
                         nLogger.Error(ex, "Error importing DAT file from Field Device");
+                        if (!fieldFile.IsImportedSuccessfully)
+                            m_notImported.Add(fieldFile.SourceName + "\r\n     - " + ex.Message);
                     }
                 }
 

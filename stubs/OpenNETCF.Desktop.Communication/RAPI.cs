@@ -24,7 +24,7 @@ namespace OpenNETCF.Desktop.Communication
         }
     }
 
-    public class RAPI
+    public class RAPI : IDisposable
     {
         private readonly string m_deviceRoot;
 
@@ -61,6 +61,11 @@ namespace OpenNETCF.Desktop.Communication
         public void DeleteDeviceFile(string remoteFileName)
         {
             File.Delete(DevicePath(remoteFileName));
+        }
+
+        // The stand-in holds no connection to release.
+        public void Dispose()
+        {
         }
 
         private string DevicePath(string remoteFileName)
