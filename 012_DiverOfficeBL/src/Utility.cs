@@ -106,17 +106,20 @@ namespace DiverOffice.BL
             requestDir.Credentials = new NetworkCredential(username, password);
             requestDir.Method = "NLST";
             response = (FtpWebResponse)requestDir.GetResponse();
-            var streamReader = new StreamReader(response.GetResponseStream());
-            var files = new List<string>();
-            string file = streamReader.ReadLine();
-            while (!string.IsNullOrEmpty(file))
+            using (response)
+            using (var streamReader = new StreamReader(response.GetResponseStream()))
             {
-                files.Add(file);
-                file = streamReader.ReadLine();
+                var files = new List<string>();
+                string file = streamReader.ReadLine();
+                while (!string.IsNullOrEmpty(file))
+                {
+                    files.Add(file);
+                    file = streamReader.ReadLine();
+                }
+                streamReader.Close();
+                response.Close();
+                return files;
             }
-            streamReader.Close();
-            response.Close();
-            return files;
         }
 
         public static void FtpDirectoryExists(string ftpFolderUrl, string folderName, string username, string password, out bool exists)
@@ -143,6 +146,10 @@ namespace DiverOffice.BL
                     {
                         throw ex;
                     }
+                }
+                else
+                {
+                    throw;
                 }
             }
         }
@@ -451,7 +458,7 @@ namespace DiverOffice.BL
                                         (nValues[i] - dbAverage);
             }
 
-            return dbStandardDeviation / (nValues.GetLength(0) - 1);
+            return System.Math.Sqrt(dbStandardDeviation / (nValues.GetLength(0) - 1));
         }
 
         public static double CalculateAverage(int[] nValues)
@@ -710,9 +717,9 @@ namespace DiverOffice.BL
                 if (double.TryParse(range, out double dRange))
                 {
                     var decimalPointPosition = 0;
-                    var powerOfTen = 10;
+                    var powerOfTen = 10.0;
 
-                    while (dRange * powerOfTen < flowmanMaxRange)
+                    while (dRange > 0 && dRange * powerOfTen < flowmanMaxRange)
                     {
                         powerOfTen *= 10;
                         decimalPointPosition++;
