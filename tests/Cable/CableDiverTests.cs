@@ -124,6 +124,20 @@ namespace Tests.Cable
         }
 
         [Fact]
+        public void ReadsBackAPumpingTestNameThatFillsItsField()
+        {
+            const string name = "Pumping test well 3, 12 h / 30 s";
+            foreach (int typeId in new[] { 15, 16, 17, 19, 24 })
+            {
+                LoggerImp imp = OnCable(new Logger(), Ctd(typeId)).CreateLoggerImp(typeId);
+
+                Assert.True(imp.WriteNewSamplingMethodDisplayName(name));
+                Assert.True(imp.ReadNewSamplingMethodDisplayName(out string readBack));
+                Assert.Equal(name, readBack);
+            }
+        }
+
+        [Fact]
         public async Task StartsNowStartsInTheFutureAndStops()
         {
             var diver = Ctd(21);
