@@ -64,15 +64,19 @@ namespace Tests.Office
             Assert.True(projects.Save());
             Assert.Equal("TimeStamp;Pressure", (string)Scalar("SELECT xlsx_columns FROM Projects WHERE project_id=" + projectId));
 
-            // The Diver-HUB password is kept protected and read back.
+            // The Diver-HUB password is kept protected and read back, also with letters beyond ASCII.
             projects.SaveDiverHubUsernamePassword("hub user", "s3cret");
             Assert.Equal("hub user", (string)Scalar("SELECT diver_hub_username FROM Projects WHERE project_id=" + projectId));
             Assert.True(projects.LoadProject(projectId));
             Assert.Equal("s3cret", projects.GetDiverHubPassword());
+            projects.SaveDiverHubUsernamePassword("hub user", "Grüße-2024");
+            Assert.True(projects.LoadProject(projectId));
+            Assert.Equal("Grüße-2024", projects.GetDiverHubPassword());
 
-            // Without file name parts the location's name is the file name.
+            // Without file name parts the location's name is the file name; characters a file name cannot hold become dashes.
             projects.CurrentProject.FileNameFormatID1 = projects.CurrentProject.FileNameFormatID2 = projects.CurrentProject.FileNameFormatID3 = -1;
             Assert.Equal("Well 7", projects.GetExportFileName("Well 7", "AB123", false));
+            Assert.Equal("Well-7-North", projects.GetExportFileName("Well\\7/North", "AB123", false));
         }
 
         [Fact]
