@@ -20,6 +20,9 @@ namespace Tests.Wpf
             Client.NewLocation(projectId, "Pond", 1);
             Client.NewLocation(projectId, "Well A", 1);
             Client.NewLocation(projectId, "Well C");
+            // A point added after its Diver was reprogrammed under another name stays off the main screen, also in a search.
+            int hidden = Client.NewLocation(projectId, "Well D");
+            Tests.DB.TestDatabase.Scalar("UPDATE Locations SET field_action_diver_status='LocationAddedAfterDiverReprogrammed' WHERE location_id=" + hidden);
             var context = await Client.NewContext(dbService, projectId);
             // The shell (IShell) and the window manager only serve screens and dialogs, which need WPF.
             var main = new MainViewModel(context, dbService, null, new XmlSerializationService(),
