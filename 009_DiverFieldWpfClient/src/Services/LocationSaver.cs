@@ -145,6 +145,7 @@ namespace DiverField.WpfClient.Services
 
         private void SetRealTimeTime(LocationSaveContext context, Location location)
         {
+            location.LastManualMeasurement.RealTimeTime = location.LastManualMeasurement.RealTimeTime ?? new RealTimeTime();
             location.LastManualMeasurement.RealTimeTime.ProjectTime = context.ProjectTime;
             location.LastManualMeasurement.RealTimeTime.ProjectTimeSettings = _applicationContext.CurrentProject.ProjectTimeType;
             location.LastManualMeasurement.RealTimeTime.DiverUtc = GetDiverUtcFromLocation(location);
