@@ -83,5 +83,27 @@ namespace Tests.Wpf
             Assert.Equal(12.5, stored.CalculatedCableLength.Value, 6);
             Assert.Equal(30, stored.CableLength.Value, 6);
         }
+
+        [Fact]
+        public async Task APointWhoseLastMeasurementHasNoRealTimeRecordIsListedAndSaved()
+        {
+            var dbService = Client.NewDbService();
+            int projectId = Client.NewProject("Save without real time");
+            int locationId = Client.NewLocation(projectId, "MP-NoRT");
+            Tests.DB.TestDatabase.Scalar("INSERT INTO ManualMeasurements(location_id, measurement_value, date_time, length_unit_id, fieldWorkIsDone) " +
+                "VALUES (" + locationId + ", 1.5, '2024-05-06 07:00:00', 1, 0)");
+            var context = await Client.NewContext(dbService, projectId);
+
+            var listed = LocationViewModel.FromLocation((await dbService.GetAllLocationsByProjectId(projectId)).Single(), context, null);
+            Assert.False(listed.IsProcessed);
+            var point = LocationViewModel.FromLocation(await dbService.GetLocationDetails(locationId), context, null);
+            await new LocationSaver(context, dbService).Save(new LocationSaveContext(point)
+            {
+                LengthUnit = context.Settings.LengthUnitExportName,
+                ProjectTime = new DateTime(2024, 5, 6, 7, 8, 0)
+            }, true);
+
+            Assert.True((await dbService.GetLocationDetails(locationId)).LastManualMeasurement.RealTimeTime.IsProcessed);
+        }
     }
 }
