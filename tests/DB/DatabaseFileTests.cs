@@ -65,5 +65,29 @@ namespace Tests.DB
             Db.GetProject(projectId, project);
             Assert.Equal("kept", project.Rows[0][DataDBConsts.strProjectTable_diver_hub_project_name]);
         }
+
+        [Fact]
+        public void DatabaseStaysUsableWhenATransactionCouldNotStart()
+        {
+            int projectId = NewProject("Unreachable");
+            if (!Db.IsConnectedToDB())
+                Db.ConnectToDB();
+
+            string folder = Path.GetDirectoryName(SQLiteDB.SqliteFilePath());
+            Directory.Move(folder, folder + "-away");
+            try
+            {
+                Assert.Throws<DataDBException>(() => Db.BeginTransaction());
+            }
+            finally
+            {
+                Directory.Move(folder + "-away", folder);
+            }
+
+            Db.SaveDiverHubProjectName(projectId, "saved");
+            DataTable project = new DataTable();
+            Db.GetProject(projectId, project);
+            Assert.Equal("saved", project.Rows[0][DataDBConsts.strProjectTable_diver_hub_project_name]);
+        }
     }
 }
