@@ -1814,7 +1814,6 @@ namespace DiverField.WpfClient.ViewModels
                 _keepBluetoothAliveTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 _bleDeviceMonitor.SendCommandsToReadActualData();
                 ReadDeviceBLEActualData(_bleDeviceMonitor);
-                _keepBluetoothAliveTimer.Change(DiverLinkKeepAliveInterval, DiverLinkKeepAliveInterval);
             }
             catch (Exception e)
             {
@@ -1830,6 +1829,10 @@ namespace DiverField.WpfClient.ViewModels
                         _shell.HideMessage();
                     }
                 });
+            }
+            finally
+            {
+                _keepBluetoothAliveTimer.Change(DiverLinkKeepAliveInterval, DiverLinkKeepAliveInterval);
             }
         }
 
