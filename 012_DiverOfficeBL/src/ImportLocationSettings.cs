@@ -270,8 +270,12 @@ namespace DiverOffice.BL
                             fields[1] = ex.Message;
                         }
                         fields[2] = string.Empty;
+                        var errorsBefore = NumErrorsAfterParsing;
                         dataTableImportData = ParseTextLine(dataTableImportData, fields, inMinimumColumns);
-                        NumErrorsAfterParsing++;
+                        if (NumErrorsAfterParsing == errorsBefore)
+                        {
+                            NumErrorsAfterParsing++;
+                        }
                     }
                     finally
                     {
