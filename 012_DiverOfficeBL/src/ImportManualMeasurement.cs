@@ -48,7 +48,7 @@ namespace DiverOffice.BL
 					break;
 				}
 
-				var iProgress = 100 * (rowCounter++) / dataTableImportData.Rows.Count;
+				var iProgress = 100 * (++rowCounter) / dataTableImportData.Rows.Count;
 				if (iProgress <= lastProgress)
 				{
 					continue;
