@@ -277,6 +277,38 @@ namespace Tests.Cable
             Assert.Equal(factory, Enumerable.Range(0, 6).Select(c => diver.CalibrationTable[2, c]));
             Assert.Equal("", diver.CalibrationStart);
             Assert.Equal("STOPPED", diver.Status);
+
+            // Through the controllers: the 1.413 mS/cm solution is announced with its own value, and the history
+            // (factory row 0 with sequence number 1, then one user calibration at 1.1 times it) shows that ratio.
+            diver.WriteMemory(LoggerImp.POINTER_CALIBRATION_HISTORY_CTD_17, HistoryRow17("00:00:12 01/06/25", 1, 1000));
+            diver.WriteMemory(LoggerImp.POINTER_CALIBRATION_HISTORY_CTD_17 + 64, HistoryRow17("00:00:12 01/07/25", 2, 1100));
+            LoggerController.DisposeInstanceIfExists();
+            OnCable((Logger)typeof(LoggerController).GetField("m_logger", Private).GetValue(LoggerController.GetInstance()), diver);
+            try
+            {
+                CalibrationController calibration = CalibrationController.GetInstance(17);
+                Assert.True(calibration.InitCalibration());
+                Assert.True(calibration.Calibrate(CalibrationSolution.Solution1Point413));
+                Assert.Equal("1.413     2+T   ", diver.CalibrationStart);
+
+                var history = new System.Data.DataTable();
+                history.Columns.Add("Value", typeof(double));
+                history.Columns.Add("DateAndTime", typeof(DateTime));
+                Assert.True(CalibrationHistoryController.GetInstance(17).GetCalibrationHistory(history));
+                Assert.Equal(1.1, (double)history.Rows.Cast<System.Data.DataRow>().Single()["Value"], 6);
+            }
+            finally
+            {
+                CalibrationController.DisposeInstanceIfExists();
+                LoggerController.DisposeInstanceIfExists();
+            }
+        }
+
+        // A CTD-Diver 12/17 history row: "ss:mm:HH dd/MM/yy", sequence number, R0..R5 as 16-bit values.
+        private static byte[] HistoryRow17(string time, short sequenceNumber, short value)
+        {
+            return Encoding.ASCII.GetBytes(time).Concat(BitConverter.GetBytes(sequenceNumber))
+                .Concat(new short[] { 0, 0, value, (short)(2 * value), (short)(3 * value), (short)(4 * value) }.SelectMany(BitConverter.GetBytes)).ToArray();
         }
 
         [Fact]
