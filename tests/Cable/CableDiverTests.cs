@@ -379,6 +379,9 @@ namespace Tests.Cable
             Assert.Equal(new[] { 5.0, 6.0, 7.0 }, series["temperature_min"].Select(p => p.Value));
             Assert.Equal(new[] { 20.0, 22.0, 24.0 }, series["relative_humidity_min"].Select(p => p.Value));
             Assert.Equal(new DateTime(2025, 6, 3), series["temperature_max"][2].Timestamp);
+
+            // A block without the end marker: every day of it is read.
+            Assert.Equal(8192, DiagnosticDataController.GetInstance().ParseDiagnosticDataToList(new byte[6 * 8192], calibrationDate)["temperature_min"].Count);
         }
 
         [Fact]
