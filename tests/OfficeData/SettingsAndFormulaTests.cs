@@ -104,6 +104,8 @@ namespace Tests.OfficeData
             Assert.Equal(32.722, Formulas.GetSalinity(50.0), 3);
             Assert.Equal((32.722 + 34.935) / 2, Formulas.GetSalinity(51.5), 3);
             Assert.Equal(295.718, Formulas.GetSalinity(400.0), 3);
+            Assert.Equal(44.016 + 35 * (295.718 - 44.016) / 235, Formulas.GetSalinity(100.0), 3);
+            Assert.Equal(-0.0046, Formulas.GetSalinity(-0.01), 4);
         }
 
         [Fact]
