@@ -74,6 +74,9 @@ namespace Tests.OfficeData
             Assert.Equal("mbar", pressure.OriginalReference.ExportUnit);
             Assert.Equal(new[] { 1012.0, 1013.0 }, pressure.Records.Keys.Select(t => pressure.Records[t].CurrentValue));
             Assert.Equal(-999, ImportingController.Instance.SaveExternalBaroData(table, 1, "", new BaroImportSetting()));
+            Assert.Equal(-999, ImportingController.Instance.SaveExternalBaroData(table.Clone(), 1, "Ext baro", new BaroImportSetting { PressureType = "mbar", TemperatureType = "C" }));
+            Assert.Equal("°F", new BaroImportSetting { TemperatureType = "F" }.TemperatureValue);
+            Assert.Equal("Invalid temperature type '' found.", Assert.Throws<Exception>(() => new BaroImportSetting { TemperatureType = "" }.TemperatureValue).Message);
         }
 
         [Fact]
