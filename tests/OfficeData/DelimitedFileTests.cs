@@ -43,6 +43,13 @@ namespace Tests.OfficeData
                 Assert.Equal(1, settings.NumErrorsAfterMapping);
                 Assert.Contains(AppStrings.appMsgErrLocationMissing, pointLog);
 
+                // A point with a name not allowed is not created; a malformed line (quotes on) is one error.
+                File.WriteAllText(points, "Point;Sequence;Cable;TOC\n\"x\"y;1;1;1\nMP/1;2;1;1\n");
+                raw = settings.ReadAndParseFile(worker, points, true, 1, new[] { ";" }, true, 4);
+                Assert.Equal(1, settings.NumErrorsAfterParsing);
+                settings.SaveLocationSettings(worker, settings.MapImportDataToLocationSettings(worker, raw, map, true), Enumerable.Repeat("m", 8).ToArray(), true, map);
+                Assert.Null(locations.GetExistingLocation("MP/1"));
+
                 string measurements = Path.Combine(folder, "measurements.txt");
                 File.WriteAllText(measurements, "DL-1,2024/05/01 10:00:00,3.25\nDL-1,2099/01/01 10:00:00,1\n");
                 var manual = new ImportManualMeasurement();
@@ -53,6 +60,13 @@ namespace Tests.OfficeData
                 Assert.Equal(1, manual.numErrorsAfterMapping);
                 Assert.True(ManualMeasurementController.GetInstance().HasManualMeasurement(point.ID));
                 Assert.Contains("DL-1", measurementLog);
+
+                // Malformed lines before the start row or as the start row are counted once and end no read.
+                File.WriteAllText(measurements, "\"x\"y,1,2\nDL-1,2024/05/02 10:00:00,3.5\n");
+                Assert.Equal(1, manual.ReadAndParseFile(worker, measurements, false, 2, new[] { "," }, true, 3).Rows.Count);
+                Assert.Equal(1, manual.numErrorsAfterParsing);
+                Assert.Equal(2, manual.ReadAndParseFile(worker, measurements, false, 1, new[] { "," }, true, 3).Rows.Count);
+                Assert.Equal(2, manual.numErrorsAfterParsing);
 
                 string pointCsv = Path.Combine(folder, "points.csv"), settingsCsv = Path.Combine(folder, "settings.csv"), manualCsv = Path.Combine(folder, "manual.csv");
                 OfficeDataJobTests.SaveSeries("DL-1", false, new DateTime(2024, 5, 1, 9, 0, 0), 1100.0); // gives the point its Diver settings
