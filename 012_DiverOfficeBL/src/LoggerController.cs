@@ -2077,7 +2077,7 @@ namespace DiverOffice.BL
 					int num6 = num2 / memoryBlockSize * memoryBlockSize;
 					if (num5 > num6)
 					{
-						Buffer.BlockCopy(Encoding.Default.GetBytes(dateTime.ToString("ss:mm:HH dd:MM:yy")), 0, dataHeader, 76 + 84 * loggerBasic.NumberOfParameters, 17);
+						Buffer.BlockCopy(Encoding.Default.GetBytes(dateTime.ToString("ss:mm:HH dd:MM:yy", System.Globalization.CultureInfo.InvariantCulture)), 0, dataHeader, 76 + 84 * loggerBasic.NumberOfParameters, 17);
 						startPositionNewData = num5;
 					}
 				}
