@@ -50,7 +50,12 @@ namespace ALTALIX.Diver.DataFormats
         {
             stream.Position = 0;
             var data = new byte[stream.Length];
-            stream.Read( data, 0, data.Length );
+            int offset = 0;
+            int read;
+            while ( offset < data.Length && ( read = stream.Read( data, offset, data.Length - offset ) ) > 0 )
+            {
+                offset += read;
+            }
 
             return DxtFile.Open( data );
         }
