@@ -633,7 +633,11 @@ namespace ALTALIX.Diver.DataFormats
 		{
 			stream.Position = 0;
 			var buffer = new byte[stream.Length];
-			stream.Read(buffer, 0, buffer.Length);
+			int filled = 0, read;
+			while (filled < buffer.Length && (read = stream.Read(buffer, filled, buffer.Length - filled)) > 0)
+			{
+				filled += read;
+			}
 
 			var sectionSize = Marshal.SizeOf(typeof(DxtFileSection));
 			if (buffer.Length % sectionSize != 0)
