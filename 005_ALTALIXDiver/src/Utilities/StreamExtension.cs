@@ -25,7 +25,11 @@ namespace ALTALIX.Diver.Utilities
                 // position.
                 stream.Position = 0;
                 byte[] data = new byte[stream.Length];
-                stream.Read(data, 0, data.Length);
+                int offset = 0, read;
+                while (offset < data.Length && (read = stream.Read(data, offset, data.Length - offset)) > 0)
+                {
+                    offset += read;
+                }
                 fs.Write(data, 0, data.Length);
             }
         }
