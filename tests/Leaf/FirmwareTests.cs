@@ -26,6 +26,11 @@ namespace Tests.Leaf
             Assert.Equal(Firmware.FirmwareHashStatus.InvalidHash, Firmware.ValidateHashFromFirmware(Text + hash, 19, "DI802.hex"));
             Assert.Equal(Firmware.FirmwareHashStatus.InvalidHash, Firmware.ValidateHashFromFirmware(Text.Replace("5678", "5679") + hash, 19, "DI801.hex"));
             Assert.Equal(Firmware.FirmwareHashStatus.NoHash, Firmware.ValidateHashFromFirmware(Text, 19, "DI801.hex"));
+
+            // A text without the end-of-firmware line carries no hash, and its whole text is signed.
+            string unmarked = Text.Replace("q\r\n", "");
+            Assert.Equal(Firmware.FirmwareHashStatus.NoHash, Firmware.ValidateHashFromFirmware(unmarked, 19, "DI801.hex"));
+            Assert.NotEqual(Firmware.GetHashFromFirmwareAsString(unmarked, 19, "DI801.hex"), Firmware.GetHashFromFirmwareAsString(unmarked.Replace("5678", "5679"), 19, "DI801.hex"));
         }
     }
 }

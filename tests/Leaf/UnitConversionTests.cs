@@ -39,6 +39,9 @@ namespace Tests.Leaf
             Assert.True(Length.IsValidUnit("ft"));
             Assert.False(Conductivity.IsValidUnit("bar"));
             Assert.False(Unit.IsConvertible("", "bar"));
+            Assert.False(Unit.IsConvertible("bar", "°C"));
+            Assert.True(Unit.IsConvertible("bar", "cmH2O"));
+            Assert.Equal(10.0, Pressure.Convert(1.0, Pressure.DMH2O, Pressure.CMH2O), 6);
             Assert.Equal(new[] { 1.0 }, Unit.Convert(new[] { 1.0 }, null, "bar"));
         }
     }
