@@ -44,6 +44,7 @@ namespace Tests.Gateway
                 var diver = new DataLogger(dxt, "12345"); // the DXT's Baro port answers another serial
                 var sections = diver.RequestAllData();
                 Assert.False(diver.IsBaro);
+                Assert.True(sections.WasChanged);
                 Assert.Equal(new[] { 0, 1, 2, 3, 4 }, sections.Select(s => (int)s.BlockNumber));
                 Assert.Equal(memory, sections.CreateDatFile().RawData);
 
@@ -71,6 +72,8 @@ namespace Tests.Gateway
                 diver.Send(new SetDateTimeCommand(), clock);
                 Assert.InRange((DateTime)diver.Send(new GetDateTimeCommand()), clock, clock.AddMinutes(1));
                 Assert.Equal("BORE-12", diver.Send(new SetLocationCodeCommand(), "BORE-12"));
+                diver.Send(new SetSampleRateCommand(), TimeSpan.FromMilliseconds(800));
+                Assert.Equal(TimeSpan.FromMilliseconds(800), diver.Send(new GetSampleRateCommand()));
                 diver.Send(new SetSampleRateCommand(), TimeSpan.FromSeconds(30));
                 Assert.Equal(TimeSpan.FromSeconds(30), diver.Send(new GetSampleRateCommand()));
                 Assert.Equal(16, ((ProductIdentification)diver.Send(new GetProductIdentification())).Type);
