@@ -219,6 +219,12 @@ namespace Tests.Core
                 project.Locations[0].CableLength = 122;
                 string file = Path.Combine(project.ProjectFolder, "finish.xml");
                 await new XmlSerializationService().Serialize(project, file, await db.GetApplicationSettings());
+                // With the barometer check the delta is the diver's water column above the barometer's, also worked in m.
+                project.Locations[0].CompareDiverToBarometricPressure = true;
+                string baroCheck = Path.Combine(project.ProjectFolder, "baro-check.xml");
+                await new XmlSerializationService().Serialize(project, baroCheck, await db.GetApplicationSettings());
+                XElement delta = XDocument.Load(baroCheck).Root.Element("monitoring-point").Element("difference-between-diver-and-manual-measurement");
+                Assert.Equal("5.000 mH2O", delta.Element("value-delta").Value + " " + delta.Element("unit-delta").Value);
                 await db.SetFieldWorkIsDone(project);
                 await db.ResetLocationProperties(project.Locations);
 
@@ -228,6 +234,7 @@ namespace Tests.Core
                 Assert.Equal("1500.000", point.Element("diver-pressure").Element("value-dp").Value);
                 // 120.5 m - (122 m - (1500 - 1000 cmH2O)): the water column is worked in m.
                 Assert.Equal("3.500", point.Element("difference-between-diver-and-manual-measurement").Element("value-delta").Value);
+                Assert.Equal("m", point.Element("difference-between-diver-and-manual-measurement").Element("unit-delta").Value);
                 Assert.Equal("AB444.DAT", point.Element("dat-file-location").Element("filename").Value);
                 Assert.Equal("checked", point.Element("field-notes").Value);
 
