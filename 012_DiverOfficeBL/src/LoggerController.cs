@@ -252,12 +252,12 @@ namespace DiverOffice.BL
 				{
 					if (sampleMethod.Substring(1, 3) == "   " || sampleMethod.Substring(0, 2) == "TR")
 					{
-						string[] array = Regex.Split(sampleRate, "\\W+");
-						double[] array2 = new double[5] { 86400.0, 3600.0, 60.0, 1.0, 0.1 };
-						int num = 0;
-						foreach (string source in array)
+						string[] sampleRateParts = Regex.Split(sampleRate, "\\W+");
+						double[] secondsPerUnit = new double[5] { 86400.0, 3600.0, 60.0, 1.0, 0.1 };
+						int unitIndex = 0;
+						foreach (string source in sampleRateParts)
 						{
-							convertedValue += (double)int.Parse(source) * array2[num++];
+							convertedValue += int.Parse(source) * secondsPerUnit[unitIndex++];
 						}
 						result = convertedValue > 4.0;
 					}
@@ -327,16 +327,16 @@ namespace DiverOffice.BL
 				ActualValueCollection actualData = m_logger.DownloadActualData();
 				if (m_logger.GetUsbReadingUnit()?.Type == TypeOfReadingUnit.InterfaceCableWithBaroSensor)
 				{
-					int num = 0;
+					int valueIndex = 0;
 					ActualValueCollection actualValueCollection = m_logger.GetBaroPressureInterfaceCable();
 					ActualValueCollection actualValueCollection2 = new ActualValueCollection(actualData.Count + actualValueCollection.Count);
 					foreach (ParameterActualValue item in actualData)
 					{
-						actualValueCollection2[num++] = item;
+						actualValueCollection2[valueIndex++] = item;
 					}
 					foreach (ParameterActualValue item2 in actualValueCollection)
 					{
-						actualValueCollection2[num++] = item2;
+						actualValueCollection2[valueIndex++] = item2;
 					}
 					return actualValueCollection2;
 				}
@@ -355,15 +355,15 @@ namespace DiverOffice.BL
 			ExportDatFile exportDatFile = new ExportDatFile();
 			paramEOF = false;
 			bool result;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			int num4 = 0;
-			bool flag = false;
+			int blockAddress = 0;
+			int dxtAddressOffset = 0;
+			int actualSize = 0;
+			int firstBlockDataSize = 0;
+			bool endOfFile = false;
 			byte[] dataBlockBytes = new byte[1] { 253 };
 			int memoryBlockSize = GetMemoryBlockSize();
 			DataSeriesSettings dataSeriesSettingInDatFile;
-			bool flag2 = false;
+			bool readSucceeded = false;
 			try
 			{
 				SetDataDownloadMethod(downloadDataMethod);
@@ -381,44 +381,44 @@ namespace DiverOffice.BL
 				}
 				dataSeriesSettingInDatFile.CheckTypeIdInSerialInformation(m_logger.TypeID);
 				LoggerUnchangeableInformation loggerUnchangeableInformation = new LoggerUnchangeableInformation(dataSeriesSettingInDatFile.SerialInformation);
-				int num5 = (num = bytesHeader.Length);
-				int num6;
+				int headerLength = (blockAddress = bytesHeader.Length);
+				int bytesPerSample;
 				if (!dataSeriesSettingInDatFile.HasGap())
 				{
-					num6 = loggerUnchangeableInformation.NumberOfParameters * 2;
+					bytesPerSample = loggerUnchangeableInformation.NumberOfParameters * 2;
 					if (downloadDataMethod == DataDownloadMethod.New)
 					{
-						DownloadNewData(ref bytesHeader, ref num, maxEndTimeDataSeries, loggerUnchangeableInformation);
+						DownloadNewData(ref bytesHeader, ref blockAddress, maxEndTimeDataSeries, loggerUnchangeableInformation);
 					}
 				}
 				else
 				{
-					num6 = loggerUnchangeableInformation.NumberOfParameters * 2 + 1;
+					bytesPerSample = loggerUnchangeableInformation.NumberOfParameters * 2 + 1;
 				}
 				int capacity = m_logger.Capacity;
-				int num7 = capacity - m_logger.MemoryLeft;
-				int num8 = num6 * num7;
-				double num9 = 0.0;
+				int samplesRecorded = capacity - m_logger.MemoryLeft;
+				int expectedDataSize = bytesPerSample * samplesRecorded;
+				double sampleIntervalSeconds = 0.0;
 				if (downloadDataMethod == DataDownloadMethod.Backup)
 				{
-					string[] array = Regex.Split(dataSeriesSettingInDatFile.SampleRate, "\\W+");
-					double[] array2 = new double[5] { 86400.0, 3600.0, 60.0, 1.0, 0.1 };
-					int num10 = 0;
-					string[] array3 = array;
-					foreach (string source in array3)
+					string[] sampleRateParts = Regex.Split(dataSeriesSettingInDatFile.SampleRate, "\\W+");
+					double[] secondsPerUnit = new double[5] { 86400.0, 3600.0, 60.0, 1.0, 0.1 };
+					int unitIndex = 0;
+					string[] sampleRatePartsCopy = sampleRateParts;
+					foreach (string source in sampleRatePartsCopy)
 					{
-						num9 += (double)int.Parse(source) * array2[num10++];
+						sampleIntervalSeconds += int.Parse(source) * secondsPerUnit[unitIndex++];
 					}
-					if (num9 == 0.0)
+					if (sampleIntervalSeconds == 0.0)
 					{
-						num8 = 1;
+						expectedDataSize = 1;
 					}
 					else
 					{
-						num8 = num6 * (int)((dataSeriesSettingInDatFile.EndTime - dataSeriesSettingInDatFile.StartTime).TotalSeconds / num9 + 1.0);
+						expectedDataSize = bytesPerSample * (int)((dataSeriesSettingInDatFile.EndTime - dataSeriesSettingInDatFile.StartTime).TotalSeconds / sampleIntervalSeconds + 1.0);
 					}
 				}
-				int num11 = bytesHeader.Length + num6 * capacity;
+				int maxOffset = bytesHeader.Length + bytesPerSample * capacity;
 				if (lastSuccesfullBlock == 0 && !File.Exists(paramFileName))
 				{
 					paramFileName = exportDatFile.ExportFileBegin(exportFolderName, paramFileName);
@@ -429,97 +429,97 @@ namespace DiverOffice.BL
 					exportDatFile.ExportFileAppend(paramFileName);
 				}
 				ConnectToDiverForDataDownload(baudRate, typeOfConnectedDevice);
-				if (num8 == 0 && downloadDataMethod != DataDownloadMethod.NonCorrupt)
+				if (expectedDataSize == 0 && downloadDataMethod != DataDownloadMethod.NonCorrupt)
 				{
 					exportDatFile.ExportDatWriteData(dataBlockBytes, 1);
-					flag = (paramEOF = true);
+					endOfFile = (paramEOF = true);
 				}
 				else
 				{
 					ProcessEventArgs processEvent = new ProcessEventArgs();
-					if (num8 == 0 && downloadDataMethod == DataDownloadMethod.NonCorrupt)
+					if (expectedDataSize == 0 && downloadDataMethod == DataDownloadMethod.NonCorrupt)
 					{
-						num8 = num6 * m_logger.Capacity;
+						expectedDataSize = bytesPerSample * m_logger.Capacity;
 					}
 					if (lastSuccesfullBlock == 0)
 					{
-						int num12 = num / memoryBlockSize * memoryBlockSize;
-						if (paramDxtworkaroundNeeded && num >= 32768 && num <= 65535)
+						int firstBlockAddress = blockAddress / memoryBlockSize * memoryBlockSize;
+						if (paramDxtworkaroundNeeded && blockAddress >= 32768 && blockAddress <= 65535)
 						{
-							num2 = 65536;
+							dxtAddressOffset = 65536;
 						}
 						else
 						{
-							num2 = 0;
+							dxtAddressOffset = 0;
 						}
-						m_logger.GetLoggerData(memoryBlockSize, out var logData, num12 + num2, out num3, out flag);
-						num4 = num3 - (num - num12);
-						byte[] array4 = new byte[num4];
-						Buffer.BlockCopy(logData, num - num12, array4, 0, num4);
-						exportDatFile.ExportDatWriteData(array4, num4);
-						num = num12 + memoryBlockSize;
-						paramEOF = flag;
-						if (flag)
+						m_logger.GetLoggerData(memoryBlockSize, out var logData, firstBlockAddress + dxtAddressOffset, out actualSize, out endOfFile);
+						firstBlockDataSize = actualSize - (blockAddress - firstBlockAddress);
+						byte[] firstBlockData = new byte[firstBlockDataSize];
+						Buffer.BlockCopy(logData, blockAddress - firstBlockAddress, firstBlockData, 0, firstBlockDataSize);
+						exportDatFile.ExportDatWriteData(firstBlockData, firstBlockDataSize);
+						blockAddress = firstBlockAddress + memoryBlockSize;
+						paramEOF = endOfFile;
+						if (endOfFile)
 						{
-							lastSuccesfullBlock = num;
+							lastSuccesfullBlock = blockAddress;
 						}
 					}
 					else
 					{
-						num = lastSuccesfullBlock + memoryBlockSize;
+						blockAddress = lastSuccesfullBlock + memoryBlockSize;
 					}
-					while (!flag && !CancelReadData && num <= num11)
+					while (!endOfFile && !CancelReadData && blockAddress <= maxOffset)
 					{
-						if (paramDxtworkaroundNeeded && num >= 32768 && num <= 65535)
+						if (paramDxtworkaroundNeeded && blockAddress >= 32768 && blockAddress <= 65535)
 						{
-							num2 = 65536;
+							dxtAddressOffset = 65536;
 						}
 						else
 						{
-							num2 = 0;
+							dxtAddressOffset = 0;
 						}
-						flag2 = false;
-						flag2 = m_logger.GetLoggerData(memoryBlockSize, out var logData, num + num2, out num3, out flag);
-						if (!flag2 && downloadDataMethod == DataDownloadMethod.NonCorrupt)
+						readSucceeded = false;
+						readSucceeded = m_logger.GetLoggerData(memoryBlockSize, out var logData, blockAddress + dxtAddressOffset, out actualSize, out endOfFile);
+						if (!readSucceeded && downloadDataMethod == DataDownloadMethod.NonCorrupt)
 						{
-							int num13 = Array.IndexOf(logData, (byte)byte.MaxValue);
-							num3 = num13 - (num + num2 + num13 - bytesHeader.Length) % num6;
-							logData[num3] = LoggerCommand.DataEndByte;
-							logData = logData.SubArray(0, ++num3);
-							flag = true;
+							int firstEmptyByteIndex = Array.IndexOf(logData, (byte)byte.MaxValue);
+							actualSize = firstEmptyByteIndex - (blockAddress + dxtAddressOffset + firstEmptyByteIndex - bytesHeader.Length) % bytesPerSample;
+							logData[actualSize] = LoggerCommand.DataEndByte;
+							logData = logData.SubArray(0, ++actualSize);
+							endOfFile = true;
 						}
-						paramEOF = flag;
-						lastSuccesfullBlock = num;
-						num += memoryBlockSize;
+						paramEOF = endOfFile;
+						lastSuccesfullBlock = blockAddress;
+						blockAddress += memoryBlockSize;
 						if (!CancelReadData)
 						{
-							exportDatFile.ExportDatWriteData(logData, num3);
+							exportDatFile.ExportDatWriteData(logData, actualSize);
 						}
-						int num14 = num * 100 / (num8 + bytesHeader.Length);
-						int num15 = (lastSuccesfullBlock - bytesHeader.Length) / num6;
-						if (num14 > 100)
+						int percent = blockAddress * 100 / (expectedDataSize + bytesHeader.Length);
+						int samplesTaken = (lastSuccesfullBlock - bytesHeader.Length) / bytesPerSample;
+						if (percent > 100)
 						{
-							num14 = 100;
+							percent = 100;
 						}
-						if (processEvent.Percent != num14 || num15 > processEvent.SamplesTaken + 66)
+						if (processEvent.Percent != percent || samplesTaken > processEvent.SamplesTaken + 66)
 						{
-							processEvent.Percent = num14;
-							processEvent.SamplesTaken = num15;
+							processEvent.Percent = percent;
+							processEvent.SamplesTaken = samplesTaken;
 							Downloading(this, processEvent);
 						}
 					}
 					if (!CancelReadData)
 					{
 						processEvent.Percent = 100;
-						processEvent.SamplesTaken = (lastSuccesfullBlock + num3 - bytesHeader.Length) / num6;
+						processEvent.SamplesTaken = (lastSuccesfullBlock + actualSize - bytesHeader.Length) / bytesPerSample;
 						Downloading(this, processEvent);
 					}
 				}
 				if (hasSpecialLocationName)
 				{
-					byte[] array5 = new byte[dataSeriesSettingInDatFile.Location.Length * 2];
-					array5 = Encoding.UTF8.GetBytes(dataSeriesSettingInDatFile.Location);
-					exportDatFile.ExportDatWriteData(array5, array5.Length);
+					byte[] locationBytes = new byte[dataSeriesSettingInDatFile.Location.Length * 2];
+					locationBytes = Encoding.UTF8.GetBytes(dataSeriesSettingInDatFile.Location);
+					exportDatFile.ExportDatWriteData(locationBytes, locationBytes.Length);
 				}
 				result = !CancelReadData;
 			}
@@ -533,7 +533,7 @@ namespace DiverOffice.BL
 				{
 					exportDatFile.ExportFileEnd();
 				}
-				if (flag2)
+				if (readSucceeded)
 				{
 					DisconnectFromDiverForDataDownload();
 				}
@@ -545,9 +545,9 @@ namespace DiverOffice.BL
 			try
 			{
 				m_logger.Connect();
-				if (AllowPartialDataDownload() && !dataSeriesSettingInDatFile.HasGap() && !CancelReadData && num4 > 1)
+				if (AllowPartialDataDownload() && !dataSeriesSettingInDatFile.HasGap() && !CancelReadData && firstBlockDataSize > 1)
 				{
-					UpdateNewDataDownloadSettings(num - memoryBlockSize + num3, dataSeriesSettingInDatFile);
+					UpdateNewDataDownloadSettings(blockAddress - memoryBlockSize + actualSize, dataSeriesSettingInDatFile);
 				}
 			}
 			finally
@@ -563,17 +563,17 @@ namespace DiverOffice.BL
 			ProcessEventArgs processEvent = new ProcessEventArgs();
 			datEndOfFile = false;
 			bool result;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int blockAddress = 0;
+			int actualSize = 0;
+			int dataBytesAfterHeader = 0;
 			int memoryBlockSize = GetMemoryBlockSize();
-			bool flag = false;
+			bool readSucceeded = false;
 			try
 			{
 				if (!headerRead)
 				{
 					LoggerDataFile loggerDataFile = new LoggerDataFile(allDataHeader);
-					ReadDataHeader(out lastSuccessfulBlock, out headerRead, ref allDataHeader, ref num2, memoryBlockSize, out var dataHeader, ref loggerDataFile);
+					ReadDataHeader(out lastSuccessfulBlock, out headerRead, ref allDataHeader, ref actualSize, memoryBlockSize, out var dataHeader, ref loggerDataFile);
 					dataSeriesSettings = loggerDataFile.ReadDataSeriesSettingInDatFile();
 					dataSeriesSettings.Location = GetSpecialLocationName(out var hasSpecialLocationName, dataSeriesSettings.Location, DataDownloadMethod.All);
 					dataSeriesSettings.HasSpecialLocationName = hasSpecialLocationName;
@@ -582,18 +582,18 @@ namespace DiverOffice.BL
 					dataSeriesSettings.CheckTypeIdInSerialInformation(m_logger.TypeID);
 					datEndOfFile = Array.IndexOf(allDataHeader, (byte)253) > -1;
 				}
-				GetLoggerMemoryConfig(dataSeriesSettings, out var maxOffset, out var totalBytes, out num3);
+				GetLoggerMemoryConfig(dataSeriesSettings, out var maxOffset, out var totalBytes, out dataBytesAfterHeader);
 				UpdateProgressBar(lastSuccessfulBlock, totalBytes, processEvent);
-				num = lastSuccessfulBlock + memoryBlockSize;
+				blockAddress = lastSuccessfulBlock + memoryBlockSize;
 				if (!datEndOfFile)
 				{
 					ConnectToDiverForDataDownload(baudRate, TypeOfConnectedDevice.ReadingUnit);
-					while (!datEndOfFile && !CancelReadData && num <= maxOffset)
+					while (!datEndOfFile && !CancelReadData && blockAddress <= maxOffset)
 					{
-						flag = m_logger.GetLoggerData(memoryBlockSize, out var logData, num, out num2, out datEndOfFile);
-						lastSuccessfulBlock = num;
-						num += memoryBlockSize;
-						exportDatFile.ExportDatWriteData(logData, num2);
+						readSucceeded = m_logger.GetLoggerData(memoryBlockSize, out var logData, blockAddress, out actualSize, out datEndOfFile);
+						lastSuccessfulBlock = blockAddress;
+						blockAddress += memoryBlockSize;
+						exportDatFile.ExportDatWriteData(logData, actualSize);
 						UpdateProgressBar(lastSuccessfulBlock, totalBytes, processEvent);
 					}
 					if (!CancelReadData)
@@ -604,9 +604,9 @@ namespace DiverOffice.BL
 				}
 				if (dataSeriesSettings.HasSpecialLocationName)
 				{
-					byte[] array = new byte[dataSeriesSettings.Location.Length * 2];
-					array = Encoding.UTF8.GetBytes(dataSeriesSettings.Location);
-					exportDatFile.ExportDatWriteData(array, array.Length);
+					byte[] locationBytes = new byte[dataSeriesSettings.Location.Length * 2];
+					locationBytes = Encoding.UTF8.GetBytes(dataSeriesSettings.Location);
+					exportDatFile.ExportDatWriteData(locationBytes, locationBytes.Length);
 				}
 				result = !CancelReadData;
 			}
@@ -626,7 +626,7 @@ namespace DiverOffice.BL
 				{
 					exportDatFile.ExportFileEnd();
 				}
-				if (flag)
+				if (readSucceeded)
 				{
 					DisconnectFromDiverForDataDownload();
 				}
@@ -638,9 +638,9 @@ namespace DiverOffice.BL
 			try
 			{
 				m_logger.Connect();
-				if (AllowPartialDataDownload() && !dataSeriesSettings.HasGap() && !CancelReadData && num3 > 1)
+				if (AllowPartialDataDownload() && !dataSeriesSettings.HasGap() && !CancelReadData && dataBytesAfterHeader > 1)
 				{
-					UpdateNewDataDownloadSettings(num - memoryBlockSize + num2, dataSeriesSettings);
+					UpdateNewDataDownloadSettings(blockAddress - memoryBlockSize + actualSize, dataSeriesSettings);
 				}
 			}
 			finally
@@ -652,8 +652,8 @@ namespace DiverOffice.BL
 
 		private void ReadDataHeader(out int lastSuccessfulBlock, out bool headerRead, ref byte[] allDataHeader, ref int actualSize, int memoryBlockSize, out byte[] dataHeader, ref LoggerDataFile loggerDataFile)
 		{
-			int num;
-			if (loggerDataFile.IsLoggerDataFileEmpty(out num))
+			int headerSize;
+			if (loggerDataFile.IsLoggerDataFileEmpty(out headerSize))
 			{
 				nLogger.Info("No header yet. Read it.");
 				headerRead = ReadDataFileHeaderOnly(out dataHeader, out allDataHeader, memoryBlockSize, out lastSuccessfulBlock, out actualSize);
@@ -661,11 +661,11 @@ namespace DiverOffice.BL
 			}
 			else
 			{
-				nLogger.Info($"Header (size: {num}) already read with settings.");
-				int num2 = num;
+				nLogger.Info($"Header (size: {headerSize}) already read with settings.");
+				int dataHeaderSize = headerSize;
 				lastSuccessfulBlock = allDataHeader.Length - memoryBlockSize;
-				dataHeader = new byte[num2];
-				Array.Copy(allDataHeader, 0, dataHeader, 0, num2);
+				dataHeader = new byte[dataHeaderSize];
+				Array.Copy(allDataHeader, 0, dataHeader, 0, dataHeaderSize);
 				headerRead = true;
 			}
 		}
@@ -688,38 +688,38 @@ namespace DiverOffice.BL
 			List<int> list = new List<int>(m_logger.PointerCalibrationData);
 			int maxSizeCalibrationData = m_logger.MaxSizeCalibrationData;
 			int memoryBlockSize = GetMemoryBlockSize();
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int blockOffset = 0;
+			int bytesCopied = 0;
+			int actualSize = 0;
 			dataEnd = false;
-			byte[] array = new byte[maxSizeCalibrationData];
+			byte[] calibrationData = new byte[maxSizeCalibrationData];
 			try
 			{
 				m_logger.Connect();
 				ProcessEventArgs processEvent = new ProcessEventArgs();
 				foreach (int item in list)
 				{
-					num = 0;
+					blockOffset = 0;
 					dataEnd = false;
-					while (!dataEnd && !CancelReadData && num <= maxSizeCalibrationData)
+					while (!dataEnd && !CancelReadData && blockOffset <= maxSizeCalibrationData)
 					{
-						if (!m_logger.GetLoggerDataFrom7ByteAddress(memoryBlockSize, out var logData, item + num, out num3, out dataEnd))
+						if (!m_logger.GetLoggerDataFrom7ByteAddress(memoryBlockSize, out var logData, item + blockOffset, out actualSize, out dataEnd))
 						{
-							int num4 = Array.IndexOf(logData, (byte)255);
-							logData = logData.SubArray(0, num4);
+							int firstEmptyByteIndex = Array.IndexOf(logData, (byte)255);
+							logData = logData.SubArray(0, firstEmptyByteIndex);
 							dataEnd = true;
 						}
-						logData.CopyTo(array, num2);
-						num2 += logData.Count();
-						num += memoryBlockSize;
-						int num5 = num2 * 100 / maxSizeCalibrationData;
-						if (num5 > 100)
+						logData.CopyTo(calibrationData, bytesCopied);
+						bytesCopied += logData.Count();
+						blockOffset += memoryBlockSize;
+						int percent = bytesCopied * 100 / maxSizeCalibrationData;
+						if (percent > 100)
 						{
-							num5 = 100;
+							percent = 100;
 						}
-						if (processEvent.Percent != num5)
+						if (processEvent.Percent != percent)
 						{
-							processEvent.Percent = num5;
+							processEvent.Percent = percent;
 							Downloading(this, processEvent);
 						}
 					}
@@ -735,7 +735,7 @@ namespace DiverOffice.BL
 				cancelled = CancelReadData;
 				m_logger.Disconnect();
 			}
-			return array;
+			return calibrationData;
 		}
 
 		public bool DxtSwtichOffRadio()
@@ -802,11 +802,11 @@ namespace DiverOffice.BL
 
 		public bool GetDxtLocationCapacitySamplesLeft(out string locationName, out int capacity, out int samplesLeft, out string firmwareVersion, out int typeId)
 		{
-			int num = 0;
+			int readStep = 0;
 			typeId = -1;
-			int num2 = 0;
-			string text = string.Empty;
-			string text2 = string.Empty;
+			int readCapacity = 0;
+			string readFirmwareVersion = string.Empty;
+			string readLocationName = string.Empty;
 			try
 			{
 				m_logger.CommunicateToDiver = true;
@@ -814,17 +814,17 @@ namespace DiverOffice.BL
 				m_logger.Connect();
 				if (m_logger.Init())
 				{
-					firmwareVersion = (text = m_logger.FirmwareVersion);
+					firmwareVersion = (readFirmwareVersion = m_logger.FirmwareVersion);
 					nLogger.Info("Firmware version: " + m_logger.FirmwareVersion);
 					typeId = m_logger.TypeID;
-					capacity = (num2 = Logger.GetDiverCapacity(typeId));
+					capacity = (readCapacity = Logger.GetDiverCapacity(typeId));
 					nLogger.Info($"Capacity: {capacity}");
-					num = 1;
-					locationName = (text2 = m_logger.GetDxtLocation());
+					readStep = 1;
+					locationName = (readLocationName = m_logger.GetDxtLocation());
 					nLogger.Info("Monitoring Point: " + locationName);
-					num = 2;
+					readStep = 2;
 					m_logger.ReadStatusAndMemory(capacity);
-					num = 3;
+					readStep = 3;
 					samplesLeft = m_logger.MemoryLeft;
 					nLogger.Info($"Samples left: {samplesLeft}");
 					return true;
@@ -843,12 +843,12 @@ namespace DiverOffice.BL
 			{
 				nLogger.Info("Unable to connect to Diver/Baro on DXT");
 				nLogger.Error(ex2);
-				if (num == 2)
+				if (readStep == 2)
 				{
-					samplesLeft = num2;
-					capacity = num2;
-					firmwareVersion = text;
-					locationName = text2;
+					samplesLeft = readCapacity;
+					capacity = readCapacity;
+					firmwareVersion = readFirmwareVersion;
+					locationName = readLocationName;
 					return true;
 				}
 				throw new CommunicationException();
@@ -1136,11 +1136,11 @@ namespace DiverOffice.BL
 				return true;
 			}
 
-			int num, num2;
+			int maxAltitude, minAltitude;
 			if (ApplicationUnitController.GetInstance().CurrentApplicationUnits.AltitudeUnit.ResourceName == "appUnitsLengthMeter")
 			{
-				num = 3000;
-				num2 = -300;
+				maxAltitude = 3000;
+				minAltitude = -300;
 			}
 			else
 			{
@@ -1148,8 +1148,8 @@ namespace DiverOffice.BL
 				{
 					return false;
 				}
-				num = 9842;
-				num2 = -984;
+				maxAltitude = 9842;
+				minAltitude = -984;
 			}
 
 			if (strAltitudeValue.Length <= 5 && strAltitudeValue.Length >= 1)
@@ -1169,8 +1169,8 @@ namespace DiverOffice.BL
 						return false;
 					}
 				}
-				int num3 = Convert.ToInt32(strAltitudeValue);
-				if (num3 >= num2 && num3 <= num)
+				int altitude = Convert.ToInt32(strAltitudeValue);
+				if (altitude >= minAltitude && altitude <= maxAltitude)
 				{
 					return true;
 				}
@@ -1342,7 +1342,7 @@ namespace DiverOffice.BL
 				{
 					AddLogger();
 				}
-				bool flag = true;
+				bool settingsRead = true;
 				lowBattery = m_logger.LowBattery;
 				if (m_logger.PressureRangeValueGUI == 150.0)
 				{
@@ -1389,10 +1389,10 @@ namespace DiverOffice.BL
 				memoryCapacity = m_logger.Capacity;
 				if ((SamplingMethodController.GetInstance().IsFixedSampleMethod(sampleMethod) || SamplingMethodController.GetInstance().IsAveragingSampleMethod(sampleMethod)) && loggerStatus == LoggerStatus.Stopped)
 				{
-    					int num = SamplingMethod.HowLongForFullMemory(sampleRateValue, unit, memoryCapacity);
-    					if (num <= 7776000 && num > 0)
+    					int secondsForFullMemory = SamplingMethod.HowLongForFullMemory(sampleRateValue, unit, memoryCapacity);
+    					if (secondsForFullMemory <= 7776000 && secondsForFullMemory > 0)
     					{
-    						DaysForSampleMethodTimeRange = (double)num / 86400.0;
+    						DaysForSampleMethodTimeRange = (double)secondsForFullMemory / 86400.0;
     						IsSmallSampleMethodInterval = true;
     					}
     					else
@@ -1525,7 +1525,7 @@ namespace DiverOffice.BL
 					UpdateLoggerSettings(m_logger);
 				}
 				backupMemoryAvailable = m_logger.BackupMemoryAvailable;
-				return flag;
+				return settingsRead;
 			}
 			catch (IndexOutOfRangeException ex)
 			{
@@ -1682,53 +1682,53 @@ namespace DiverOffice.BL
 			{
 				m_logger.Connect();
 				ProcessEventArgs processEvent = new ProcessEventArgs();
-				int num = 256;
-				byte[] array = new byte[num];
-				byte[] array2 = new byte[num / 2];
-				for (int i = 0; i < array.Length; i++)
+				int firmwareBlockSize = 256;
+				byte[] emptyBlock = new byte[firmwareBlockSize];
+				byte[] emptyHalfBlock = new byte[firmwareBlockSize / 2];
+				for (int i = 0; i < emptyBlock.Length; i++)
 				{
-					array[i] = byte.MaxValue;
+					emptyBlock[i] = byte.MaxValue;
 				}
-				Buffer.BlockCopy(array, 0, array2, 0, num / 2);
-				int num2 = 0;
+				Buffer.BlockCopy(emptyBlock, 0, emptyHalfBlock, 0, firmwareBlockSize / 2);
+				int blocksToWrite = 0;
 				int j = 0;
-				for (; j <= firmwareInBytes.Length - num; j += num)
+				for (; j <= firmwareInBytes.Length - firmwareBlockSize; j += firmwareBlockSize)
 				{
-					byte[] array3 = new byte[num];
-					Buffer.BlockCopy(firmwareInBytes, j, array3, 0, num);
-					if (!array3.SequenceEqual(array))
+					byte[] firmwareBlock = new byte[firmwareBlockSize];
+					Buffer.BlockCopy(firmwareInBytes, j, firmwareBlock, 0, firmwareBlockSize);
+					if (!firmwareBlock.SequenceEqual(emptyBlock))
 					{
-						num2++;
+						blocksToWrite++;
 					}
 				}
 				j = 0;
-				double num3 = 0.0;
-				double num4 = 100.0 / (double)num2;
-				while (!CancelReadData && j <= firmwareInBytes.Length - num)
+				double progressPercent = 0.0;
+				double percentPerBlock = 100.0 / (double)blocksToWrite;
+				while (!CancelReadData && j <= firmwareInBytes.Length - firmwareBlockSize)
 				{
-					byte[] array3 = new byte[num];
-					Buffer.BlockCopy(firmwareInBytes, j, array3, 0, num);
-					if (!array3.SequenceEqual(array))
+					byte[] firmwareBlock = new byte[firmwareBlockSize];
+					Buffer.BlockCopy(firmwareInBytes, j, firmwareBlock, 0, firmwareBlockSize);
+					if (!firmwareBlock.SequenceEqual(emptyBlock))
 					{
-						byte[] array4 = new byte[num / 2];
-						Buffer.BlockCopy(array3, 0, array4, 0, num / 2);
-						m_logger.WriteFirmwareData(array4, j);
-						byte[] array5 = new byte[num / 2];
-						Buffer.BlockCopy(array3, num / 2, array5, 0, num / 2);
-						if (!array5.SequenceEqual(array2))
+						byte[] firstHalfBlock = new byte[firmwareBlockSize / 2];
+						Buffer.BlockCopy(firmwareBlock, 0, firstHalfBlock, 0, firmwareBlockSize / 2);
+						m_logger.WriteFirmwareData(firstHalfBlock, j);
+						byte[] secondHalfBlock = new byte[firmwareBlockSize / 2];
+						Buffer.BlockCopy(firmwareBlock, firmwareBlockSize / 2, secondHalfBlock, 0, firmwareBlockSize / 2);
+						if (!secondHalfBlock.SequenceEqual(emptyHalfBlock))
 						{
-							m_logger.WriteFirmwareData(array5, j + num / 2);
+							m_logger.WriteFirmwareData(secondHalfBlock, j + firmwareBlockSize / 2);
 						}
-						num3 += num4;
+						progressPercent += percentPerBlock;
 					}
-					j += num;
-					if (num3 > 100.0)
+					j += firmwareBlockSize;
+					if (progressPercent > 100.0)
 					{
-						num3 = 100.0;
+						progressPercent = 100.0;
 					}
-					if (processEvent.Percent != (int)num3)
+					if (processEvent.Percent != (int)progressPercent)
 					{
-						processEvent.Percent = (int)num3;
+						processEvent.Percent = (int)progressPercent;
 						Downloading(this, processEvent);
 					}
 				}
@@ -1757,11 +1757,11 @@ namespace DiverOffice.BL
 			{
 				return;
 			}
-			int num = (int)Math.Round(UnitConvertWrapper.ConvertLengthToFT(m_logger.AltitudeValue, m_logger.AltitudeUnit));
-			int num2 = Convert.ToInt32(strAltitudeValue, 10);
-			if (num2 != num || !ApplicationUnitController.GetInstance().CurrentApplicationUnits.AltitudeUnit.ExportName.Equals(m_logger.AltitudeUnit))
+			int loggerAltitude = (int)Math.Round(UnitConvertWrapper.ConvertLengthToFT(m_logger.AltitudeValue, m_logger.AltitudeUnit));
+			int newAltitude = Convert.ToInt32(strAltitudeValue, 10);
+			if (newAltitude != loggerAltitude || !ApplicationUnitController.GetInstance().CurrentApplicationUnits.AltitudeUnit.ExportName.Equals(m_logger.AltitudeUnit))
 			{
-				string altitudeValue = ((int)Math.Round(UnitConvertWrapper.ConvertLengthToFT(num2, ApplicationUnitController.GetInstance().CurrentApplicationUnits.AltitudeUnit.ExportName))).ToString().Trim();
+				string altitudeValue = ((int)Math.Round(UnitConvertWrapper.ConvertLengthToFT(newAltitude, ApplicationUnitController.GetInstance().CurrentApplicationUnits.AltitudeUnit.ExportName))).ToString().Trim();
 				try
 				{
 					m_logger.Connect();
@@ -2029,7 +2029,7 @@ namespace DiverOffice.BL
 		private void DownloadNewDataDiver(ref byte[] dataHeader, ref int startPositionNewData, LoggerUnchangeableInformation loggerBasic)
 		{
 			StringBuilder stringBuilder = new StringBuilder("");
-			int num = 76 + m_logger.NumberOfChannels * 84;
+			int startTimeOffset = 76 + m_logger.NumberOfChannels * 84;
 			DateTime dataSeriesStartTimeFromHeader = GetDataSeriesStartTimeFromHeader(dataHeader, loggerBasic);
 			int sampleIntervalInMillisecondsFromHeader = GetSampleIntervalInMillisecondsFromHeader(dataHeader, loggerBasic);
 			try
@@ -2045,7 +2045,7 @@ namespace DiverOffice.BL
 					startPositionNewData = (int)(timeSpan.TotalMilliseconds / (double)sampleIntervalInMillisecondsFromHeader) * m_logger.NumberOfChannels * 2 + dataHeader.Length;
 					if (startPositionNewData < m_logger.NumberOfChannels * 2 * m_logger.Capacity + dataHeader.Length && timeSpan.TotalMilliseconds >= 0.0)
 					{
-						Buffer.BlockCopy(bytes, 0, dataHeader, num, 17);
+						Buffer.BlockCopy(bytes, 0, dataHeader, startTimeOffset, 17);
 					}
 					else
 					{
@@ -2061,24 +2061,24 @@ namespace DiverOffice.BL
 
 		private void DownloadNewDataDXT(ref byte[] dataHeader, ref int startPositionNewData, DateTime maxEndTimeDataSeries, LoggerUnchangeableInformation loggerBasic)
 		{
-			int num = loggerBasic.NumberOfParameters * 2;
+			int bytesPerSample = loggerBasic.NumberOfParameters * 2;
 			int memoryBlockSize = GetMemoryBlockSize();
-			int num2 = dataHeader.Length;
-			double num3 = (double)(Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(0, 2)) * 86400 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(3, 2)) * 3600 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(6, 2)) * 60 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(9, 2)) + 0.1 * (double)Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(12, 1)));
-			DateTime dateTime = maxEndTimeDataSeries.AddSeconds(num3);
+			int headerLength = dataHeader.Length;
+			double sampleIntervalSeconds = (double)(Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(0, 2)) * 86400 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(3, 2)) * 3600 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(6, 2)) * 60 + Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(9, 2)) + 0.1 * (double)Convert.ToInt16(m_logger.SampleRateDataSeries.Substring(12, 1)));
+			DateTime dateTime = maxEndTimeDataSeries.AddSeconds(sampleIntervalSeconds);
 			TimeSpan timeSpan = dateTime.Subtract(m_logger.StartDateTime);
 			double totalSeconds = timeSpan.TotalSeconds;
 			if (totalSeconds >= 0.0)
 			{
-				int num4 = (int)(totalSeconds / num3);
-				if (num4 <= m_logger.Capacity && num4 > 0)
+				int sampleCount = (int)(totalSeconds / sampleIntervalSeconds);
+				if (sampleCount <= m_logger.Capacity && sampleCount > 0)
 				{
-					int num5 = num2 + num * num4;
-					int num6 = num2 / memoryBlockSize * memoryBlockSize;
-					if (num5 > num6)
+					int newDataPosition = headerLength + bytesPerSample * sampleCount;
+					int headerBlockAddress = headerLength / memoryBlockSize * memoryBlockSize;
+					if (newDataPosition > headerBlockAddress)
 					{
 						Buffer.BlockCopy(Encoding.Default.GetBytes(dateTime.ToString("ss:mm:HH dd:MM:yy", System.Globalization.CultureInfo.InvariantCulture)), 0, dataHeader, 76 + 84 * loggerBasic.NumberOfParameters, 17);
-						startPositionNewData = num5;
+						startPositionNewData = newDataPosition;
 					}
 				}
 			}
@@ -2131,16 +2131,16 @@ namespace DiverOffice.BL
 
 		private void GetLoggerMemoryConfig(DataSeriesSettings dataSeriesSettings, out int maxOffset, out int totalBytes, out int numOfDataBytesAfterHeader)
 		{
-			int num = m_logger.NumberOfChannels * 2;
+			int bytesPerSample = m_logger.NumberOfChannels * 2;
 			if (dataSeriesSettings.HasGap())
 			{
-				num++;
+				bytesPerSample++;
 			}
-			int num2 = 95 + m_logger.NumberOfChannels * 84 + 17;
-			maxOffset = num2 + num * m_logger.Capacity + 1;
-			int num3 = m_logger.Capacity - m_logger.MemoryLeft;
-			numOfDataBytesAfterHeader = num * num3;
-			totalBytes = numOfDataBytesAfterHeader + num2;
+			int headerLength = 95 + m_logger.NumberOfChannels * 84 + 17;
+			maxOffset = headerLength + bytesPerSample * m_logger.Capacity + 1;
+			int samplesRecorded = m_logger.Capacity - m_logger.MemoryLeft;
+			numOfDataBytesAfterHeader = bytesPerSample * samplesRecorded;
+			totalBytes = numOfDataBytesAfterHeader + headerLength;
 		}
 
 		private DateTime GetNextExactHour(DateTime dtIn)
@@ -2166,11 +2166,11 @@ namespace DiverOffice.BL
 				{
 					stringBuilder.Append((char)dataHeader[59 + loggerBasic.NumberOfParameters * 84 + i]);
 				}
-				int num = Convert.ToInt32(stringBuilder.ToString(0, 2), 10);
-				int num2 = Convert.ToInt32(stringBuilder.ToString(3, 2), 10);
-				int num3 = Convert.ToInt32(stringBuilder.ToString(6, 2), 10);
-				int num4 = Convert.ToInt32(stringBuilder.ToString(9, 2), 10);
-				result = 1000 * (60 * (60 * (num * 24 + num2) + num3) + num4);
+				int days = Convert.ToInt32(stringBuilder.ToString(0, 2), 10);
+				int hours = Convert.ToInt32(stringBuilder.ToString(3, 2), 10);
+				int minutes = Convert.ToInt32(stringBuilder.ToString(6, 2), 10);
+				int seconds = Convert.ToInt32(stringBuilder.ToString(9, 2), 10);
+				result = 1000 * (60 * (60 * (days * 24 + hours) + minutes) + seconds);
 			}
 			catch
 			{
@@ -2465,43 +2465,43 @@ namespace DiverOffice.BL
 			try
 			{
 				ProcessEventArgs processEvent = new ProcessEventArgs();
-				int num = 0;
-				int num2 = 0;
-				int num3 = 0;
+				int percent = 0;
+				int samplesTaken = 0;
+				int sectionNumber = 0;
 				byte[] array = new byte[17];
 				byte[] fillByte = new byte[1] { 255 };
-				int num4 = 49152;
-				byteDiagnosticData = new byte[num4 + array.Length];
-				byte[] array2 = new byte[memoryBlockSize];
-				int num5 = 0;
-				int num6 = 0;
+				int diagnosticDataSize = 49152;
+				byteDiagnosticData = new byte[diagnosticDataSize + array.Length];
+				byte[] diagnosticBlock = new byte[memoryBlockSize];
+				int blockAddress = 0;
+				int actualSize = 0;
 				m_logger.Connect();
-				while (num5 < num4)
+				while (blockAddress < diagnosticDataSize)
 				{
-					m_logger.GetDiagnosticLifetimeData(memoryBlockSize, out array2, num5, out num6, out var _);
-					num3 = num5 / 8192 + 1;
-					if (array2[0] == byte.MaxValue && num5 < num3 * 8192)
+					m_logger.GetDiagnosticLifetimeData(memoryBlockSize, out diagnosticBlock, blockAddress, out actualSize, out var _);
+					sectionNumber = blockAddress / 8192 + 1;
+					if (diagnosticBlock[0] == byte.MaxValue && blockAddress < sectionNumber * 8192)
 					{
-						for (; num5 < num3 * 8192; num5++)
+						for (; blockAddress < sectionNumber * 8192; blockAddress++)
 						{
-							Array.Copy(fillByte, 0, byteDiagnosticData, num5, 1);
+							Array.Copy(fillByte, 0, byteDiagnosticData, blockAddress, 1);
 						}
 					}
 					else
 					{
-						Array.Copy(array2, 0, byteDiagnosticData, num5, num6);
-						num5 += memoryBlockSize;
+						Array.Copy(diagnosticBlock, 0, byteDiagnosticData, blockAddress, actualSize);
+						blockAddress += memoryBlockSize;
 					}
-					num = num5 * 100 / num4;
-					num2 = num5;
-					if (num > 100)
+					percent = blockAddress * 100 / diagnosticDataSize;
+					samplesTaken = blockAddress;
+					if (percent > 100)
 					{
-						num = 100;
+						percent = 100;
 					}
-					if (processEvent.Percent != num || num2 > processEvent.SamplesTaken + 66)
+					if (processEvent.Percent != percent || samplesTaken > processEvent.SamplesTaken + 66)
 					{
-						processEvent.Percent = num;
-						processEvent.SamplesTaken = num2;
+						processEvent.Percent = percent;
+						processEvent.SamplesTaken = samplesTaken;
 						Downloading(this, processEvent);
 					}
 				}
@@ -2522,42 +2522,42 @@ namespace DiverOffice.BL
 		{
 			bytesHeader = new byte[0];
 			bytesAllData = new byte[0];
-			int num = 0;
+			int blockAddress = 0;
 			actualSize = 0;
 			try
 			{
 				m_logger.Connect();
-				m_logger.GetLoggerData(memoryBlockSize, out var logData, num, out actualSize, out var _);
-				lastSuccessfulBlock = num;
+				m_logger.GetLoggerData(memoryBlockSize, out var logData, blockAddress, out actualSize, out var _);
+				lastSuccessfulBlock = blockAddress;
 				LoggerDataFile loggerDataFile = new LoggerDataFile(logData);
 				if (loggerDataFile.IsLoggerDataFileEmpty(out var headerSize))
 				{
 					return false;
 				}
-				int num2 = headerSize / memoryBlockSize * memoryBlockSize;
-				if (num2 != headerSize)
+				int headerBlocksSize = headerSize / memoryBlockSize * memoryBlockSize;
+				if (headerBlocksSize != headerSize)
 				{
-					num2 += memoryBlockSize;
+					headerBlocksSize += memoryBlockSize;
 				}
-				byte[] array = new byte[num2];
-				Array.Copy(logData, 0, array, num, memoryBlockSize);
-				num += memoryBlockSize;
-				while (num < num2 && actualSize == memoryBlockSize)
+				byte[] headerBlocksData = new byte[headerBlocksSize];
+				Array.Copy(logData, 0, headerBlocksData, blockAddress, memoryBlockSize);
+				blockAddress += memoryBlockSize;
+				while (blockAddress < headerBlocksSize && actualSize == memoryBlockSize)
 				{
-					m_logger.GetLoggerData(memoryBlockSize, out logData, num, out actualSize, out var _);
-					Array.Copy(logData, 0, array, num, actualSize);
-					num += actualSize;
+					m_logger.GetLoggerData(memoryBlockSize, out logData, blockAddress, out actualSize, out var _);
+					Array.Copy(logData, 0, headerBlocksData, blockAddress, actualSize);
+					blockAddress += actualSize;
 					lastSuccessfulBlock += memoryBlockSize;
 				}
 				m_firstDataByteFD = false;
-				if (array.Length > headerSize)
+				if (headerBlocksData.Length > headerSize)
 				{
-					m_firstDataByteFD = array[headerSize] == 253;
+					m_firstDataByteFD = headerBlocksData[headerSize] == 253;
 				}
 				bytesHeader = new byte[headerSize];
-				bytesAllData = new byte[num];
-				Buffer.BlockCopy(array, 0, bytesHeader, 0, headerSize);
-				Buffer.BlockCopy(array, 0, bytesAllData, 0, num);
+				bytesAllData = new byte[blockAddress];
+				Buffer.BlockCopy(headerBlocksData, 0, bytesHeader, 0, headerSize);
+				Buffer.BlockCopy(headerBlocksData, 0, bytesAllData, 0, blockAddress);
 				return true;
 			}
 			catch (DiverHeaderCorrupted)
