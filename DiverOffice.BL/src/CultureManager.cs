@@ -34,10 +34,10 @@ namespace DiverOffice.BL
             get
             {
                 string fullDateTimePattern = CultureInfo.CurrentCulture.DateTimeFormat.FullDateTimePattern;
-                int num = fullDateTimePattern.IndexOf("tt");
-                if (num >= 0 && fullDateTimePattern.Substring(num + 2).Trim().Length == 0)
+                int designatorIndex = fullDateTimePattern.IndexOf("tt");
+                if (designatorIndex >= 0 && fullDateTimePattern.Substring(designatorIndex + 2).Trim().Length == 0)
                 {
-                    fullDateTimePattern = string.Concat(fullDateTimePattern.Substring(0, num).Trim(), ".f tt");
+                    fullDateTimePattern = string.Concat(fullDateTimePattern.Substring(0, designatorIndex).Trim(), ".f tt");
                 }
                 else
                 {
@@ -54,8 +54,8 @@ namespace DiverOffice.BL
                 string numberDecimalSeparator = NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
                 if (!numberDecimalSeparator.Equals("."))
                 {
-                    int num = value.IndexOf(".");
-                    if (value.IndexOf(numberDecimalSeparator) <= 0 && num > 0)
+                    int dotIndex = value.IndexOf(".");
+                    if (value.IndexOf(numberDecimalSeparator) <= 0 && dotIndex > 0)
                     {
                         value = value.Replace(".", numberDecimalSeparator);
                     }

@@ -20,10 +20,10 @@ namespace DiverOffice.BL
 
         public static double GetGravity(double latitude, double altitudeInMeter)
         {
-            double num = 0.017453292519943295 * latitude;
-            double num1 = Math.Sin(num) * Math.Sin(num);
-            double num2 = Math.Sin(2 * num) * Math.Sin(2 * num);
-            return 9.780318 * (1 + 0.0053024 * num1 - 0.0000058 * num2) - 0.000003085 * altitudeInMeter;
+            double latitudeInRadians = 0.017453292519943295 * latitude;
+            double sinLatitudeSquared = Math.Sin(latitudeInRadians) * Math.Sin(latitudeInRadians);
+            double sinTwiceLatitudeSquared = Math.Sin(2 * latitudeInRadians) * Math.Sin(2 * latitudeInRadians);
+            return 9.780318 * (1 + 0.0053024 * sinLatitudeSquared - 0.0000058 * sinTwiceLatitudeSquared) - 0.000003085 * altitudeInMeter;
         }
 
         public static double GetWaterDensity(double temperature)
@@ -53,23 +53,23 @@ namespace DiverOffice.BL
 
         public static double GetSalinity(double specConductivity)
         {
-            double[,] numArray = new double[,] { { 0, 0 }, { 0.1, 0.046 }, { 0.3, 0.142 }, { 0.5, 0.24 }, { 0.7, 0.34 }, { 1, 0.492 }, { 2, 1.016 }, { 3.8, 2.001 }, { 5, 2.679 }, { 7, 3.836 }, { 9, 5.022 }, { 11, 6.233 }, { 13, 7.464 }, { 15, 8.714 }, { 17, 9.981 }, { 20, 11.911 }, { 23, 13.873 }, { 26, 15.865 }, { 29, 17.885 }, { 32, 19.931 }, { 35, 22.003 }, { 38, 24.099 }, { 41, 26.22 }, { 44, 28.364 }, { 47, 30.532 }, { 50, 32.722 }, { 53, 34.935 }, { 56, 37.172 }, { 59, 39.43 }, { 62, 41.712 }, { 65, 44.016 }, { 300, 295.718 } };
-            int num = 1;
-            while ((num < (int)numArray.Length / 2 - 1) && numArray[num, 0] <= specConductivity)
+            double[,] salinityTable = new double[,] { { 0, 0 }, { 0.1, 0.046 }, { 0.3, 0.142 }, { 0.5, 0.24 }, { 0.7, 0.34 }, { 1, 0.492 }, { 2, 1.016 }, { 3.8, 2.001 }, { 5, 2.679 }, { 7, 3.836 }, { 9, 5.022 }, { 11, 6.233 }, { 13, 7.464 }, { 15, 8.714 }, { 17, 9.981 }, { 20, 11.911 }, { 23, 13.873 }, { 26, 15.865 }, { 29, 17.885 }, { 32, 19.931 }, { 35, 22.003 }, { 38, 24.099 }, { 41, 26.22 }, { 44, 28.364 }, { 47, 30.532 }, { 50, 32.722 }, { 53, 34.935 }, { 56, 37.172 }, { 59, 39.43 }, { 62, 41.712 }, { 65, 44.016 }, { 300, 295.718 } };
+            int index = 1;
+            while ((index < salinityTable.Length / 2 - 1) && salinityTable[index, 0] <= specConductivity)
             {
-                num++;
+                index++;
             }
-            double value1;
-            if ((numArray[num - 1, 0] != numArray[num, 0]) && !(specConductivity > 300))
+            double salinity;
+            if ((salinityTable[index - 1, 0] != salinityTable[index, 0]) && !(specConductivity > 300))
             {
-                double value2 = ((numArray[num, 1] - numArray[num - 1, 1]) / (numArray[num, 0] - numArray[num - 1, 0]));
-                value1 = (specConductivity - numArray[num, 0]) * value2 + numArray[num, 1];
+                double slope = ((salinityTable[index, 1] - salinityTable[index - 1, 1]) / (salinityTable[index, 0] - salinityTable[index - 1, 0]));
+                salinity = (specConductivity - salinityTable[index, 0]) * slope + salinityTable[index, 1];
             }
             else
             {
-                value1 = 295.718;
+                salinity = 295.718;
             }
-            return value1;
+            return salinity;
         }
     }
 }
