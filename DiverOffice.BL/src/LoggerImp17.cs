@@ -255,7 +255,6 @@ namespace DiverOffice.BL
             Array.Copy(byteLoggerData, cmd.PureDataOffset, byteDisplayName, 0, nPureDataLength);
             strDisplayName = System.Text.Encoding.UTF8.GetString(byteDisplayName);
 
-            //Fix bug CQ#244821
             strDisplayName = strDisplayName.Replace("\0", "");
 
             return true;
