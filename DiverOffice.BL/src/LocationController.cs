@@ -560,7 +560,7 @@ namespace DiverOffice.BL
                         dbLocation.BaroLocationID = null;
                     else
                         dbLocation.BaroLocationID = baroCompensationOption.BaroLocationID;
-                    m_locationCollection.UpdateBaroLocationForRegularLocation(baroCompensationOption.LocationID, baroCompensationOption.BaroLocationID);
+                    m_locationCollection.UpdateBaroLocationForRegularLocation(baroCompensationOption.LocationID, dbLocation.BaroLocationID);
                     m_locationCollection.SaveBaroCompensationParameters( baroCompensationOption );
                 }
             }
@@ -1428,7 +1428,7 @@ namespace DiverOffice.BL
 				return m_db.GetBaroCompensationParameters( locationID, dataTable );
 			}
 
-			public bool UpdateBaroLocationForRegularLocation( int locationId, int baroLocationId )
+			public bool UpdateBaroLocationForRegularLocation( int locationId, int? baroLocationId )
 			{
 				m_locationsByID[locationId].BaroLocationID = baroLocationId;
 				return m_db.UpdateBaroLocationForRegularLocation( locationId, baroLocationId );

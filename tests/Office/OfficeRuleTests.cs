@@ -37,14 +37,20 @@ namespace Tests.Office
             Location high = locations.AddNewLocation(new Location("High", false) { TopOfCasing = new ValueUnit(1000, "m") });
             Location baro = locations.AddNewLocation(new Location("Baro", true));
             ApplicationUnitSelections units = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
-            locations.ApplyBaroCompensationOptionsToAllRegularLocations(new BaroCompensationParameters(-1, projectId)
+            var options = new BaroCompensationParameters(-1, projectId)
             {
                 BaroLocationID = baro.ID, GravityType = GravityType.CALCULATED, GravityUnit = units.GravityUnit, LatitudeUnit = units.LatitudeUnit,
                 LatitudeValue = 52, AltitudeUnit = units.AltitudeUnit, AltitudeValue = 0, AltitudeUseToc = true,
                 DensityType = DensityType.STANDARD, DensityUnit = units.DensityUnit
-            });
+            };
+            locations.ApplyBaroCompensationOptionsToAllRegularLocations(options);
             Assert.Equal(baro.ID, Int("SELECT baro_location_id FROM Locations WHERE location_id=" + high.ID));
             Assert.Equal(Formulas.GetGravity(52, 1000), Convert.ToDouble(Scalar("SELECT gravity_value FROM BaroCompensationOption WHERE location_id=" + high.ID)), 5);
+
+            // Options without a barometer (-1) leave the loaded points without one, as the database does.
+            options.BaroLocationID = -1;
+            locations.ApplyBaroCompensationOptionsToAllRegularLocations(options);
+            Assert.Null(locations.GetLocation(high.ID).BaroLocationID);
         }
 
         [Fact]
