@@ -200,6 +200,8 @@ namespace DiverField.BLECommunicator
 
                 _serviceCollection = new List<BluetoothAttribute>();
 
+                _watcher?.Stop();
+                _watcher = null;
                 _diverLinkDevice.Dispose();
                 _diverLinkDevice = null;
                 DeviceConnectionStatusChanged(_diverLinkDevice, null);

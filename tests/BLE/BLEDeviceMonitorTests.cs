@@ -10,6 +10,7 @@ using DiverField.BLEAdapter.Schema;
 using DiverField.BLECommunicator;
 using DiverOffice.BL;
 using DiverOffice.BLEAdapter.Schema;
+using Windows.Devices.Bluetooth;
 using Windows.Devices.StandIn;
 using Xunit;
 
@@ -120,6 +121,31 @@ namespace Tests.BLE
             _monitor.SendCommandToReadE1Status();
             Assert.False(_monitor.DiverConnectionStatus.IsConnected);
             Assert.Equal(E1StatusCodes.DXTCableConnectedDiverNotConnected, _monitor.DiverConnectionStatus.E1StatusCode);
+        }
+
+        [Fact]
+        public async Task AfterDisconnectAndConnectOneWatcherFollowsTheConnection()
+        {
+            await Connect();
+            await _monitor.DisconnectAsync();
+            await Connect();
+            int updates = 0;
+            _monitor.DeviceConnectionUpdated += (sender, e) => updates++;
+
+            // The link goes out of range and another Diver Link connects; the watcher hears every device container.
+            StandInRadio.Remove(_link);
+            var other = new DiverLink("Diver Link 12345", "c0:4b:b2:2a:11:4d");
+            StandInRadio.Add(other);
+            (await BluetoothLEDevice.FromIdAsync(other.Id)).Dispose();
+            StandInRadio.Remove(other);
+            Assert.Equal(1, updates);
+
+            // The link comes back and Windows connects it again: notifications are turned on again and the replies come.
+            StandInRadio.Add(_link);
+            await BluetoothLEDevice.FromIdAsync(_link.Id);
+            Assert.Equal(2, updates);
+            _monitor.SendCommandToReadE1Status();
+            Assert.True(_monitor.DiverConnectionStatus.IsConnected);
         }
 
         [Fact]
