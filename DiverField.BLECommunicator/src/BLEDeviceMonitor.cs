@@ -153,12 +153,7 @@ namespace DiverField.BLECommunicator
 
             if (_tx_charac != null && await ClearBluetoothLEDeviceAsync())
             {
-                return new ConnectionResult()
-                {
-                    IsSuccess = true,
-                    Message = $"Success! Attribute Type: {_diverLinkDevice.Name}.",
-                    ConnectedTime = DateTime.Now
-                };
+                RemoveValueChangedHandler();
             }
 
             await GetDeviceServicesAsync();
@@ -949,6 +944,7 @@ namespace DiverField.BLECommunicator
 
         private void StartDeviceConnectionWatcher()
         {
+            _watcher?.Stop();
             _watcher = PnpObject.CreateWatcher(PnpObjectType.DeviceContainer, new string[] { "System.Devices.Connected" }, string.Empty);
             _watcher.Updated += DeviceConnection_Updated;
             _watcher.Start();

@@ -121,6 +121,11 @@ namespace Tests.BLE
             _monitor.SendCommandToReadE1Status();
             Assert.False(_monitor.DiverConnectionStatus.IsConnected);
             Assert.Equal(E1StatusCodes.DXTCableConnectedDiverNotConnected, _monitor.DiverConnectionStatus.E1StatusCode);
+
+            // Connecting again without a disconnect sets the link up anew, and the replies still come.
+            await Connect();
+            _monitor.SendCommandToReadE1Status();
+            Assert.Equal(E1StatusCodes.DXTCableConnectedDiverNotConnected, _monitor.DiverConnectionStatus.E1StatusCode);
         }
 
         [Fact]
