@@ -134,6 +134,7 @@ namespace Tests.BLE
             await Connect();
             await _monitor.DisconnectAsync();
             await Connect();
+            await Connect();
             int updates = 0;
             _monitor.DeviceConnectionUpdated += (sender, e) => updates++;
 
