@@ -116,5 +116,19 @@ namespace Tests.Wpf
             Assert.False(result.IsCompleted);
             Assert.True(SpinWait.SpinUntil(() => !_monitor.IsConnected, TimeSpan.FromSeconds(10)));
         }
+
+        [Fact]
+        public async Task BluetoothDownloadCancelledWhileTheHeaderIsReadEnds()
+        {
+            _diver.Records.Add(new[] { 1012.5, 9.9 });
+            var cancellation = new CancellationTokenSource();
+            // The cancel comes as the first header block arrives, before the downloader's handler of that block runs.
+            _monitor.DiverHeaderDownloaded += (sender, e) => cancellation.Cancel();
+
+            DownloadResult result = await Download(p => false, cancellation);
+
+            Assert.True(result.IsCancelled);
+            Assert.False(result.IsCompleted);
+        }
     }
 }

@@ -296,7 +296,13 @@ namespace DiverField.WpfClient.Services
 
         private async void ReadDataBLE(byte[] dataHeader, Logger logger, DownloadContext context, CancellationToken cancellationToken, BLEDeviceMonitor device)
         {
-            await Task.Delay(50, cancellationToken);
+            await Task.Delay(50);
+            if (cancellationToken.IsCancellationRequested)
+            {
+                OnBluetoothDownloadCompletedWithoutData(true);
+                return;
+            }
+
             _lastSuccessfulBlockBLE = 0;
             if (dataHeader.Length < MinHeaderLength)
             {
@@ -617,14 +623,27 @@ namespace DiverField.WpfClient.Services
             _logger = logger;
             _downloadContext = context;
             _cancellationToken = cancellationToken;
-            await Task.Delay(200, cancellationToken);
+            await Task.Delay(200);
+            if (cancellationToken.IsCancellationRequested)
+            {
+                OnBluetoothDownloadCompletedWithoutData(true);
+                return;
+            }
+
             _bLEDeviceMonitor.DiverHeaderDownloaded += DiverHeaderDownloadHandler;
             SendCommandForDownload(device, _offsetBLE);
         }
 
         private async void DiverHeaderDownloadHandler(object sender, DiverHeaderDownloadedEventArgs e)
         {
-            await Task.Delay(150, _cancellationToken);
+            await Task.Delay(150);
+            if (_cancellationToken.IsCancellationRequested)
+            {
+                _bLEDeviceMonitor.DiverHeaderDownloaded -= DiverHeaderDownloadHandler;
+                OnBluetoothDownloadCompletedWithoutData(true);
+                return;
+            }
+
             LoggerCommand loggerCommand = new LoggerCommand();
             loggerCommand.Construct("M80", $"{_offsetBLE:X5}");
             int pureDataOffSet = loggerCommand.PureDataOffset;
