@@ -1,13 +1,16 @@
 // DataDownloader's Bluetooth download (DownloadBLE) against the stand-in Diver Link of stubs/Windows.Devices,
-// through DiverField.BLECommunicator's BLEDeviceMonitor, as MonitoringPointViewModel drives it.
+// through DiverField.BLECommunicator's BLEDeviceMonitor, as MonitoringPointViewModel drives it; and its cable
+// download (Download) from the stand-in Diver of stubs/CableDiver in SerialConnection's place.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using DiverField.BLECommunicator;
 using DiverField.Core.Domain;
 using DiverField.WpfClient.Services;
+using StandIn.Cable;
 using Windows.Devices.StandIn;
 using Xunit;
 using Logger = DiverOffice.BL.Logger;
@@ -129,6 +132,52 @@ namespace Tests.Wpf
 
             Assert.True(result.IsCancelled);
             Assert.False(result.IsCompleted);
+        }
+
+        /// <summary>A Diver on the cable whose first read at one memory address gets no reply.</summary>
+        private class DroppingCableDiver : CableDiver, DiverOffice.BL.ILoggerConnection
+        {
+            public string DroppedAddress { get; set; }
+
+            void DiverOffice.BL.ILoggerConnection.SendAndReceive(string strCommand, int nExpectedDataLength, out byte[] obytesReceived)
+            {
+                if (DroppedAddress != null && strCommand.Contains("\u0002" + DroppedAddress))
+                {
+                    DroppedAddress = null;
+                    throw new DiverOffice.BL.CommunicationException("No reply");
+                }
+
+                SendAndReceive(strCommand, nExpectedDataLength, out obytesReceived);
+            }
+        }
+
+        [Fact]
+        public async Task CableDownloadRetriedBeforeItsFirstDataBlockWritesTheDatFileOnce()
+        {
+            var diver = new DroppingCableDiver { TypeId = 19, Firmware = "V1.24", SerialNumber = "AB123", Location = "MP-01", Status = "STARTED", StartTime = StartTime, DroppedAddress = "00200" };
+            diver.Channels.Add(new CableDiverChannel { Name = "PRESSURE", Unit = "cmH2O", Range = 1500 });
+            diver.Channels.Add(new CableDiverChannel { Name = "TEMPERATURE", Unit = "°C", Reference = -20, Range = 100 });
+            diver.Records.AddRange(Enumerable.Range(0, 100).Select(i => new[] { 1000.0 + i, 10.0 }));
+            var logger = new Logger();
+            typeof(Logger).GetField("m_conn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(logger, diver);
+            typeof(Logger).GetField("m_loggerImp", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(logger, new DiverOffice.BL.LoggerImpDefault(diver));
+            logger.ConnectedDevice = DiverOffice.BL.TypeOfConnectedDevice.Diver;
+            Assert.True(logger.ReadSettings());
+
+            // The header (280 bytes) and the rest of its last 256-byte block are written to the DAT file, then the first
+            // whole data block (0x200) gets no reply and the download is tried again.
+            DownloadResult result = await new DataDownloader().Download(logger, new DownloadContext
+            {
+                DataSeries = new DataSeries { FieldWorkIsDone = false },
+                ProgressNotify = p => false,
+                Settings = new ApplicationSettings(),
+                CurrentProjectFolder = _projectFolder
+            }, CancellationToken.None, DiverOffice.BL.Baudrate.Bd19200);
+
+            Assert.True(result.IsCompleted);
+            Assert.Null(diver.DroppedAddress);
+            Assert.Equal(100, result.DataSeries.Parameters[0].DataPoints.Count);
+            Assert.Equal(result.RawData, File.ReadAllBytes(Path.Combine(_projectFolder, "DAT", result.DatFileName)));
         }
     }
 }

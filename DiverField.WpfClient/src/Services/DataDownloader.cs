@@ -434,6 +434,7 @@ namespace DiverField.WpfClient.Services
 
                 if (lastSuccessfulBlock.Value == 0)
                 {
+                    File.Delete(datFileName);
                     await WriteToDatFile(dataHeader, datFileName);
                     data.Value = new List<byte>(dataHeader);
                 }
