@@ -173,6 +173,17 @@ namespace Tests.BL
             Assert.Equal(new[] { 100.0, 120.0, 50.0 }, waterColumn.Records.Keys.Select(t => Math.Round(waterColumn.Records[t].CurrentValue, 3)));
             Assert.Equal(3, compensated.ParameterList.GetParameterByType(ParameterType.DiverPressure).Records.Count);
             Assert.True(dataController.AnyCompensatedDataSeries(new[] { well.DataSeriesID }));
+
+            // A constant water density of 2000 kg/m3 at standard gravity halves the water column.
+            ApplicationUnitSelections units = ApplicationUnitController.GetInstance().CurrentApplicationUnits;
+            locations.ApplyBaroCompensationOptionsToAllRegularLocations(new BaroCompensationParameters(-1, projectId)
+            {
+                BaroLocationID = baro.LocationInformation.ID, GravityType = GravityType.USERDEFINED, GravityValue = 9.80665, GravityUnit = units.GravityUnit,
+                LatitudeUnit = units.LatitudeUnit, AltitudeUnit = units.AltitudeUnit, DensityType = DensityType.CONSTANT, DensityValue = 2000, DensityUnit = units.DensityUnit
+            });
+            compensation.ValidateAndCompensateDataSeries(dataController.GetDataSeriesWithoutDataPoints(well.DataSeriesID), locations, dataController);
+            waterColumn = dataController.GetDataSeries(well.DataSeriesID).ParameterList.GetParameterByType(ParameterType.CompensatedPressure);
+            Assert.Equal(new[] { 50.0, 60.0, 25.0 }, waterColumn.Records.Keys.Select(t => Math.Round(waterColumn.Records[t].CurrentValue, 3)));
         }
 
         private static DataSeries PressureSeries(string location, bool isBaro, string serial, DateTime start, params double[] pressures)
