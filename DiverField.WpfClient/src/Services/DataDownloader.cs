@@ -707,12 +707,12 @@ namespace DiverField.WpfClient.Services
                     byte[] dataHeader = new byte[fileLength];
                     Array.Copy(dataHeaderForInfo, 0, dataHeader, offset, memoryBlockSize);
                     offset += memoryBlockSize;
-                    do
+                    while (offset < fileLength)
                     {
                         logger.GetLoggerData(memoryBlockSize, out dataHeaderForInfo, offset, out dataLengthForInfo, out dataEnd);
                         Array.Copy(dataHeaderForInfo, 0, dataHeader, offset, dataLengthForInfo);
                         offset += memoryBlockSize;
-                    } while (offset < fileLength);
+                    }
 
                     headerBytes = new byte[lengthOfDataHeader];
                     Buffer.BlockCopy(dataHeader, 0, headerBytes, 0, lengthOfDataHeader);
